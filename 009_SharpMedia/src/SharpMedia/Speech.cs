@@ -1,0 +1,12 @@
+namespace SharpMedia
+{
+    /// <summary>
+    /// Holds no state or behaviour.
+    /// </summary>
+    public class Speech
+    {
+        public Speech()
+        {
+        }
+    }
+}
