@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Velravan.Utilities;
+using Velravan.Utilities.Net;
+using Xunit;
+
+namespace Tests.Utilities {
+    public class DiskMonitorTests {
+        static bool Run(string cmd, string args) {
+            try {
+                using (Process p = Process.Start(new ProcessStartInfo(cmd, args) { UseShellExecute = false, RedirectStandardError = true })) {
+                    p.WaitForExit();
+                    return p.ExitCode == 0;
+                }
+            } catch { return false; }
+        }
+
+        [Fact]
+        public void A_mounted_volume_is_found_and_then_removed_after_a_device_message() {
+            string src = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dm-src-" + Guid.NewGuid().ToString("N"))).FullName;
+            string mnt = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dm-mnt-" + Guid.NewGuid().ToString("N"))).FullName;
+            List<string> found = new List<string>(), removed = new List<string>();
+            AutoResetEvent seen = new AutoResetEvent(false);
+            DiskMonitor dm = new DiskMonitor();
+            dm.DiskFound += (s, d) => { lock (found) found.Add(d.Name); seen.Set(); };
+            dm.DiskRemoved += (s, d) => { lock (removed) removed.Add(d.Name); seen.Set(); };
+            Thread.Sleep(500);                                 // the silent first pass
+            Message msg = Message.Create(IntPtr.Zero, DiskMonitor.WM_DEVICECHANGE, IntPtr.Zero, IntPtr.Zero);
+            if (!Run("mount", "--bind " + src + " " + mnt)) return;   // binding a mount needs root
+            try {
+                Assert.False(dm.PreFilterMessage(ref msg));
+                Assert.True(seen.WaitOne(5000));
+                lock (found) Assert.Contains(mnt, found);
+            } finally { Run("umount", mnt); }
+            dm.PreFilterMessage(ref msg);
+            Assert.True(seen.WaitOne(5000));
+            lock (removed) Assert.Contains(mnt, removed);
+            dm.Dispose();
+        }
+
+        [Fact]
+        public void A_missing_share_is_offline_and_cannot_be_restored() {
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Assert.True(NetworkDrive.IsNetworkDriveOnline(Path.GetTempPath(), 1000));
+            Assert.False(NetworkDrive.IsNetworkDriveOnline(missing, 1000));
+            Assert.Throws<IOException>(() => NetworkDrive.RestoreConnection(missing));
+        }
+    }
+
+    public class XmlSettingsTests {
+        public class Link { public string Directory; public string Title; }
+        public class Options {
+            public int Width;
+            public List<Link> Links { get; } = new List<Link>();
+        }
+
+        [Fact]
+        public void Settings_with_a_get_only_list_survive_a_round_trip_and_a_bad_file_throws() {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "settings.xml");
+            Options o = new Options { Width = 1280 };
+            o.Links.Add(new Link { Directory = "/home", Title = "Home" });
+            XmlSettings.saveXml(o, file);
+            Options back = XmlSettings.loadXml<Options>(file);
+            Assert.Equal(1280, back.Width);
+            Assert.Equal("Home", Assert.Single(back.Links).Title);
+            File.WriteAllText(file, "<Options><Width>x");
+            Assert.ThrowsAny<Exception>(() => XmlSettings.loadXml<Options>(file));
+        }
+
+        [Fact]
+        public void Resize_keeps_proportions_within_the_box() {
+            using (System.Drawing.Bitmap img = new System.Drawing.Bitmap(400, 200))
+            using (System.Drawing.Image r = ImageTools.Resize(img, new System.Drawing.Size(100, 100), true, System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic)) {
+                Assert.Equal(new System.Drawing.Size(100, 50), r.Size);
+            }
+        }
+    }
+}
