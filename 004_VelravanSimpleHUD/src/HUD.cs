@@ -11,7 +11,7 @@ namespace Velravan.SimpleHUD
     {
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(ColorS))
+            if (destinationType == typeof(string))
             {
                 return true;
             }
@@ -64,7 +64,7 @@ namespace Velravan.SimpleHUD
                 }
                 catch
                 {
-                    throw new ArgumentException("Can not convert '" + (string)value + "' to type GeometryObject");
+                    throw new ArgumentException("Can not convert '" + (string)value + "' to type ColorS");
                 }
             }
             return base.ConvertFrom(context, culture, value);

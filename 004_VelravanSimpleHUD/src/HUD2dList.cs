@@ -113,7 +113,7 @@ namespace Velravan.SimpleHUD
             get { return currentRow; }
             set
             {
-                if (currentRow != value)
+                if (currentRow != value && itemsPerRow > 0)
                 {
                     // Keeps the same column in the target row. Example: 4 per row, index 6, row 3
                     // gives 14.

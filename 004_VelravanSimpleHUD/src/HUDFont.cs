@@ -586,6 +586,7 @@ namespace Velravan.SimpleHUD
 					// The wrap width excludes left and right padding, because DrawString_internal
 					// grows each source and destination rectangle by the pad on both sides.
 					CountCharWidth((int)r.Width - padLeft - padRight, str, out nChars, out pxWidth);
+					if (nChars <= 0) { break; }		// not one character fits, or the font has no glyphs
 					strs.Add(str.Substring(0, nChars));
 					widths.Add(pxWidth);
 					str = str.Substring(nChars);
@@ -613,6 +614,7 @@ namespace Velravan.SimpleHUD
 				// reverse index order from the bottom edge; the loop runs until i leaves
 				// 0..Count-1 in either direction.
 				vAt.Y = r.Bottom - lineHeight - padDown;
+				startIndex = strs.Count - 1;
 				change = -1;
 			}
 			else if ((alignment & Alignment.VCenter) == Alignment.VCenter)

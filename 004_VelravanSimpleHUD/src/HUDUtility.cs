@@ -32,6 +32,22 @@ namespace Velravan.SimpleHUD
         Right = 0x4,
         VCenter = 0x8,
         Top = 0x10,
-        Bottom = 0x20 
+        Bottom = 0x20,
+        // The names the pages use for the same combinations
+        TopLeft = Top | Left,
+        TopCenter = Top | Center,
+        TopRight = Top | Right,
+        MiddleLeft = VCenter | Left,
+        MiddleCenter = VCenter | Center,
+        MiddleRight = VCenter | Right,
+        Midleft = MiddleLeft,
+        Midright = MiddleRight,
+        CenterLeft = MiddleLeft,
+        CenterRight = MiddleRight,
+        CenterVertical = VCenter,
+        Centered = Center,
+        Centre = VCenter | Center,
+        BottomLeft = Bottom | Left,
+        BottomRight = Bottom | Right
     }
 }

@@ -15,7 +15,11 @@ namespace Velravan.SimpleHUD
         /// <summary>
         /// Uses bouncing algorithm. Overshoots the destination and then corrects back.
         /// </summary>
-        DeltaBased
+        DeltaBased,
+        /// <summary>
+        /// Closes a share of the remaining distance each step, as DeltaBased does.
+        /// </summary>
+        Exponential = DeltaBased
     }
 
     /// <summary>
@@ -31,7 +35,20 @@ namespace Velravan.SimpleHUD
         Bottom = 0x2,
         Right = 0x4,
         Left = 0x8,
-        All = Top | Bottom | Right | Left
+        All = Top | Bottom | Right | Left,
+        // The names the controls use for the same combinations
+        LeftRight = Left | Right,
+        Horizontal = LeftRight,
+        TopLeftAndRight = Top | Left | Right,
+        TopHorizontal = TopLeftAndRight,
+        BottomHorizontal = Bottom | Left | Right,
+        LeftVertical = Left | Top | Bottom,
+        CenterLeft = LeftVertical,
+        RightVertical = Right | Top | Bottom,
+        CenterRight = RightVertical,
+        Allround = All,
+        Bounded = All,
+        Edges = All
     }
 
     public enum WindowMode
