@@ -23,9 +23,7 @@ namespace Velravan.Media
 
         private string MakeCachePath(TestData.TitlesRow title)
         {
-            // ChangeExtension replaces any dot suffix in the title name, so "Mr. Robot" maps to
-            // "Mr.png"-style names and can collide.
-            return Path.ChangeExtension(Path.Combine(Root, title.Type + Path.DirectorySeparatorChar + title.Name), ".png");
+            return Path.Combine(Root, title.Type + Path.DirectorySeparatorChar + title.Name) + ".png";
         }
 
         public override bool Contains(TestData.TitlesRow title)

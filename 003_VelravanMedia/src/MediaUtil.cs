@@ -7,12 +7,16 @@ namespace Velravan.Media {
 		public static string[] BasicVideoExtensions = new string[] { "mkv", "mp4", "avi", "mpg", "ogm", "wmv", "mov", "divx", "ifo" };
 		public static string[] BasicDiscImageExtensions = new string[] { "img", "cue", "iso" };
 		public static string[] BasicPictureExtensions = new string[] { "jpg", "png", "gif" };
+		public static string[] BasicMusicExtensions = new string[] { "mp3", "wma", "ogg", "flac", "wav" };
 
 		public enum FileType {
 			Unknown,
 			Video,
 			DiscImage,
-			Picture
+			Picture,
+			Music,
+			Application,
+			Iso = DiscImage
 		}
 
 		/// <summary>
@@ -33,6 +37,9 @@ namespace Velravan.Media {
 
 			if (Array.IndexOf(BasicPictureExtensions, extension) > -1)
 				return FileType.Picture;
+
+			if (Array.IndexOf(BasicMusicExtensions, extension) > -1)
+				return FileType.Music;
 
 			return FileType.Unknown;
 		}

@@ -550,13 +550,13 @@ namespace Velravan.Media
         }
 
         /// <summary>
-        /// Walks up from the file path to the folder whose name matches the show, ignoring case;
-        /// the result is lower-cased. "D:\TV\Lost\S1\e1.avi" with show "Lost" gives "d:\tv\lost".
+        /// Walks up from the file path to the folder whose name matches the show, ignoring case.
+        /// "D:\TV\Lost\S1\e1.avi" with show "lost" gives "D:\TV\Lost".
         /// </summary>
         public string GetShowPath(string show, string artworkPath)
         {
-            var path = artworkPath.ToLower();
-            while (Path.GetFileName(path) != show.ToLower() && path != null) path = Path.GetDirectoryName(path);
+            var path = artworkPath;
+            while (path != null && !string.Equals(Path.GetFileName(path), show, StringComparison.OrdinalIgnoreCase)) path = Path.GetDirectoryName(path);
             return path;
         }
         #region Scanning for Showsu
