@@ -568,6 +568,14 @@ namespace Velravan.Media
         /// </summary>
         public string FindMediaRoot(string path, int depth)
         {
+            return FindMediaRoot(path, depth, Scanners.Select(scanner => scanner.Type).ToArray());
+        }
+
+        /// <summary>
+        /// The same search for the given type folder names.
+        /// </summary>
+        public static string FindMediaRoot(string path, int depth, string[] types)
+        {
             try
             {
                 // check for the .mediadir file
@@ -580,9 +588,9 @@ namespace Velravan.Media
                 foreach (var dir in Directory.GetDirectories(path))
                 {
                     var name = Path.GetFileName(dir);
-                    foreach (var scanner in Scanners)
+                    foreach (var type in types)
                     {
-                        if (name.ToLower() == scanner.Type.ToLower())
+                        if (name.ToLower() == type.ToLower())
                         {
                             return path;
                         }
@@ -594,7 +602,7 @@ namespace Velravan.Media
                 {
                     foreach (var dir in Directory.GetDirectories(path))
                     {
-                        var find = FindMediaRoot(dir, depth - 1);
+                        var find = FindMediaRoot(dir, depth - 1, types);
                         if (find != null) return find;
                     }
                 }

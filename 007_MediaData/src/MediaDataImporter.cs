@@ -22,7 +22,7 @@ namespace MediaData
             set { data = value; }
         }
 
-        private FileCache[] caches;
+        private FileCache[] caches = new FileCache[0];
 
         /// <summary>
         /// Automatically distributes metadata to added titles
@@ -186,10 +186,10 @@ namespace MediaData
 
         protected void RemoveUnusedTitles()
         {
-            foreach (MediaDataSet.TitlesRow title in data.Titles)
+            // A title added since the last AcceptChanges leaves the table when it is deleted, so
+            // the loop walks a copy.
+            foreach (MediaDataSet.TitlesRow title in data.Titles.ToList())
             {
-                // Deleted rows are only marked, so a title stays while GetFilesRows still returns
-                // its removed files.
                 if (title.GetFilesRows().Length == 0)
                 {
                     title.Delete();
@@ -261,9 +261,7 @@ namespace MediaData
         /// <returns></returns>
         public static string FindParentDir(string targetDirName, string currentPath)
         {
-            // Lowercased, so the returned folder path is in lower case, not in the case found on
-            // disk.
-            string path = currentPath.ToLower();
+            string path = currentPath;
             // Climbs one folder at a time; Path.GetDirectoryName returns null at the root, so null
             // means no match.
             while (path != null

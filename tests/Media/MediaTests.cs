@@ -37,6 +37,8 @@ namespace Tests.Media {
 
         public void Dispose() {
             Run("umount", Mount);
+            foreach (string dir in new[] { Source, Mount, Source + "-data" })
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
         }
     }
 
@@ -133,6 +135,7 @@ namespace Tests.Media {
             Assert.Equal(Path.Combine(top, "a", "b"), v.FindMediaRoot(top, 2));
             File.WriteAllText(Path.Combine(top, "a", ".mediadir"), "");
             Assert.Equal(Path.Combine(top, "a"), v.FindMediaRoot(top, 1));
+            Directory.Delete(top, true);
         }
     }
 

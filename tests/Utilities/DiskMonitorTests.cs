@@ -40,6 +40,8 @@ namespace Tests.Utilities {
             Assert.True(seen.WaitOne(5000));
             lock (removed) Assert.Contains(mnt, removed);
             dm.Dispose();
+            Directory.Delete(src);
+            Directory.Delete(mnt);
         }
 
         [Fact]

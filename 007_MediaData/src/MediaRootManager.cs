@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Velravan.Media;
+using Velravan.Utilities.Net;
+
+namespace MediaData
+{
+    /// <summary>
+    /// Finds the media root of each mounted volume: the first folder, at most MaxDepth levels
+    /// down, that holds a folder of one of the types or a .mediadir file.
+    /// </summary>
+    public class MediaRootManager
+    {
+        private string[] types;
+
+        public int MaxDepth { get; set; }
+        public List<MediaRoot> Roots { get; private set; }
+
+        public MediaRootManager(string[] types)
+        {
+            this.types = types;
+            MaxDepth = 2;
+            Roots = new List<MediaRoot>();
+        }
+
+        /// <summary>
+        /// Rebuilds Roots from the fixed and network drives that are ready, one root a volume.
+        /// </summary>
+        public void Refresh()
+        {
+            var roots = new List<MediaRoot>();
+            foreach (var drive in DriveInfo.GetDrives())
+            {
+                if (drive.DriveType != DriveType.Fixed && drive.DriveType != DriveType.Network) continue;
+                if (drive.DriveType == DriveType.Network && !NetworkDrive.IsNetworkDriveOnline(drive.RootDirectory.FullName, 1000)) continue;
+                if (!drive.IsReady || roots.Any(r => r.Volume == drive.VolumeLabel)) continue;
+
+                var root = VolumeScanner.FindMediaRoot(drive.RootDirectory.FullName, MaxDepth, types);
+                if (root != null) roots.Add(new MediaRoot(drive.VolumeLabel, root));
+            }
+            roots.Sort();
+            Roots = roots;
+        }
+
+        /// <summary>
+        /// The root path on the volume, or null when the volume is not online.
+        /// </summary>
+        public string this[string volume]
+        {
+            get { return Roots.Where(r => r.Volume == volume).Select(r => r.Path).FirstOrDefault(); }
+        }
+
+        public bool IsOnline(string volume)
+        {
+            return this[volume] != null;
+        }
+    }
+}
