@@ -31,14 +31,14 @@ namespace Tests.Utilities {
             Thread.Sleep(500);                                 // the silent first pass
             Message msg = Message.Create(IntPtr.Zero, DiskMonitor.WM_DEVICECHANGE, IntPtr.Zero, IntPtr.Zero);
             if (!Run("mount", "--bind " + src + " " + mnt)) return;   // binding a mount needs root
+            // Other tests mount volumes of their own meanwhile, so this waits for its own one.
+            Func<List<string>, bool> reported = list => { while (seen.WaitOne(5000)) lock (list) if (list.Contains(mnt)) return true; return false; };
             try {
                 Assert.False(dm.PreFilterMessage(ref msg));
-                Assert.True(seen.WaitOne(5000));
-                lock (found) Assert.Contains(mnt, found);
+                Assert.True(reported(found));
             } finally { Run("umount", mnt); }
             dm.PreFilterMessage(ref msg);
-            Assert.True(seen.WaitOne(5000));
-            lock (removed) Assert.Contains(mnt, removed);
+            Assert.True(reported(removed));
             dm.Dispose();
             Directory.Delete(src);
             Directory.Delete(mnt);

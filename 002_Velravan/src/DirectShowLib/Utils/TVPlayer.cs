@@ -120,7 +120,20 @@ namespace Velravan.DShowPlayer
         /// <summary>
         /// DVD Menu shown
         /// </summary>
-        Menu
+        Menu,
+        /// <summary>
+        /// Set nowhere; the allocator waits while a player is in it.
+        /// </summary>
+        Pausing,
+        // The names the players and the video layer use for the same states
+        Init = NotLoaded,
+        NotReady = NotLoaded,
+        Uninitialized = NotLoaded,
+        Stopped = Loaded,
+        Initialized = Loaded,
+        Running = Playing,
+        Closed = Disposed,
+        Rendered = Menu
     }
 
     public class TVPlayer : Player, IDisposable

@@ -587,7 +587,7 @@ namespace Velravan.DShowPlayer {
 
                 try
                 {
-                    IPersist[] persist = new IPersist[1];
+                    IBaseFilter[] persist = new IBaseFilter[1];
 
                     // Each filter reference returned by the enumerator is released as it is
                     // fetched; the enumerator itself is released in finally.
