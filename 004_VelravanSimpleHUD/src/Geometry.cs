@@ -75,7 +75,11 @@ namespace Velravan.SimpleHUD
         public float Top { get { return Y; } }
         public float Right { get { return X + Width; } }
         public float Bottom { get { return Y + Height; } }
-        public PointS Location { get { return new PointS(X, Y); } }
+        public PointS Location
+        {
+            get { return new PointS(X, Y); }
+            set { X = value.X; Y = value.Y; }
+        }
         public SizeS Size { get { return new SizeS(Width, Height); } }
 
         public bool Contains(PointS p)

@@ -84,7 +84,55 @@ namespace Velravan.SimpleHUD
         /// <summary>
         /// A raw key press, for handling outside the menu navigation commands.
         /// </summary>
-        KeyPress
+        KeyPress,
+        /// <summary>
+        /// A typed character; the tag is the char.
+        /// </summary>
+        Keyboard,
+        /// <summary>
+        /// Look the title up on the web.
+        /// </summary>
+        Scrape,
+        /// <summary>
+        /// Open the settings (the volumes page).
+        /// </summary>
+        Settings,
+        /// <summary>
+        /// Open the context options of the video.
+        /// </summary>
+        Options,
+        TitleMenu,
+        ChapterPrev,
+        ChapterNext,
+        /// <summary>
+        /// Cycle the filter of the episode list.
+        /// </summary>
+        ChangeState,
+        /// <summary>
+        /// Show or hide the volume labels of the episode list.
+        /// </summary>
+        ChangeProgramState,
+        /// <summary>
+        /// Mark the episode watched.
+        /// </summary>
+        Rename,
+        /// <summary>
+        /// Show or hide offline titles.
+        /// </summary>
+        LargeValue,
+        SwitchWindowedMode,
+        SwitchFullscreenMode,
+        BarToggle,
+        Aspect,
+        VideoZoomIn,
+        VideoZoomOut,
+        VolumeUp,
+        VolumeDown,
+        MousePosition,
+        MouseToggle,
+        GarbageCollect,
+        Screenshot,
+        ToggleFPS
     }
 
 }

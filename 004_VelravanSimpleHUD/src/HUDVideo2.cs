@@ -65,7 +65,11 @@ namespace Velravan.SimpleHUD
             /// <summary>
             /// A problem has occurred playing the video.
             /// </summary>
-            Error
+            Error,
+            /// <summary>
+            /// The video has played to its end.
+            /// </summary>
+            Done
         };
 
         int currentChapter, currentTitle, currentChannel;

@@ -64,6 +64,12 @@ namespace Velravan.SimpleHUD
         /// <summary>
         /// Excelusive fullscreen, never flickers when returning to window, but can affect graphics performance.
         /// </summary>
-        ExclusiveFullscreen
+        ExclusiveFullscreen,
+        /// <summary>
+        /// A window of the window size without a border.
+        /// </summary>
+        BorderlessWindow,
+        WindowedFullScreen = Fullscreen,
+        FullScreen = ExclusiveFullscreen
     };
 }

@@ -84,7 +84,7 @@ namespace Tests.DShowPlayer {
             using (PlayerWindow w = new PlayerWindow()) {
                 FilePlayer p = new FilePlayer(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".avi"));
                 Assert.Throws<FileNotFoundException>(() => p.Load(w, new NullAllocator()));
-                Assert.Equal(PlayerState.Init, p.State);
+                Assert.Equal(PlayerState.NotLoaded, p.State);
             }
         }
     }

@@ -1,5 +1,5 @@
 using Velravan.Media;
-using Velravan.Media.TestData;
+using static Velravan.Media.TestData;
 using Velravan.WebScraper;
 using System;
 using System.Collections.Generic;

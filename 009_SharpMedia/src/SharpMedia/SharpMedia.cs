@@ -51,7 +51,15 @@ namespace SharpMedia
 
         public static SQLiteTypedDBTestThing<TestData> Database { get; private set; }
 
-        public static void LoadSettings()
+        /// <summary>
+        /// The settings.xml that is loaded at start and saved at close.
+        /// </summary>
+        public static string SettingsFile { get; private set; }
+
+        /// <summary>
+        /// Loads settings.xml from the folder; false when there was none to load.
+        /// </summary>
+        public static bool LoadSettings(string settingsDirectory)
         {
             if (!Directory.Exists(DataDirectory))
                 Directory.CreateDirectory(DataDirectory);
@@ -60,13 +68,14 @@ namespace SharpMedia
             // starts with at least five workers instead of growing slowly under load.
             ThreadPool.SetMinThreads(5, 5);
 
-            Settings.TryLoadSettings(Path.Combine(DataDirectory, "settings.xml"), out Settings);
+            SettingsFile = Path.Combine(settingsDirectory, "settings.xml");
+            return Settings.TryLoadSettings(SettingsFile, out Settings);
         }
 
         /// <summary>
         /// One time initialization.
         /// </summary>
-        public static void Init()
+        public static void Init(Thread formThread)
         {
             // Init is guarded by a lock and a flag so a second or concurrent call returns without
             // building a second database, cache or HUD.
@@ -95,9 +104,9 @@ namespace SharpMedia
                 if (Directory.Exists(Path.Combine(RootDirectory, "plugins")))
                     LoadScraperPlugins(Path.Combine(RootDirectory, "plugins"));
 
-                // Init must run on the thread that later calls Update, since WaitForLock compares
-                // against this thread to decide whether to take the lock itself.
-                updateThread = Thread.CurrentThread;
+                // The thread that calls Update, since WaitForLock compares against this thread to
+                // decide whether to take the lock itself.
+                updateThread = formThread;
 
                 JobQueue = new ExecutionQueue();
 
@@ -205,7 +214,7 @@ namespace SharpMedia
             // save image
             if (!ImageCache.Contains(e.Result.Title) && !string.IsNullOrEmpty(e.Result.Result.ImageUrl))
             {
-                Image img;
+                string img;
 
                 if (e.Result.Scraper.TryDownloadImage(e.Result.Result.ImageUrl, out img))
                 {
@@ -263,10 +272,19 @@ namespace SharpMedia
             if (Settings.WindowedMode == WindowMode.Windowed)
                 Settings.WindowSize = Engine.WindowSize;
 
-            XmlSettings.saveXml(Settings, Path.Combine(DataDirectory, "settings.xml"));
+            XmlSettings.saveXml(Settings, SettingsFile);
         }
 
         #region Page Handling
+
+        /// <summary>
+        /// A command from the keyboard goes to the page that is shown.
+        /// </summary>
+        public static void HandleInput(object sender, CommandEventArgs e)
+        {
+            if (Initialized)
+                CurrentPage.Command(e.Command, e.Tag);
+        }
 
         public static void Navigate(HUDPage page)
         {

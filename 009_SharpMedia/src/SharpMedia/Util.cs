@@ -90,7 +90,7 @@ namespace SharpMedia
             files = files.Distinct();
             foreach (var volume in files)
             {
-                if (Volumes.IsOnline(volume))
+                if (SharpMedia.Volumes.IsOnline(volume))
                     return false;
             }
             return true;
@@ -100,7 +100,7 @@ namespace SharpMedia
         {
             // Lists each offline volume once, separated by newlines; empty when all are online.
             var files = from f in title.GetFilesRows()
-                            where !Volumes.IsOnline(f.Volume)
+                            where !SharpMedia.Volumes.IsOnline(f.Volume)
                             select f.Volume;
             files = files.Distinct();
             string info = "";
@@ -120,8 +120,8 @@ namespace SharpMedia
             // keys used by Find.
             DriveInfo d = new DriveInfo(fullPath);
             string volume = d.VolumeLabel;
-            string path = fullPath.Replace(Volumes.GetRoot(volume) + Path.DirectorySeparatorChar, "");
-            TestData.FilesRow file = (TestData.FilesRow)Database.Data.Files.Rows.Find(new object[] { volume, path });
+            string path = fullPath.Replace(SharpMedia.Volumes.GetRoot(volume) + Path.DirectorySeparatorChar, "");
+            TestData.FilesRow file = (TestData.FilesRow)SharpMedia.Database.Data.Files.Rows.Find(new object[] { volume, path });
             return file;
         }
 
@@ -140,19 +140,19 @@ namespace SharpMedia
 
         public static string GetDBFilePath(Velravan.Media.TestData.FilesRow file)
         {
-            return Path.Combine(Volumes.GetRoot(file.Volume), file.Path);
+            return Path.Combine(SharpMedia.Volumes.GetRoot(file.Volume), file.Path);
         }
 
         public static void TryScrape(HUDPage parent, TestData.TitlesRow title)
         {
-            ScraperHandler.ScraperState state = ScraperHandler.Get(title);
+            ScraperHandler.ScraperState state = SharpMedia.ScraperHandler.Get(title);
             // A title never scraped counts as None, so it is scraped right away.
             switch (state == null ? ScraperHandler.ScraperStatus.None : state.Status)
             {
                 case ScraperHandler.ScraperStatus.None:
                 // A finished scrape is started again, which lets the user refresh the data.
                 case ScraperHandler.ScraperStatus.Done:
-                    ScraperHandler.Scrape(title);
+                    SharpMedia.ScraperHandler.Scrape(title);
                     break;
                 case ScraperHandler.ScraperStatus.MultipleResults:
                     SharpMedia.Navigate(new Pages.ScraperResultPage(parent, title));
@@ -188,7 +188,7 @@ namespace SharpMedia
 
         public static void MountImage(string path)
         {
-            Process p = Process.Start(Settings.MountProgramPath, string.Format(Settings.MountProgramArguments, path));
+            Process p = Process.Start(SharpMedia.Settings.MountProgramPath, string.Format(SharpMedia.Settings.MountProgramArguments, path));
             // Blocks until the mount program exits, so the image can be used straight after.
             p.WaitForExit();
         }
@@ -218,7 +218,7 @@ namespace SharpMedia
         public static bool IsEpisodeOffline(TestData.EpisodesRow episode)
         {
             var q = from f in episode.GetEpisodeFilesRows()
-                    where Volumes.IsOnline(f.FilesRowParent.Volume)
+                    where SharpMedia.Volumes.IsOnline(f.FilesRowParent.Volume)
                     select f.FilesRowParent;
             // An episode is offline when none of its files lie on an online volume, including when
             // it has no files.

@@ -124,16 +124,7 @@ namespace Velravan.DShowPlayer
         /// <summary>
         /// Set nowhere; the allocator waits while a player is in it.
         /// </summary>
-        Pausing,
-        // The names the players and the video layer use for the same states
-        Init = NotLoaded,
-        NotReady = NotLoaded,
-        Uninitialized = NotLoaded,
-        Stopped = Loaded,
-        Initialized = Loaded,
-        Running = Playing,
-        Closed = Disposed,
-        Rendered = Menu
+        Pausing
     }
 
     public class TVPlayer : Player, IDisposable

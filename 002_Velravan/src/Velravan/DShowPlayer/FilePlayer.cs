@@ -24,7 +24,7 @@ namespace Velravan.DShowPlayer
 		protected bool noVideo = false;
 		protected EventHandler resizeEvent;
         protected TimeSpan duration = TimeSpan.Zero;
-		protected PlayerState state = PlayerState.Init;
+		protected PlayerState state = PlayerState.NotLoaded;
 		protected Control targetControl;
 		protected Form mainForm;
 		private ProcAmp procAmpCaps = ProcAmp.None;
@@ -358,7 +358,7 @@ namespace Velravan.DShowPlayer
 
 		private void CanLoadFile()
 		{
-			if (state != PlayerState.Init)
+			if (state != PlayerState.NotLoaded)
 				throw new Exception("The media file is already loaded.");
 
 			if (string.IsNullOrEmpty(filePath))

@@ -226,7 +226,7 @@ namespace SharpMedia.Controls
         public override void Update(TimeSpan ts)
         {
             base.Update(ts);            
-            trigger.Update();
+            trigger.Update(ts);
             // Every item updates each frame, not only the selected one.
             foreach (HUDControl ctrl in ctxList)
             {

@@ -1,6 +1,6 @@
 using System;
 using Velravan.SimpleHUD;
-using Velravan.Media.TestData;
+using static Velravan.Media.TestData;
 
 namespace SharpMedia.Controls
 {

@@ -1072,7 +1072,7 @@ namespace SharpMedia.MDX
         public void UnloadVideo(HUDVideo2 video)
         {
             video.Close();
-            video.Updater.SetState(HUDVideo2.PlayerState.Uninitialized);
+            video.Updater.SetState(HUDVideo2.PlayerState.NotLoaded);
         }
 
         public void Reset()

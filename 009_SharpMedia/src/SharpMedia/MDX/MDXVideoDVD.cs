@@ -54,12 +54,12 @@ namespace SharpMedia.MDX
 				{
 					if(!video.Closed)
 					{
-						if(player.State == PlayerState.Paused || player.State == PlayerState.Running || player.State == PlayerState.Rendered)
+						if(player.State == PlayerState.Paused || player.State == PlayerState.Playing || player.State == PlayerState.Menu)
 						{
 							// All three states listed resume, so resumeAfterRestart is always true
 							// here. No position is saved; the DVD bookmark carries the position
 							// instead.
-							resumeAfterRestart = player.State == PlayerState.Paused || player.State == PlayerState.Running || player.State == PlayerState.Rendered;
+							resumeAfterRestart = player.State == PlayerState.Paused || player.State == PlayerState.Playing || player.State == PlayerState.Menu;
 							restart = true;
 						}
 					}
@@ -81,7 +81,7 @@ namespace SharpMedia.MDX
                 case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Load:
                     // The return skips resetting allocator.Wait at the end, but no allocator
                     // exists at this point anyway.
-                    if (player == null || player.State == PlayerState.Closed) return;
+                    if (player == null || player.State == PlayerState.Disposed) return;
                     allocator = new Allocator2(form, this);
                     player.StateChanged += player_StateChanged;
                     player.LanguageChanged += new EventHandler<LanguageEventArgs>(player_LanguageChanged);
@@ -116,7 +116,7 @@ namespace SharpMedia.MDX
                 case Velravan.SimpleHUD.HUDVideo2.VideoCommands.MenuSelect:
                     player.MenuSelect();
                     break;
-                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Close:
+                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Stop:
                     // A failed bookmark save must not stop the close.
                     try
                     {
@@ -127,11 +127,11 @@ namespace SharpMedia.MDX
                     // The work waits until the lock is released.
                     ThreadPool.QueueUserWorkItem(new WaitCallback((o) => { Unload(); }));
                     break;
-                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Menu:
+                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.TitleMenu:
                 case Velravan.SimpleHUD.HUDVideo2.VideoCommands.RootMenu:
                     player.RootMenu();
                     break;
-                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Chapter:
+                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.SetChapter:
                     int chapter = (int)parameters[0];
                     // Moving to an adjacent chapter uses Next or Previous; any other in-range
                     // chapter number jumps directly, and an out-of-range number is ignored.
@@ -151,10 +151,10 @@ namespace SharpMedia.MDX
                     if (player.State == PlayerState.Paused)
                         player.Play();
                     break;
-                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Subtitle:
+                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.ChangeSubtitle:
                     player.Subtitle = (int)parameters[0];
                     break;
-                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Audiotrack:
+                case Velravan.SimpleHUD.HUDVideo2.VideoCommands.ChangeAudioTrack:
                     player.AudioTrack = (int)parameters[0];
                     break;
             }
@@ -185,26 +185,26 @@ namespace SharpMedia.MDX
         {
             switch (e.NewState)
             {
-                case PlayerState.NotReady:
-                    video.Updater.SetState(HUDVideo2.PlayerState.Uninitialized);
+                case PlayerState.NotLoaded:
+                    video.Updater.SetState(HUDVideo2.PlayerState.NotLoaded);
                     break;
-                case PlayerState.Stopped:
+                case PlayerState.Loaded:
                     video.Updater.SetState(HUDVideo2.PlayerState.Stopped);
                     break;
                 case PlayerState.Paused:
                     video.Updater.SetState(HUDVideo2.PlayerState.Paused);
                     break;
-                case PlayerState.Running:
+                case PlayerState.Playing:
                     video.Updater.SetState(HUDVideo2.PlayerState.Playing);
                     break;
-                case PlayerState.Closed:
-                    video.Updater.SetState(HUDVideo2.PlayerState.Uninitialized);
+                case PlayerState.Disposed:
+                    video.Updater.SetState(HUDVideo2.PlayerState.NotLoaded);
                     break;
-                case PlayerState.Rendered:
-                    video.Updater.SetState(HUDVideo2.PlayerState.Rendered);
+                case PlayerState.Menu:
+                    video.Updater.SetState(HUDVideo2.PlayerState.Menu);
                     break;
             }
-            if (e.NewState != PlayerState.Closed)
+            if (e.NewState != PlayerState.Disposed)
             {
                 video.Updater.SetDuration(player.Duration);
                 video.Updater.SetPosition(player.Position);
@@ -213,7 +213,7 @@ namespace SharpMedia.MDX
 
         public override void Update()
         {
-            if (player != null && player.State != PlayerState.NotReady && player.State != PlayerState.Closed)
+            if (player != null && player.State != PlayerState.NotLoaded && player.State != PlayerState.Disposed)
             {
                 video.Updater.SetPosition(player.Position);
                 video.Updater.SetDuration(player.Duration);

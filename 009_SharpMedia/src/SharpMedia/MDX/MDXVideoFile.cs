@@ -35,15 +35,15 @@ namespace SharpMedia.MDX
             allocator = null;
             // A NotReady player was never loaded, so it is left in place to be loaded by a later
             // Load command.
-            if (this.player != null && player.State != PlayerState.NotReady)
+            if (this.player != null && player.State != PlayerState.NotLoaded)
             {
                 if (!video.Closed)
                 {
-                    if (player.State == PlayerState.Paused || player.State == PlayerState.Running)
+                    if (player.State == PlayerState.Paused || player.State == PlayerState.Playing)
                     {
                         // Only Running resumes playback. A Paused video comes back paused at the
                         // same position.
-                        resumeAfterRestart = player.State == PlayerState.Running;
+                        resumeAfterRestart = player.State == PlayerState.Playing;
                         restart = true;
                         restartPosition = player.Position;
                     }
@@ -62,7 +62,7 @@ namespace SharpMedia.MDX
         public override void Update()
         {
             // Position and duration are only queried from a loaded, open player.
-            if (player != null && player.State != PlayerState.NotReady && player.State != PlayerState.Closed)
+            if (player != null && player.State != PlayerState.NotLoaded && player.State != PlayerState.Disposed)
             {
                 video.Updater.SetPosition(player.Position);
                 video.Updater.SetDuration(player.Duration);
@@ -81,7 +81,7 @@ namespace SharpMedia.MDX
                 case HUDVideo2.VideoCommands.Load:
                     // The guard keeps a second Load from subscribing the handlers twice and
                     // loading again.
-                    if (player.State == PlayerState.NotReady)
+                    if (player.State == PlayerState.NotLoaded)
                     {
                         player.StateChanged += new EventHandler<PlayerEventArgs>(player_StateChanged);
                         player.LanguageChanged += new EventHandler<LanguageEventArgs>(player_LanguageChanged);
@@ -94,7 +94,7 @@ namespace SharpMedia.MDX
                     break;
                 case HUDVideo2.VideoCommands.Play:
                     // Play from Running is ignored.
-                    if (player.State == PlayerState.Stopped || player.State == PlayerState.Paused)
+                    if (player.State == PlayerState.Loaded || player.State == PlayerState.Paused)
                     {
                         player.Play();
                     }
@@ -102,7 +102,7 @@ namespace SharpMedia.MDX
                 case HUDVideo2.VideoCommands.Pause:
                     player.Pause();
                     break;
-                case HUDVideo2.VideoCommands.Close:
+                case HUDVideo2.VideoCommands.Stop:
                     Unload();
                     break;
                 case HUDVideo2.VideoCommands.Seek:
@@ -110,13 +110,13 @@ namespace SharpMedia.MDX
                     // InvalidCastException.
                     player.Seek(((TimeSpan)parameters[0]).Ticks, (bool)parameters[1]);
                     break;
-                case HUDVideo2.VideoCommands.Subtitle:
+                case HUDVideo2.VideoCommands.ChangeSubtitle:
                     player.Subtitle = (int)parameters[0];
                     break;
-                case HUDVideo2.VideoCommands.Audiotrack:
+                case HUDVideo2.VideoCommands.ChangeAudioTrack:
                     player.AudioTrack = (int)parameters[0];
                     break;
-                case HUDVideo2.VideoCommands.UpdateProcAmp:
+                case HUDVideo2.VideoCommands.SetProcAmp:
                     player.Brightness = video.Brightness;
                     player.Contrast = video.Contrast;
                     player.Hue = video.Hue;
@@ -153,7 +153,7 @@ namespace SharpMedia.MDX
                 {
                     // The player may have been closed or set to null between queuing the work and
                     // taking the lock.
-                    if (cont.Player != null && cont.Player.State != PlayerState.Closed)
+                    if (cont.Player != null && cont.Player.State != PlayerState.Disposed)
                     {
                         cont.allocator = new Allocator2(cont.form, cont);
                         cont.Player.Load(cont.form, cont.allocator);
@@ -185,7 +185,7 @@ namespace SharpMedia.MDX
                 catch
                 {
                     cont.Unload();
-                    cont.video.Updater.SetState(HUDVideo2.PlayerState.Unrenderable);
+                    cont.video.Updater.SetState(HUDVideo2.PlayerState.Error);
                 }
             }
         }
@@ -264,24 +264,24 @@ namespace SharpMedia.MDX
         {
             switch (e.NewState)
             {
-                case PlayerState.NotReady:
-                    video.Updater.SetState(HUDVideo2.PlayerState.Uninitialized);
+                case PlayerState.NotLoaded:
+                    video.Updater.SetState(HUDVideo2.PlayerState.NotLoaded);
                     break;
-                case PlayerState.Stopped:
+                case PlayerState.Loaded:
                     video.Updater.SetState(HUDVideo2.PlayerState.Stopped);
                     break;
                 case PlayerState.Paused:
                     video.Updater.SetState(HUDVideo2.PlayerState.Paused);
                     break;
-                case PlayerState.Running:
+                case PlayerState.Playing:
                     video.Updater.SetState(HUDVideo2.PlayerState.Playing);
                     break;
-                case PlayerState.Closed:
-                    video.Updater.SetState(HUDVideo2.PlayerState.Uninitialized);
+                case PlayerState.Disposed:
+                    video.Updater.SetState(HUDVideo2.PlayerState.NotLoaded);
                     break;
             }
             // A closed player is not queried for duration or position.
-            if (e.NewState != PlayerState.Closed)
+            if (e.NewState != PlayerState.Disposed)
             {
                 video.Updater.SetDuration(player.Duration);
                 video.Updater.SetPosition(player.Position);

@@ -27,13 +27,13 @@ namespace SharpMedia.MDX
             // The same lock as LoadVideo, so a background load and this teardown never overlap.
             lock (videoLoadLock)
             {
-                if (player != null && player.State != PlayerState.Uninitialized)
+                if (player != null && player.State != PlayerState.NotLoaded)
                 {
                     // Records position and whether it was running, so a later Restart and load can
                     // resume; a paused player counts only while the video is still open.
-                    if ((!video.Closed && player.State == PlayerState.Paused) || player.State == PlayerState.Running)
+                    if ((!video.Closed && player.State == PlayerState.Paused) || player.State == PlayerState.Playing)
                     {
-                        resumeAfterRestart = player.State == PlayerState.Running;
+                        resumeAfterRestart = player.State == PlayerState.Playing;
                         restart = true;
                         restartPosition = player.Position;
                     }
@@ -64,7 +64,7 @@ namespace SharpMedia.MDX
                     {
                         // Handlers are attached only for an uninitialized player, so repeated Load
                         // commands neither attach them twice nor queue a second load.
-                        if (player.State == PlayerState.Uninitialized)
+                        if (player.State == PlayerState.NotLoaded)
                         {
                             player.StateChanged += new EventHandler<PlayerEventArgs>(player_StateChanged);
                             player.LanguageChanged += new EventHandler<LanguageEventArgs>(player_LanguageChanged);
@@ -81,13 +81,13 @@ namespace SharpMedia.MDX
                     break;
 
                 case HUDVideo2.VideoCommands.Play:
-                    if (player.State == PlayerState.Initialized || player.State == PlayerState.Paused) player.Play();
+                    if (player.State == PlayerState.Loaded || player.State == PlayerState.Paused) player.Play();
                     break;
 
-                case HUDVideo2.VideoCommands.Unload:
+                case HUDVideo2.VideoCommands.Stop:
                     this.Unload();
                     break;
-                case HUDVideo2.VideoCommands.ChangeChannel:
+                case HUDVideo2.VideoCommands.SetChannel:
                     this.player.SetChannel((int)parameters[0]);
                     this.video.Updater.SetCurrentChannel((int)parameters[0]);
                     break;
@@ -107,7 +107,7 @@ namespace SharpMedia.MDX
 
                 cont.Player.Load(cont.form, cont.allocator);
 
-                if (cont.player.State == PlayerState.Initialized)
+                if (cont.player.State == PlayerState.Loaded)
                 {
                     // The tuner input must be set before any channel is tuned.
                     cont.player.SetInputType(0, cont.settings.TunerInput);
@@ -127,7 +127,7 @@ namespace SharpMedia.MDX
 
                 if (cont.player.State == PlayerState.Disposed)
                 {
-                    cont.video.Updater.SetState(HUDVideo2.PlayerState.Running);
+                    cont.video.Updater.SetState(HUDVideo2.PlayerState.Playing);
                 }
 
                 // Set by Unload when the old player was paused or running.
@@ -211,24 +211,21 @@ namespace SharpMedia.MDX
         {
             switch (e.NewState)
             {
-                // Both an uninitialized and a disposed player show as NonExist in the HUD.
-                case global::Velravan.DShowPlayer.PlayerState.Uninitialized:
-                    video.Updater.SetState(HUDVideo2.PlayerState.NonExist);
+                // Both an uninitialized and a disposed player show as not loaded in the HUD.
+                case global::Velravan.DShowPlayer.PlayerState.NotLoaded:
+                    video.Updater.SetState(HUDVideo2.PlayerState.NotLoaded);
                     break;
-                case global::Velravan.DShowPlayer.PlayerState.Initialized:
-                    video.Updater.SetState(HUDVideo2.PlayerState.Initialized);
+                case global::Velravan.DShowPlayer.PlayerState.Loaded:
+                    video.Updater.SetState(HUDVideo2.PlayerState.Stopped);
                     break;
-                case global::Velravan.DShowPlayer.PlayerState.Running:
+                case global::Velravan.DShowPlayer.PlayerState.Playing:
                     video.Updater.SetState(HUDVideo2.PlayerState.Playing);
                     break;
                 case global::Velravan.DShowPlayer.PlayerState.Paused:
                     video.Updater.SetState(HUDVideo2.PlayerState.Paused);
                     break;
                 case global::Velravan.DShowPlayer.PlayerState.Disposed:
-                    video.Updater.SetState(HUDVideo2.PlayerState.NonExist);
-                    break;
-                case global::Velravan.DShowPlayer.PlayerState.Stopped:
-                    video.Updater.SetState(HUDVideo2.PlayerState.Stopped);
+                    video.Updater.SetState(HUDVideo2.PlayerState.NotLoaded);
                     break;
                 default:
                     break;

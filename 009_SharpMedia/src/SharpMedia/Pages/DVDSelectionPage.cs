@@ -222,7 +222,7 @@ namespace SharpMedia.Pages
                 case HUDCommands.Back:
                     SharpMedia.Back();
                     break;
-                case HUDCommands.WebOk:
+                case HUDCommands.Select:
                     // Ignores OK when no drive is listed or the selected drive has no disc, so
                     // playback never starts on a path that cannot be read.
                     if (list.Count == 0 || !list.SelectedControl.GetTag<DriveInfo>().IsReady)
@@ -240,29 +240,15 @@ namespace SharpMedia.Pages
                     SharpMedia.Navigate(page);
 
                     break;
-                case HUDCommands.WebBack:
-                    SharpMedia.Back();
-                    break;
 
                 // These commands are swallowed here; everything else not handled above goes to the
                 // parent page.
                 case HUDCommands.Left:
                 case HUDCommands.Right:
-                case HUDCommands.PointerMove:
-                case HUDCommands.PointerLeftClick:
-                case HUDCommands.PgUp:
-                case HUDCommands.PgDown:
-                case HUDCommands.JumpPage:
-                case HUDCommands.JumpBeginning:
-                case HUDCommands.JumpEnd:
-                case HUDCommands.EncodePercentage:
+                case HUDCommands.PageUp:
+                case HUDCommands.PageDown:
                 case HUDCommands.Pause:
                 case HUDCommands.Play:
-                case HUDCommands.ConfirmMode:
-                case HUDCommands.DeleteMode:
-                case HUDCommands.RunningTime:
-                case HUDCommands.MenuButtonReset:
-                case HUDCommands.AsyncResultOK:
                     break;
                 default:
                     if (this.parent != null)

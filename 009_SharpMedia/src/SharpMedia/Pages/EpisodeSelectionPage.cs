@@ -596,7 +596,7 @@ namespace SharpMedia.Pages
             {
                 Select(item, true);
             } else {
-                Command(HUDCommands.RandomAction, null);
+                Command(HUDCommands.Select, null);
             }
         }
 
@@ -765,7 +765,7 @@ namespace SharpMedia.Pages
 
             switch(command)
             {
-                case HUDCommands.ScrollUp:
+                case HUDCommands.Up:
                     if (list.Count == 0)
                     {
                         return;
@@ -774,7 +774,7 @@ namespace SharpMedia.Pages
                     UpdateSelection(true);
                     return;
 
-                case HUDCommands.ScrollDown:
+                case HUDCommands.Down:
                     if (list.Count == 0)
                     {
                         return;
@@ -783,7 +783,7 @@ namespace SharpMedia.Pages
                     UpdateSelection(true);
                     return;
 
-                case HUDCommands.NavigateLeft:
+                case HUDCommands.Left:
                     if (list.Count == 0)
                     {
                         return;
@@ -793,7 +793,7 @@ namespace SharpMedia.Pages
                     UpdateSelection(true);
                     return;
 
-                case HUDCommands.NavigateRight:
+                case HUDCommands.Right:
                     if (list.Count == 0)
                     {
                         return;
@@ -803,7 +803,7 @@ namespace SharpMedia.Pages
                     UpdateSelection(true);
                     return;
 
-                case HUDCommands.ScrollPageUp:
+                case HUDCommands.PageUp:
                     if (list.Count == 0)
                     {
                         return;
@@ -812,7 +812,7 @@ namespace SharpMedia.Pages
                     UpdateSelection(true);
                     return;
 
-                case HUDCommands.ScrollPageDown:
+                case HUDCommands.PageDown:
                     if (list.Count == 0)
                     {
                         return;
@@ -821,7 +821,7 @@ namespace SharpMedia.Pages
                     UpdateSelection(true);
                     return;
                 
-                case HUDCommands.RandomAction:
+                case HUDCommands.Select:
                     if (item == null)
                     {
                         return;
@@ -888,7 +888,7 @@ namespace SharpMedia.Pages
 
                     return;
 
-                case HUDCommands.NavigateBackwards:
+                case HUDCommands.Back:
                     SharpMedia.Back();
                     return;
 
@@ -989,7 +989,7 @@ namespace SharpMedia.Pages
                     }
                     return;
 
-                case HUDCommands.Refresh:
+                case HUDCommands.Scrape:
                     if (title != null)
                     {
                         Util.TryScrape(this, title);

@@ -186,7 +186,7 @@ namespace SharpMedia.Pages
                 case HUDCommands.Right:
                     twistList.SelectedIndex++;
                     break;
-                case HUDCommands.Escape:
+                case HUDCommands.Back:
                     SharpMedia.Back();
                     break;
                 case HUDCommands.Scrape:

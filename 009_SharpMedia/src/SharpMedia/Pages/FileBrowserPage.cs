@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Velravan.SimpleHUD;
 using Velravan.Media;
-using Velravan.Utilities.Extensions;
 using Velravan.Utilities.Net;
 using SharpMedia.Pages;
 
@@ -458,7 +457,7 @@ namespace SharpMedia.Pages
                     UpdateSelection(true);
                     break;
 
-                case HUDCommands.Accept:
+                case HUDCommands.Select:
                     if (state == State.FileBrowser)
                     {
                         if (list.SelectedControl != null)
@@ -505,7 +504,6 @@ namespace SharpMedia.Pages
                     break;
 
                 case HUDCommands.Back:
-                case HUDCommands.Escape:
                     // Back in the file list goes up one folder, and at a drive root it does
                     // nothing. Back from the quick links leaves the page.
                     if (state == State.FileBrowser && currentDir != null && currentDir.Parent != null)
@@ -515,7 +513,6 @@ namespace SharpMedia.Pages
                     break;
 
                 // Home is handled here and does nothing, so it never reaches the parent page.
-                case HUDCommands.Home:
                     break;
 
                 // Commands not handled here go to the parent page, if any.

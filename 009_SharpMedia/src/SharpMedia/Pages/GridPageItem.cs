@@ -67,7 +67,7 @@ namespace SharpMedia.Pages
 
 
 
-			image = new HUDImage(ImageCache.TryGetImagePath(title, "film.png"));
+			image = new HUDImage(SharpMedia.ImageCache.TryGetImagePath(title, "film.png"));
 			image.Bounds = new RectangleS(5, 15, itemSize.Width - 10, itemSize.Height - 40);
 			image.Anchor = Anchor.Left | Anchor.Top | Anchor.Right | Anchor.Bottom;
 			image.Color = Util.IsTitleOffline(title) ? ColorS.Red : ColorS.White;

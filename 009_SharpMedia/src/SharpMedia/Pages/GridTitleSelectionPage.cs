@@ -189,14 +189,14 @@ namespace SharpMedia.Pages
 						item.Image.Color = ColorS.White;
 						item.OfflineLabel.Fade((byte)0, 6f);
 					}
-					item.Image.File = ImageCache.TryGetImagePath(item.Title, "film.png");
+					item.Image.File = SharpMedia.ImageCache.TryGetImagePath(item.Title, "film.png");
 				}
 			}
 
 			// Both the database rows and the list are sorted by name, so every InsertTitle search
 			// picks up at the last index it returned rather than at zero.
 			int index = 0;
-			foreach (TestData.TitlesRow title in Database.Data.Titles.Where(t => t.Type == currentType).OrderBy(t => t.Name))
+			foreach (TestData.TitlesRow title in SharpMedia.Database.Data.Titles.Where(t => t.Type == currentType).OrderBy(t => t.Name))
 			{
 				// A deleted row can still be in the table until changes are accepted, and reading
 				// its columns would throw.
@@ -234,7 +234,7 @@ namespace SharpMedia.Pages
 			{
 				if (list.SelectedIndex == index)
 				{
-					Command(HUDCommands.Menu, null);
+					Command(HUDCommands.Select, null);
 				}
 				else
 					list.SelectedIndex = index;
@@ -247,7 +247,7 @@ namespace SharpMedia.Pages
 			
 			// Only titles that still have file rows are listed, which matches MediaChanged
 			// removing items with no files.
-			OrderedEnumerableRowCollection<TestData.TitlesRow> titles = Database.Data.Titles.Where(t => t.Type == currentType && t.GetFilesRows().Length > 0).OrderBy(t => t.Name);
+			OrderedEnumerableRowCollection<TestData.TitlesRow> titles = SharpMedia.Database.Data.Titles.Where(t => t.Type == currentType && t.GetFilesRows().Length > 0).OrderBy(t => t.Name);
 			GridPageItem selectedItem = list.GetSelectedControl<GridPageItem>();
 			if (selectedItem != null)
 			{
@@ -396,7 +396,7 @@ namespace SharpMedia.Pages
 					if (SharpMedia.CanUseDatabase)
 						ListItems();
 					break;
-				case HUDCommands.SmallValue:
+				case HUDCommands.Scrape:
 					if (title == null)
 						return;
 
@@ -404,7 +404,7 @@ namespace SharpMedia.Pages
 
 					Util.TryScrape(this, SelectedTitle());
 					break;
-				case HUDCommands.Menu:
+				case HUDCommands.Select:
 					if (title == null)
 						return;
 

@@ -124,30 +124,20 @@ namespace SharpMedia.Pages
 
             switch (command)
             {
-                case HUDCommands.OnDown:
-                    // OnDown lowers the index and OnUp raises it. The selection only gets a
-                    // Destination, so it moves over several updates rather than jumping.
-                    list.SelectedIndex--;
-                    selection.Destination = list.Selection.Location + list.AbsoluteBounds.Location;
-                    break;
-                case HUDCommands.OnLeft:
-                    break;
-                case HUDCommands.OnRight:
-                    break;
-                case HUDCommands.OnUp:
+                case HUDCommands.Down:
+                    // The selection only gets a Destination, so it moves over several updates
+                    // rather than jumping.
                     list.SelectedIndex++;
                     selection.Destination = list.Selection.Location + list.AbsoluteBounds.Location;
                     break;
-                case HUDCommands.PressTopright:
+                case HUDCommands.Up:
+                    list.SelectedIndex--;
+                    selection.Destination = list.Selection.Location + list.AbsoluteBounds.Location;
                     break;
-                case HUDCommands.PressOk:
-                    break;
-                case HUDCommands.PressBack:
+                case HUDCommands.Back:
                     SharpMedia.Back();
                     break;
-                case HUDCommands.PressLeft:
-                    break;
-                case HUDCommands.PressOkOld:
+                case HUDCommands.Select:
                     {
                         // Waits for the shared lock first, then holds the data lock while rows are
                         // deleted. WorkDone is called after the data lock is released.
@@ -171,29 +161,6 @@ namespace SharpMedia.Pages
 
                         break;
                     }
-                case HUDCommands.PressOption:
-                    break;
-                case HUDCommands.PressPlay:
-                    break;
-                case HUDCommands.PressRight:
-                    break;
-                case HUDCommands.PressStop:
-                    break;
-                case HUDCommands.ReleaseOk:
-                    break;
-                case HUDCommands.PressOtherAltRight:
-                    break;
-                case HUDCommands.PressOtherControlLeft:
-                    break;
-                case HUDCommands.PressOtherControlRight:
-                    break;
-                case HUDCommands.PressOtherAltLeft:
-                    break;
-                case HUDCommands.PressOtherMute:
-                    break;
-                case HUDCommands.PressOtherVolLeft:
-                    break;
-                case HUDCommands.PressOtherVolRight:
                     break;
                 default:
                     break;

@@ -296,8 +296,7 @@ namespace SharpMedia.Pages
             {
                 switch (video.State)
                 {
-                    case Velravan.SimpleHUD.HUDVideo2.PlayerState.Closed:
-                    case Velravan.SimpleHUD.HUDVideo2.PlayerState.NotReady:
+                    case Velravan.SimpleHUD.HUDVideo2.PlayerState.NotLoaded:
                     case Velravan.SimpleHUD.HUDVideo2.PlayerState.Paused:
                     case Velravan.SimpleHUD.HUDVideo2.PlayerState.Stopped:
                     default:
@@ -463,15 +462,11 @@ namespace SharpMedia.Pages
                 case HUDCommands.Left:
                 case HUDCommands.Up:
                 case HUDCommands.VolumeDown:
-                case HUDCommands.XInputD_Pad_Left:
-                case HUDCommands.XInputD_Pad_Up:
                     ChangeChannel(-1); ;
                     break;
                 case HUDCommands.Right:
                 case HUDCommands.Down:
                 case HUDCommands.VolumeUp:
-                case HUDCommands.XInputD_Pad_Down:
-                case HUDCommands.XInputD_Pad_Right:
                     ChangeChannel(1);
                     break;
                 case HUDCommands.BarToggle:
@@ -490,7 +485,6 @@ namespace SharpMedia.Pages
                     }
 
                     break;
-                case HUDCommands.Cancel:
                 case HUDCommands.Back:
                     StopAndGoBack();
                     break;
@@ -569,13 +563,10 @@ namespace SharpMedia.Pages
                         seekTimeout = DateTime.Now;
                     }
                     break;
-                case HUDCommands.Counter:
-                    StopAndGoBack();
-                    break;
                 case HUDCommands.Select:
                 case HUDCommands.Stop:
                 case HUDCommands.Pause:
-                case HUDCommands.FastForward:
+                case HUDCommands.Forward:
                 case HUDCommands.Rewind:
                 case HUDCommands.Next:
                     break;

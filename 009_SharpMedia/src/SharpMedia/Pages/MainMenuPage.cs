@@ -354,7 +354,7 @@ namespace SharpMedia.Pages
 			object selected = null;
 			switch (command)
 			{
-				case HUDCommands.MenuBack: // Shutdown
+				case HUDCommands.Exit: // Shutdown
 					SharpMedia.Engine.Close();
 					break;
 				case HUDCommands.Up: // Previews Option
@@ -382,7 +382,7 @@ namespace SharpMedia.Pages
 					SharpMedia.Navigate(new HarddiskConfigPage(this));
 					break;
 
-				case HUDCommands.Ok: // Ok
+				case HUDCommands.Select: // Ok
 					// The engine stays paused until the new page is built and navigated to; every
 					// branch falls through to the Resume below.
 					SharpMedia.Engine.Wait();
@@ -604,7 +604,7 @@ namespace SharpMedia.Pages
 				{
 					if (hList.SelectedIndex == index)
 					{
-						Command(HUDCommands.Ok, null);
+						Command(HUDCommands.Select, null);
 					}
 					else
 					{

@@ -11,7 +11,7 @@ namespace SharpMedia.Pages
             this.parent = parent;
             // The page starts covering the whole current engine area and, with all four anchors,
             // keeps stretching with it.
-            Bounds = new RectangleS(PointS.Empty, new SizeS(Engine.CurrentSize.Width, Engine.CurrentSize.Height));
+            Bounds = new RectangleS(PointS.Empty, new SizeS(SharpMedia.Engine.CurrentSize.Width, SharpMedia.Engine.CurrentSize.Height));
             Anchor = Anchor.Top | Anchor.Bottom | Anchor.Left | Anchor.Right;
             SharpMedia.MediaChanged += MediaChanged;
         }

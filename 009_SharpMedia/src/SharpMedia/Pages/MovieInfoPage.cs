@@ -469,8 +469,6 @@ namespace SharpMedia.Pages
 		{
 			switch (command) {
 				case HUDCommands.Back:
-				case HUDCommands.Cancel:
-				case HUDCommands.SelectVolume:
 					SharpMedia.Back();
 					return;
 				case HUDCommands.Scrape:
@@ -479,7 +477,6 @@ namespace SharpMedia.Pages
 					break;
 				case HUDCommands.Select:
 				case HUDCommands.Play:
-				case HUDCommands.PlayLastPosition:
 					// Only files on online volumes count, sorted by path so multi-part videos play
 					// in path order.
 					TestData.FilesRow[] files = title.GetFilesRows()
@@ -520,7 +517,7 @@ namespace SharpMedia.Pages
 							break;
 					}
 					break;
-				case HUDCommands.ScrollUp:
+				case HUDCommands.Up:
 					if(scrollablePane.Count == 0) break;
 					// When the content fits inside the pane there is nothing to scroll.
 					if(scrollablePane[0].Size.Height < scrollablePane.Size.Height)
@@ -534,7 +531,7 @@ namespace SharpMedia.Pages
 					                      scrollablePane.Size.Height);
 					scrollablePane[0].Destination = new PointS(0, scrolledAmount);
 					break;
-				case HUDCommands.ScrollDown:
+				case HUDCommands.Down:
 					if(scrollablePane.Count == 0) break;
 					scrolledAmount += 50;
 					// Zero is the top position, so scrolledAmount stays at zero or below.
@@ -546,10 +543,8 @@ namespace SharpMedia.Pages
 				// than passed to the parent.
 				case HUDCommands.Stop:
 				case HUDCommands.Pause:
-				case HUDCommands.FastForward:
+				case HUDCommands.Forward:
 				case HUDCommands.Rewind:
-				case HUDCommands.SkipForward:
-				case HUDCommands.ShowContextOptions:
 					break;
 				default:
 					// Any other command goes up to the parent page, when there is one.

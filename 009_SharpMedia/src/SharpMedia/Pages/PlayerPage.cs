@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Velravan.SimpleHUD;
-using Velravan.Media.TestData;
+using static Velravan.Media.TestData;
 
 namespace SharpMedia.Pages
 {
@@ -197,7 +197,7 @@ namespace SharpMedia.Pages
 				case HUDVideo2.PlayerState.Paused:
 					imgPlayerState.CurrentImage = "pb_pause64.png";
 					break;
-				case HUDVideo2.PlayerState.MenuActive:
+				case HUDVideo2.PlayerState.Menu:
 					imgPlayerState.CurrentImage = "pb_pause64.png";
 					break;
 			}
@@ -392,21 +392,21 @@ namespace SharpMedia.Pages
 				case HUDVideo2.PlayerState.Paused:
 					switch (command)
 					{
-						case HUDCommands.MoveUp:
+						case HUDCommands.Up:
 							bottomBarTimer.Trigger();
 							seekBar.SeekAmount -= jumpAmount;
 							break;
-						case HUDCommands.MoveDown:
+						case HUDCommands.Down:
 							bottomBarTimer.Trigger();
 							seekBar.SeekAmount += jumpAmount;
 							break;
-						case HUDCommands.MoveLeft:
+						case HUDCommands.Left:
 						case HUDCommands.Rewind:
 							bottomBarTimer.Trigger();
 							seekBar.SeekAmount -= seekAmount;
 							break;
-						case HUDCommands.MoveRight:
-						case HUDCommands.FastForward:
+						case HUDCommands.Right:
+						case HUDCommands.Forward:
 							bottomBarTimer.Trigger();
 							seekBar.SeekAmount += seekAmount;
 							break;
@@ -424,8 +424,6 @@ namespace SharpMedia.Pages
 							else bottomBarTimer.Trigger();
 							break;
 						case HUDCommands.PlayPause:
-						case HUDCommands.PlayPauseHW:
-						case HUDCommands.PlayPauseLR:
 							if (video.State == HUDVideo2.PlayerState.Playing)
 							{
 								video.Pause();
@@ -442,19 +440,19 @@ namespace SharpMedia.Pages
 							break;
 					}
 					break;
-				case HUDVideo2.PlayerState.MenuActive:
+				case HUDVideo2.PlayerState.Menu:
 					switch (command)
 					{
-						case HUDCommands.MoveUp:
+						case HUDCommands.Up:
 							video.MenuMoveUp();
 							break;
-						case HUDCommands.MoveDown:
+						case HUDCommands.Down:
 							video.MenuMoveDown();
 							break;
-						case HUDCommands.MoveLeft:
+						case HUDCommands.Left:
 							video.MenuMoveLeft();
 							break;
-						case HUDCommands.MoveRight:
+						case HUDCommands.Right:
 							video.MenuMoveRight();
 							break;
 						case HUDCommands.Select:
@@ -481,7 +479,6 @@ namespace SharpMedia.Pages
 					ShowStopMenu(false);
 					break;
 				case HUDCommands.Back:
-				case HUDCommands.Close:
 					video.Close();
 					SharpMedia.Back();
 					break;
@@ -498,23 +495,23 @@ namespace SharpMedia.Pages
 
 			switch (command)
 			{
-				case HUDCommands.MoveUp:
+				case HUDCommands.Up:
 				case HUDCommands.ChapterPrev:
 					bottomBarTimer.Trigger();
 					seekBar.SeekAmount -= jumpAmount;
 					break;
 				case HUDCommands.ChapterNext:
-				case HUDCommands.MoveDown:
+				case HUDCommands.Down:
 					seekBar.SeekAmount += jumpAmount;
 					bottomBarTimer.Trigger();
 					break;
-				case HUDCommands.MoveLeft:
+				case HUDCommands.Left:
 				case HUDCommands.Rewind:
 					seekBar.SeekAmount -= seekAmount;
 					bottomBarTimer.Trigger();
 					break;
-				case HUDCommands.MoveRight:
-				case HUDCommands.FastForward:
+				case HUDCommands.Right:
+				case HUDCommands.Forward:
 					bottomBarTimer.Trigger();
 					seekBar.SeekAmount += seekAmount;
 					break;
@@ -523,7 +520,7 @@ namespace SharpMedia.Pages
 						bottomBarTimer.Stop(true);
 					else bottomBarTimer.Trigger();
 					break;
-				case HUDCommands.Prev:
+				case HUDCommands.Previous:
 				case HUDCommands.Next:
 					// Next/Prev are forwarded to the parent only while the file is not finished,
 					// since at the end the stop menu handles navigation.
@@ -538,8 +535,6 @@ namespace SharpMedia.Pages
 
 					break;
 				case HUDCommands.PlayPause:
-				case HUDCommands.PlayPauseHW:
-				case HUDCommands.PlayPauseLR:
 					// During a seek, PlayPause only toggles whether playback resumes once the seek
 					// ends.
 					if (seekBar.IsSeeking)
@@ -563,7 +558,6 @@ namespace SharpMedia.Pages
 					ShowStopMenu(false);
 					break;
 				case HUDCommands.Back:
-				case HUDCommands.Close:
 					if (video.State != HUDVideo2.PlayerState.Done)
 					{
 						video.Close();

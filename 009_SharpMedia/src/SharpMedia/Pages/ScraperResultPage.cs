@@ -167,50 +167,22 @@ namespace SharpMedia.Pages
         {
             switch (command)
             {
-                case HUDCommands.OnDown:
-                    list.SelectedIndex--;
-                    UpdateSelection(true);
-                    break;
-                case HUDCommands.OnLeft:
-                    break;
-                case HUDCommands.OnRight:
-                    break;
-                case HUDCommands.OnUp:
+                case HUDCommands.Down:
                     list.SelectedIndex++;
                     UpdateSelection(true);
                     break;
-                case HUDCommands.PressTopright:
+                case HUDCommands.Up:
+                    list.SelectedIndex--;
+                    UpdateSelection(true);
                     break;
-                case HUDCommands.PressBack:
+                case HUDCommands.Back:
                     SharpMedia.Back();
                     break;
-                case HUDCommands.PressLeft:
-                    break;
-                case HUDCommands.PressOkOld:
-                case HUDCommands.ReleaseOk:
-                    // Both the old OK press and the OK release apply the selected result, then
-                    // leave the page. With an empty result list there is no selected control.
+                case HUDCommands.Select:
+                    // Applies the selected result, then leaves the page. With an empty result list
+                    // there is no selected control.
                     SharpMedia.ScraperHandler.ScrapeInfo(title, list.SelectedControl.GetTag<ScraperResult>());
                     SharpMedia.Back();
-                    break;
-                case HUDCommands.PressOption:
-                    SharpMedia.Back();
-                    break;
-                case HUDCommands.PressRight:
-                    break;
-                case HUDCommands.PressOtherAltRight:
-                    break;
-                case HUDCommands.PressOtherControlLeft:
-                    break;
-                case HUDCommands.PressOtherControlRight:
-                    break;
-                case HUDCommands.PressOtherAltLeft:
-                    break;
-                case HUDCommands.PressOtherMute:
-                    break;
-                case HUDCommands.PressOtherVolLeft:
-                    break;
-                case HUDCommands.PressOtherVolRight:
                     break;
                 default:
                     // Commands not listed above go to the parent page, if one exists.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Velravan.SimpleHUD;
 using Velravan.Media;
-using Velravan.Media.TestData;
+using static Velravan.Media.TestData;
 using SharpMedia.Controls;
 
 namespace SharpMedia.Pages
@@ -132,7 +132,6 @@ namespace SharpMedia.Pages
                     input.SelectedIndex++;
                     break;
                 case HUDCommands.Back:
-                case HUDCommands.Backspace:
                     // Back and Backspace share one path: they delete the last character, and only
                     // close the page once the text is already empty.
                     if (textBox.Label.Text.Length == 0)
@@ -146,18 +145,10 @@ namespace SharpMedia.Pages
                         input.UpdatePosition(textBox, true);
                     }
                     break;
-                case HUDCommands.Space:
-                    textBox.Label.Text += ' ';
-                    textBox.GetTextWidth();
-                    input.UpdatePosition(textBox, true);
-                    break;
                 case HUDCommands.Select:
                     textBox.Label.Text += input.GetChar();
                     textBox.GetTextWidth();
                     input.UpdatePosition(textBox, true);
-                    break;
-                case HUDCommands.LeftClick:
-                    SharpMedia.Back();
                     break;
                 case HUDCommands.Scrape:
                     // Whitespace-only text is ignored and the dialog stays open; the untrimmed
@@ -170,7 +161,7 @@ namespace SharpMedia.Pages
                     break;
                 // Tag must be a boxed char or the unbox cast throws; the typed char is appended
                 // and the picker jumps to it so remote selection continues from there.
-                case HUDCommands.ButtonP1: //Different keys handled here to increase speed.
+                case HUDCommands.Keyboard: //Different keys handled here to increase speed.
                     textBox.Label.Text += (char)tag;
                     textBox.GetTextWidth();
                     input.UpdatePosition(textBox, true);
@@ -180,18 +171,15 @@ namespace SharpMedia.Pages
                 // dialog is open.
                 case HUDCommands.Up:
                 case HUDCommands.Down:
-                case HUDCommands.RightClick:
                 case HUDCommands.Play:
                 case HUDCommands.Pause:
                 case HUDCommands.Stop:
                 case HUDCommands.Next:
                 case HUDCommands.Previous:
-                case HUDCommands.FastForward:
+                case HUDCommands.Forward:
                 case HUDCommands.Rewind:
                 case HUDCommands.VolumeUp:
                 case HUDCommands.VolumeDown:
-                case HUDCommands.Mute:
-                case HUDCommands.Info:
                     break;
                 // Anything not listed above passes to the parent page, if one was given.
                 default:

@@ -149,7 +149,7 @@ namespace SharpMedia.Pages
             {
                 // At either end of the list nothing happens and the page stays open. Otherwise the
                 // selection moves, FileSwitched is raised, and then the page goes back.
-                case HUDCommands.BSB_PREVIOUS:
+                case HUDCommands.Previous:
                     if (VideoList.SelectedIndex > 0)
                     {
                         VideoList.SelectedIndex--;
@@ -158,7 +158,7 @@ namespace SharpMedia.Pages
                     }
                     break;
 
-                case HUDCommands.BSB_NEXT:
+                case HUDCommands.Next:
                     if (VideoList.SelectedIndex < VideoList.Count -1)
                     {
                         VideoList.SelectedIndex++;
@@ -169,16 +169,13 @@ namespace SharpMedia.Pages
 
                 // Each group raises its event before SharpMedia.Back(), so handlers run while this
                 // page is still current.
-                case HUDCommands.BSB_PLAY:
-                case HUDCommands.BB_PAUSE:
-                case HUDCommands.BB_PLAY:
+                case HUDCommands.Stop:
                     if (StopPressed != null) StopPressed(this, EventArgs.Empty);
                     SharpMedia.Back();
                     break;
 
-                case HUDCommands.BT_PAUSE:
-                case HUDCommands.BT_PLAY:
-                case HUDCommands.BT_STOP:
+                case HUDCommands.Play:
+                case HUDCommands.PlayPause:
                     if (PlayPressed != null) PlayPressed(this, EventArgs.Empty);
                     SharpMedia.Back();
                     break;

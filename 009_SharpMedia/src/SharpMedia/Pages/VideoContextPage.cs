@@ -133,7 +133,7 @@ namespace SharpMedia.Pages
             {
                 vOptions.Remove(ctxAudioTracks);
             }
-            if ((Video.ProcAmpCaps & Velravan.WebScraper.ProcessingAmperage.Brightness) == Velravan.WebScraper.ProcessingAmperage.Brightness)
+            if ((Video.ProcAmpCaps & HUDVideo2.ProcAmp.Brightness) == HUDVideo2.ProcAmp.Brightness)
             {
                 // The first time an item is added it takes its value from the video; after that
                 // Reapply is used so the user's setting is kept.
@@ -151,7 +151,7 @@ namespace SharpMedia.Pages
             {
                 vOptions.Remove(ctxBrightness);
             }
-            if ((Video.ProcAmpCaps & Velravan.WebScraper.ProcessingAmperage.Contrast) == Velravan.WebScraper.ProcessingAmperage.Contrast)
+            if ((Video.ProcAmpCaps & HUDVideo2.ProcAmp.Contrast) == HUDVideo2.ProcAmp.Contrast)
             {
                 if (!vOptions.Contains(ctxContrast))
                 {
@@ -167,7 +167,7 @@ namespace SharpMedia.Pages
             {
                 vOptions.Remove(ctxContrast);
             }
-            if ((Video.ProcAmpCaps & Velravan.WebScraper.ProcessingAmperage.Saturation) == Velravan.WebScraper.ProcessingAmperage.Saturation)
+            if ((Video.ProcAmpCaps & HUDVideo2.ProcAmp.Saturation) == HUDVideo2.ProcAmp.Saturation)
             {
                 if (!vOptions.Contains(ctxSaturation))
                 {
@@ -183,7 +183,7 @@ namespace SharpMedia.Pages
             {
                 vOptions.Remove(ctxSaturation);
             }
-            if ((Video.ProcAmpCaps & Velravan.WebScraper.ProcessingAmperage.Hue) == Velravan.WebScraper.ProcessingAmperage.Hue)
+            if ((Video.ProcAmpCaps & HUDVideo2.ProcAmp.Hue) == HUDVideo2.ProcAmp.Hue)
             {
                 if (!vOptions.Contains(ctxHue))
                 {
@@ -237,8 +237,8 @@ namespace SharpMedia.Pages
         {
             switch (command)
             {
-                case HUDCommands.Ok:
-                case HUDCommands.Return:
+                case HUDCommands.Select:
+                case HUDCommands.Back:
                     // Ok and Return stop the countdown through Stop(true).
                     ctxTrigger.Stop(true);
                     break;
