@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using SharpMedia;
+using SharpMedia.Input;
+using SharpMedia.MDX;
+using Tests.Media;
+using Velravan.Media;
+using Velravan.SimpleHUD;
+using Xunit;
+using App = SharpMedia.SharpMedia;
+
+namespace Tests.SharpMediaApp {
+    /// <summary>
+    /// The program, started once for all its tests as Program.Main starts it after the settings:
+    /// the window runs its message loop on a thread of its own, Init runs on the pool and is handed
+    /// that thread. The catalogue is a scan of a root made for it.
+    /// </summary>
+    public class AppFixture : IDisposable {
+        public readonly MountedRoot Media = new MountedRoot();
+        public readonly string SettingsDir;
+        public MDXForm Form;
+        public bool SettingsFound;
+
+        public AppFixture() {
+            Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E01.mkv");
+            Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E02.mkv");
+            Media.File("movies/Heat/heat.avi");
+            App.RootDirectory = Directory.CreateDirectory(Media.Source + "-app").FullName;
+            SettingsDir = Path.Combine(App.RootDirectory, "settings");
+            SettingsFound = App.LoadSettings(SettingsDir);
+
+            var db = new SQLiteTypedDBTestThing<TestData>(Path.Combine(App.DataDirectory, "media.db"));
+            db.Connect();
+            db.LoadData();
+            VolumeScanner v = new VolumeScanner(db.Data) { MaxDepth = 2 };
+            v.Scanners.Add(new TVScanner("tvshows"));
+            v.Scanners.Add(new MovieScanner("movies"));
+            ManualResetEvent scanned = new ManualResetEvent(false);
+            v.ScanComplete += delegate { scanned.Set(); };
+            v.RefreshVolumes();
+            v.Scan(Media.Mount);
+            scanned.WaitOne(20000);
+            db.Data.AcceptChanges();
+            db.Commit(db.Data.LastChanges);
+            db.CloseConnection();
+
+            Thread ui = new Thread(() => {
+                Form = new MDXForm(new Size(1280, 720));
+                App.renderer = new MDXRenderer(Form) { ImageRoot = Path.Combine(App.RootDirectory, "images"), FontRootDir = Path.Combine(App.RootDirectory, "fonts"), GarbageCollectionInterval = new TimeSpan(0, 4, 30) };
+                App.Engine = Form;
+                Form.Renderer = (MDXRenderer)App.renderer;
+                Form.DoUpdate += delegate { App.Update(); };
+                Form.Render += delegate { App.Render(); };
+                Form.Shown += delegate { Util.RunAsync<Thread>(App.Init, Thread.CurrentThread); };
+                new FormInputController(Path.Combine(App.DataDirectory, "input.xml"), Form).FireCommand += App.HandleInput;
+                Application.Run(Form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(Until(() => { try { return App.CurrentPage != null; } catch (NullReferenceException) { return false; } }, 20));     // pages come with Init
+        }
+
+        public static bool Until(Func<bool> condition, int seconds = 5) {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < end) Thread.Sleep(20);
+            return condition();
+        }
+
+        /// <summary>
+        /// A key pressed in the window, with the character it types.
+        /// </summary>
+        public void Press(Keys key, char typed = '\0') {
+            Form.Invoke((MethodInvoker)delegate {
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, new object[] { new KeyEventArgs(key) });
+                if (typed != '\0') typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, new object[] { new KeyPressEventArgs(typed) });
+            });
+            Thread.Sleep(50);
+        }
+
+        /// <summary>
+        /// Every control of a kind under a container.
+        /// </summary>
+        public static IEnumerable<T> All<T>(HUDContainerSimple c) where T : HUDControl {
+            foreach (HUDControl child in (IEnumerable<HUDControl>)c) {
+                if (child is T) yield return (T)child;
+                if (child is HUDContainerSimple)
+                    foreach (T t in All<T>((HUDContainerSimple)child)) yield return t;
+            }
+        }
+
+        public void Dispose() {
+            Form.Invoke((MethodInvoker)Form.Close);
+            Media.Dispose();
+            Directory.Delete(App.RootDirectory, true);
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
