@@ -30,10 +30,13 @@ namespace Tests.SharpMediaApp {
         public AppFixture() {
             Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E01.mkv");
             Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E02.mkv");
+            Media.File("tvshows/Alpha/Alpha.S01E01.mkv");
             Media.File("movies/Heat/heat.avi");
             App.RootDirectory = Directory.CreateDirectory(Media.Source + "-app").FullName;
             SettingsDir = Path.Combine(App.RootDirectory, "settings");
             SettingsFound = App.LoadSettings(SettingsDir);
+            App.Settings.QuickLinks.Clear();
+            App.Settings.QuickLinks.Add(new QuickLink(Media.Mount, "Media", "Library", "folder.png"));
 
             var db = new SQLiteTypedDBTestThing<TestData>(Path.Combine(App.DataDirectory, "media.db"));
             db.Connect();
@@ -65,6 +68,31 @@ namespace Tests.SharpMediaApp {
             ui.IsBackground = true;
             ui.Start();
             Assert.True(Until(() => { try { return App.CurrentPage != null; } catch (NullReferenceException) { return false; } }, 20));     // pages come with Init
+        }
+
+        /// <summary>
+        /// Keys pressed one after the other, each once the page it goes to is shown and settled.
+        /// </summary>
+        public void Keys(params Keys[] keys) {
+            foreach (Keys k in keys) { Press(k); Thread.Sleep(300); }
+        }
+
+        /// <summary>
+        /// Back to the main menu.
+        /// </summary>
+        public void Home() {
+            for (int i = 0; i < 10 && !(App.CurrentPage is global::SharpMedia.Pages.MainMenuPage); i++) {
+                // the file browser leaves from its quick links
+                if (App.CurrentPage is global::SharpMedia.Pages.FileBrowserPage) Press(System.Windows.Forms.Keys.Left);
+                Press(System.Windows.Forms.Keys.Back);
+                Thread.Sleep(200);
+            }
+            Assert.IsType<global::SharpMedia.Pages.MainMenuPage>(App.CurrentPage);
+            Keys(System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left);     // the first category
+        }
+
+        public static string[] Labels(HUDContainerSimple c) {
+            return All<HUDLabel>(c).Select(l => l.Text).ToArray();
         }
 
         public static bool Until(Func<bool> condition, int seconds = 5) {

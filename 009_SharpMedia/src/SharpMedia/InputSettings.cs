@@ -38,6 +38,7 @@ namespace SharpMedia
 			Bindings.Add(new KeyboardBinding<HUDCommands>(HUDCommands.PageDown) { Primary = Keys.Next });
 			Bindings.Add(new KeyboardBinding<HUDCommands>(HUDCommands.PageUp) { Primary = Keys.Prior });
 			Bindings.Add(new KeyboardBinding<HUDCommands>(HUDCommands.Scrape) { Primary = Keys.F5 });
+			Bindings.Add(new KeyboardBinding<HUDCommands>(HUDCommands.Update) { Primary = Keys.F5, PrimaryMods = Keys.Control });
 			Bindings.Add(new KeyboardBinding<HUDCommands>(HUDCommands.MousePosition) { Primary = Keys.F9 });
 			Bindings.Add(new KeyboardBinding<HUDCommands>(HUDCommands.MouseToggle) { Primary = Keys.F11 });
 			Bindings.Add(new KeyboardBinding<HUDCommands>(HUDCommands.GarbageCollect) { Primary = Keys.F1 });

@@ -121,7 +121,7 @@ namespace SharpMedia
         void cont_OnMouseUp(object sender, HUDControl.MouseEventArgs e)
         {
             HUDImage img = (HUDImage)sender;
-            if (e.Button == HUDControl.MouseButtons.Right)
+            if (e.Button == HUDControl.MouseButtons.Left)
             {
                 // Assumes the tile's parent is a HUDMoveList; the grandparent cast throws
                 // otherwise.

@@ -57,7 +57,7 @@ namespace SharpMedia.Controls
         /// </summary>
         void indicator_OnMouseDown(object sender, HUDControl.MouseEventArgs e)
         {
-            if (e.Button == HUDControl.MouseButtons.Right)
+            if (e.Button == HUDControl.MouseButtons.Left)
             {
                 dragging = true;
                 dragStart = e.Point;
@@ -121,7 +121,7 @@ namespace SharpMedia.Controls
             }
             // This polls the global button state, so releasing the right button anywhere ends the
             // drag, even off the control.
-            if (dragging && (SharpMedia.PressedMouseButtons & HUDControl.MouseButtons.Right) != HUDControl.MouseButtons.Right)
+            if (dragging && (SharpMedia.PressedMouseButtons & HUDControl.MouseButtons.Left) != HUDControl.MouseButtons.Left)
             {
                 dragging = false;
             }

@@ -952,11 +952,9 @@ namespace SharpMedia.Pages
                             }
                         }
 
-                        // These paths include the images folder, unlike the bare names used when
-                        // the icons are first created.
-                        unavailableIcon.File = showUnavailable ? "images/yes.png" : "images/no.png";
-                        offlineIcon.File = showOffline ? "images/yes.png" : "images/no.png";
-                        watchedIcon.File = showWatched ? "images/yes.png" : "images/no.png";
+                        unavailableIcon.File = showUnavailable ? "yes.png" : "no.png";
+                        offlineIcon.File = showOffline ? "yes.png" : "no.png";
+                        watchedIcon.File = showWatched ? "yes.png" : "no.png";
 
                         // Reselects the item that was chosen before filtering; if it is now
                         // hidden, the nearest match found by Select is chosen instead.
@@ -1064,6 +1062,7 @@ namespace SharpMedia.Pages
         public override void Close()
         {
             this.Fade((byte)0, 6);
+            base.Close();
         }
 
         public override void Deactivate()

@@ -208,6 +208,7 @@ namespace SharpMedia.Pages
         public override void Close()
         {
             Fade(0, 6);
+            base.Close();
         }
 
         public override void Deactivate()

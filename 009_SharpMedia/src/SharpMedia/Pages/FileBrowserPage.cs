@@ -271,11 +271,9 @@ namespace SharpMedia.Pages
                         f));
 
                     // When the folder just left is listed here (going up with Back, or choosing
-                    // ".."), it is highlighted. SelectedIndex is set to Count after the Add, so
-                    // the index is one past that entry. If ".." was added first, this is two past
-                    // it.
+                    // ".."), it is highlighted.
                     if (oldInfo != null && oldInfo.FullName.ToLower() == f.FullName.ToLower())
-                        list.SelectedIndex = list.Count;
+                        list.SelectedIndex = list.Count - 1;
                 }
             }
             // This scrolls so the highlighted row falls in view, keeping about one page of rows
@@ -510,9 +508,6 @@ namespace SharpMedia.Pages
                         PopulateList(currentDir.Parent.FullName);
                     else if (state == State.Favorites)
                         SharpMedia.Back();
-                    break;
-
-                // Home is handled here and does nothing, so it never reaches the parent page.
                     break;
 
                 // Commands not handled here go to the parent page, if any.

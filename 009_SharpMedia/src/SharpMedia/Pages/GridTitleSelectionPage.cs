@@ -391,7 +391,7 @@ namespace SharpMedia.Pages
 					if (keyTrigger.Triggered) return;
 
 					showOffline = !showOffline;
-					offlineIcon.File = showOffline ? "images/yes.png" : "images/no.png";
+					offlineIcon.File = showOffline ? "yes.png" : "no.png";
 
 					if (SharpMedia.CanUseDatabase)
 						ListItems();

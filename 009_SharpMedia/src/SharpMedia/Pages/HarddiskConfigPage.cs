@@ -117,6 +117,7 @@ namespace SharpMedia.Pages
         public override void Close()
         {
             this.Fade(0, 6);
+            base.Close();
         }
 
         public override void Command(HUDCommands command, object tag)
@@ -146,7 +147,7 @@ namespace SharpMedia.Pages
                         {
                             // The selected control is fetched again for every row tested. Rows
                             // whose Volume matches the selected item are removed.
-                            var shows = SharpMedia.Database.Data.Files.Where<TestData.FilesRow>((TestData.FilesRow f) => { return f.Volume == list.GetSelectedControl<HarddiskConfigPage.HarddiskItem>().Volume; });
+                            var shows = SharpMedia.Database.Data.Files.Where<TestData.FilesRow>((TestData.FilesRow f) => { return f.Volume == list.GetSelectedControl<HarddiskConfigPage.HarddiskItem>().Volume; }).ToList();
                             foreach (TestData.FilesRow show in shows)
                             {
                                 show.Delete();

@@ -590,7 +590,7 @@ namespace SharpMedia.Pages
 		/// </summary>
 		private void item_OnMouseUp(object sender, HUDControl.MouseEventArgs e)
 		{
-			if (e.Button == HUDControl.MouseButtons.Right)
+			if (e.Button == HUDControl.MouseButtons.Left)
 			{
 				HUDContainerSimple item = (HUDContainerSimple) sender;
 				HUDMoveList hList = (HUDMoveList) item.Parent;

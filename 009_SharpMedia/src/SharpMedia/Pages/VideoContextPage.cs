@@ -225,6 +225,7 @@ namespace SharpMedia.Pages
         public override void Close()
         {
             Fade(0, 6);
+            base.Close();
         }
 
         public override void Update(TimeSpan ts)
