@@ -16,8 +16,10 @@ namespace Tests.Media {
         public readonly string Source, Mount;
 
         public MountedRoot() {
-            Source = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid().ToString("N"))).FullName;
-            Mount = Directory.CreateDirectory(Source + "-mnt").FullName;
+            // Deep enough that a search of "/" does not find the source as a root of its own
+            string dir = Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid().ToString("N"));
+            Source = Directory.CreateDirectory(Path.Combine(dir, "src")).FullName;
+            Mount = Directory.CreateDirectory(Path.Combine(dir, "mnt")).FullName;
             Run("mount", "--bind " + Source + " " + Mount);
         }
 
@@ -37,8 +39,7 @@ namespace Tests.Media {
 
         public void Dispose() {
             Run("umount", Mount);
-            foreach (string dir in new[] { Source, Mount, Source + "-data" })
-                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            Directory.Delete(Path.GetDirectoryName(Source), true);
         }
     }
 

@@ -31,7 +31,8 @@ namespace Tests.SharpMediaApp {
             Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E01.mkv");
             Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E02.mkv");
             Media.File("tvshows/Alpha/Alpha.S01E01.mkv");
-            Media.File("movies/Heat/heat.avi");
+            Media.File("movies/Heat/cd1/heat.cd1.avi");                               // a tenth of a second
+            File.WriteAllBytes(Media.File("movies/Heat/cd2/heat.cd2.avi"), new byte[6000]);     // a minute
             App.RootDirectory = Directory.CreateDirectory(Media.Source + "-app").FullName;
             SettingsDir = Path.Combine(App.RootDirectory, "settings");
             SettingsFound = App.LoadSettings(SettingsDir);
@@ -126,7 +127,6 @@ namespace Tests.SharpMediaApp {
         public void Dispose() {
             Form.Invoke((MethodInvoker)Form.Close);
             Media.Dispose();
-            Directory.Delete(App.RootDirectory, true);
         }
     }
 
