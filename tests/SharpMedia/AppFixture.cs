@@ -28,11 +28,12 @@ namespace Tests.SharpMediaApp {
         public bool SettingsFound;
 
         public AppFixture() {
-            Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E01.mkv");
+            File.WriteAllBytes(Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E01.mkv"), new byte[50]);     // half a second
             Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E02.mkv");
             Media.File("tvshows/Alpha/Alpha.S01E01.mkv");
             Media.File("movies/Heat/cd1/heat.cd1.avi");                               // a tenth of a second
             File.WriteAllBytes(Media.File("movies/Heat/cd2/heat.cd2.avi"), new byte[6000]);     // a minute
+            Media.File("movies/Heat/cd2/heat.cd2.mka");                                // a second sound track
             App.RootDirectory = Directory.CreateDirectory(Media.Source + "-app").FullName;
             SettingsDir = Path.Combine(App.RootDirectory, "settings");
             SettingsFound = App.LoadSettings(SettingsDir);

@@ -43,7 +43,7 @@ namespace Tests.SharpMediaApp {
 
         [Fact]
         public void Episodes_are_marked_watched() {
-            app.Keys(Keys.Down, Keys.Return);                         // the first show of the list
+            app.Keys(Keys.Return, Keys.Return);                       // the grid, Alpha
             Assert.Equal("EpisodeSelectionPage", App.CurrentPage.GetType().Name);
             int watched = App.Database.Data.Episodes.Count(e => e.Watched == 1);
             app.Keys(Keys.Insert);

@@ -34,5 +34,32 @@ namespace Tests.SharpMediaApp {
             app.Press(Keys.Back);
             Assert.True(AppFixture.Until(() => App.CurrentPage is MovieInfoPage));
         }
+
+        [Fact]
+        public void A_sound_track_chosen_in_the_options_reaches_the_player() {
+            app.Keys(Keys.Right, Keys.Down, Keys.Return, Keys.Return);
+            Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().Audiotracks.Count == 2, 10));
+            app.Keys(Keys.F10);
+            VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
+            for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.AudioTrackSelector); i++) app.Press(Keys.Right);
+            app.Press(Keys.Down);
+            var videos = (System.Collections.IDictionary)typeof(global::SharpMedia.MDX.MDXRenderer).GetField("videos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.renderer);
+            Func<int> track = () => { lock (videos.SyncRoot) foreach (global::SharpMedia.MDX.MDXVideo v in videos.Values) if (v.Player != null) return v.Player.AudioTrack; return -1; };
+            Assert.True(AppFixture.Until(() => track() == 1));
+            app.Home();
+        }
+
+        [Fact]
+        public void An_episode_played_past_half_is_marked_watched() {
+            app.Keys(Keys.Return);
+            app.Press(Keys.M, 'm');
+            Thread.Sleep(800);
+            app.Keys(Keys.Return, Keys.Return);                    // Mr. Robot, play from the first episode
+            Assert.True(AppFixture.Until(() => App.CurrentPage is StopMenuPage, 10));
+            app.Press(Keys.End);                                     // stop
+            Assert.True(AppFixture.Until(() => App.CurrentPage.GetType().Name == "EpisodeSelectionPage"));
+            // the stop menu comes after each episode, so the first one has been played
+            Assert.True(AppFixture.Until(() => App.Database.Data.Episodes.Single(e => e.TitlesRow.Name == "Mr. Robot" && e.Episode == 1).Watched == 1));
+        }
     }
 }

@@ -372,6 +372,7 @@ namespace SharpMedia.Pages
 
 			video.Close();
 			SharpMedia.Engine.StayOnTop = false;
+			base.Close();
 		}
 
 		public override void Show()

@@ -179,6 +179,11 @@ namespace SharpMedia.Pages
                     if (PlayPressed != null) PlayPressed(this, EventArgs.Empty);
                     SharpMedia.Back();
                     break;
+
+                // Back returns to the player as it is.
+                case HUDCommands.Back:
+                    SharpMedia.Back();
+                    break;
             }
         }
     }
