@@ -21,6 +21,17 @@ namespace Tests.SharpMediaApp {
             return AppFixture.All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The player that the renderer made for the video being shown.
+        /// </summary>
+        static global::Velravan.DShowPlayer.Player Player() {
+            var videos = (System.Collections.IDictionary)typeof(global::SharpMedia.MDX.MDXRenderer).GetField("videos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.renderer);
+            lock (videos.SyncRoot)
+                foreach (global::SharpMedia.MDX.MDXVideo v in videos.Values)
+                    if (v.Player != null && v.Player.State != global::Velravan.DShowPlayer.PlayerState.Disposed) return v.Player;
+            return null;
+        }
+
         [Fact]
         public void A_movie_plays_its_parts_pauses_and_seeks() {
             app.Keys(Keys.Right, Keys.Down, Keys.Return, Keys.Return);        // Movies, Heat, play
@@ -43,9 +54,19 @@ namespace Tests.SharpMediaApp {
             VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
             for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.AudioTrackSelector); i++) app.Press(Keys.Right);
             app.Press(Keys.Down);
-            var videos = (System.Collections.IDictionary)typeof(global::SharpMedia.MDX.MDXRenderer).GetField("videos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.renderer);
-            Func<int> track = () => { lock (videos.SyncRoot) foreach (global::SharpMedia.MDX.MDXVideo v in videos.Values) if (v.Player != null) return v.Player.AudioTrack; return -1; };
-            Assert.True(AppFixture.Until(() => track() == 1));
+            Assert.True(AppFixture.Until(() => Player().AudioTrack == 1));
+            app.Home();
+        }
+
+        [Fact]
+        public void Brightness_chosen_in_the_options_reaches_the_mixer() {
+            app.Keys(Keys.Right, Keys.Down, Keys.Return, Keys.Return);
+            Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().MaxBrightness > 0, 10));
+            app.Keys(Keys.F10);
+            VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
+            for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.BrightnessSelector); i++) app.Press(Keys.Right);
+            app.Press(Keys.Up);
+            Assert.True(AppFixture.Until(() => ((DirectShowLib.VideoMixingRenderer9)Player().GrabVMR9Filter()).ProcAmp.Brightness > 0));
             app.Home();
         }
 

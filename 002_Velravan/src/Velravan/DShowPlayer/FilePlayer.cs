@@ -321,8 +321,28 @@ namespace Velravan.DShowPlayer
 			}
 		}
 
+		/// <summary>
+		/// Reads the mixer's ranges and current values of the picture controls.
+		/// </summary>
 		protected void GetProcAmp()
 		{
+			GetProcAmpRange(VMR9ProcAmpControlFlags.Brightness, out minBrightness, out maxBrightness, out stepBrightness);
+			GetProcAmpRange(VMR9ProcAmpControlFlags.Contrast, out minContrast, out maxContrast, out stepContrast);
+			GetProcAmpRange(VMR9ProcAmpControlFlags.Hue, out minHue, out maxHue, out stepHue);
+			GetProcAmpRange(VMR9ProcAmpControlFlags.Saturation, out minSaturation, out maxSaturation, out stepSaturation);
+			SetPictureAdjustments();
+		}
+
+		private void GetProcAmpRange(VMR9ProcAmpControlFlags property, out float min, out float max, out float step)
+		{
+			VMR9ProcAmpControlRange range = new VMR9ProcAmpControlRange();
+			range.dwSize = Marshal.SizeOf(typeof(VMR9ProcAmpControlRange));
+			range.dwProperty = property;
+			int hr = vmrMixerControl.GetProcAmpControlRange(0, ref range);
+			DsError.ThrowExceptionForHR(hr);
+			min = range.MinValue;
+			max = range.MaxValue;
+			step = range.StepSize;
 		}
 
 		private static VMR9ProcAmpControlFlags ConvertProcampFlags(ProcAmp flags)

@@ -302,7 +302,7 @@ namespace SharpMedia.MDX
             if (!File.Exists(ImagePath(image.File)))
                 return;
 
-            MDXImage mdxim = MDXImage.MDXImageLoader.FromFile(form.GraphicsDevice, Path.GetFullPath(ImagePath(image.File)).ToLower(), null, Size.Empty);
+            MDXImage mdxim = MDXImage.MDXImageLoader.FromFile(form.GraphicsDevice, Path.GetFullPath(ImagePath(image.File)), null, Size.Empty);
 
             // Dictionary.Add throws if the key is already present, so this must only run while
             // ImageLoaded returns false.
@@ -375,7 +375,7 @@ namespace SharpMedia.MDX
             stringCacheSprite = new Sprite(form.GraphicsDevice);
 
             whiteTex = MDXImage.MDXImageLoader.FromFile(form.GraphicsDevice,
-                Path.GetFullPath(ImagePath("white.png")).ToLower(),
+                Path.GetFullPath(ImagePath("white.png")),
                     null,
                         Size.Empty);
         }
@@ -631,7 +631,7 @@ namespace SharpMedia.MDX
                     return;
 
 
-                MDXImage im = MDXImage.MDXImageLoader.FromFile(form.GraphicsDevice, Path.GetFullPath(texturePath).ToLower(), null, Size.Empty);
+                MDXImage im = MDXImage.MDXImageLoader.FromFile(form.GraphicsDevice, Path.GetFullPath(texturePath), null, Size.Empty);
                 
                 fonts[hUDFont.Name].Add(new ImageContainer(im));
             }
@@ -955,7 +955,7 @@ namespace SharpMedia.MDX
         public void PaintVideo(RectangleS bounds, RectangleS source, byte alpha,
             HUDVideo2 video)
         {
-            string key = Path.GetFullPath(video.SourceUrl).ToLower();
+            string key = VideoKey(video);
             //Videos are disposed on reset so recreate them
             if (videos.ContainsKey(key) &&
                 videos[key].Disposed)

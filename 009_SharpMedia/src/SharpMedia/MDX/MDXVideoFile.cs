@@ -121,6 +121,7 @@ namespace SharpMedia.MDX
                     player.Contrast = video.Contrast;
                     player.Hue = video.Hue;
                     player.Saturation = video.Saturation;
+                    if (player.NeedColorUpdate) player.AllocatorDoColorUpdate();
                     break;
             }
             if (allocator != null) allocator.Wait = false;
