@@ -115,6 +115,19 @@ namespace Tests.SharpMediaApp {
         }
 
         /// <summary>
+        /// A left click on the middle of a control.
+        /// </summary>
+        public void Click(HUDControl c) {
+            RectangleS r = c.AbsoluteBounds;
+            PointS p = new PointS(r.X + r.Width / 2, r.Y + r.Height / 2);
+            Form.Invoke((MethodInvoker)delegate {
+                App.MouseDown(p, HUDControl.MouseButtons.Left);
+                App.MouseUp(p, HUDControl.MouseButtons.Left);
+            });
+            Thread.Sleep(300);
+        }
+
+        /// <summary>
         /// Every control of a kind under a container.
         /// </summary>
         public static IEnumerable<T> All<T>(HUDContainerSimple c) where T : HUDControl {

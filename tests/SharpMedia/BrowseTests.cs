@@ -32,6 +32,13 @@ namespace Tests.SharpMediaApp {
         }
 
         [Fact]
+        public void A_click_on_a_category_selects_it() {
+            app.Click(AppFixture.All<HUDImage>(App.CurrentPage).First(i => i.File == "files.png"));
+            app.Keys(Keys.Return);
+            Assert.IsType<FileBrowserPage>(App.CurrentPage);
+        }
+
+        [Fact]
         public void The_grid_finds_a_title_by_typing_and_opens_its_episodes() {
             app.Keys(Keys.Return);
             app.Press(Keys.M, 'm');

@@ -55,6 +55,10 @@ namespace Tests.SharpMediaApp {
             for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.AudioTrackSelector); i++) app.Press(Keys.Right);
             app.Press(Keys.Down);
             Assert.True(AppFixture.Until(() => Player().AudioTrack == 1));
+            app.Keys(Keys.Back);                                     // the options close, and open again
+            Assert.True(AppFixture.Until(() => App.CurrentPage is PlayerPage));
+            app.Keys(Keys.F10);
+            Assert.Same(options, App.CurrentPage);
             app.Home();
         }
 

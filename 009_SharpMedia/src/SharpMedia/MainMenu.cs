@@ -115,7 +115,7 @@ namespace SharpMedia
         }
 
         /// <summary>
-        /// Despite the name this is wired to mouse down, and only the right button selects the
+        /// Despite the name this is wired to mouse down, and only the left button selects the
         /// tile.
         /// </summary>
         void cont_OnMouseUp(object sender, HUDControl.MouseEventArgs e)

@@ -585,7 +585,7 @@ namespace SharpMedia.Pages
 		}
 
 		/// <summary>
-		/// A right-button release selects the clicked entry on the first click and acts on it on a
+		/// A left-button release selects the clicked entry on the first click and acts on it on a
 		/// second click, like Ok.
 		/// </summary>
 		private void item_OnMouseUp(object sender, HUDControl.MouseEventArgs e)
