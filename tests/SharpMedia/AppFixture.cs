@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,7 @@ namespace Tests.SharpMediaApp {
     /// </summary>
     public class AppFixture : IDisposable {
         public readonly MountedRoot Media = new MountedRoot();
+        public readonly MountedRoot Dvd = new MountedRoot();
         public readonly string SettingsDir;
         public MDXForm Form;
         public bool SettingsFound;
@@ -34,11 +36,18 @@ namespace Tests.SharpMediaApp {
             Media.File("movies/Heat/cd1/heat.cd1.avi");                               // a tenth of a second
             File.WriteAllBytes(Media.File("movies/Heat/cd2/heat.cd2.avi"), new byte[6000]);     // a minute
             Media.File("movies/Heat/cd2/heat.cd2.mka");                                // a second sound track
+            Disc("VTS_01_1.VOB", "VTS_01_2.VOB", "VTS_02_1.VOB");
+            Process.Start("xorriso", "-as mkisofs -quiet -R -o \"" + Media.File("movies/Disc/disc.iso") + "\" \"" + Dvd.Source + "\"").WaitForExit();
             App.RootDirectory = Directory.CreateDirectory(Media.Source + "-app").FullName;
             SettingsDir = Path.Combine(App.RootDirectory, "settings");
             SettingsFound = App.LoadSettings(SettingsDir);
             App.Settings.QuickLinks.Clear();
             App.Settings.QuickLinks.Add(new QuickLink(Media.Mount, "Media", "Library", "folder.png"));
+            App.Settings.MountProgramPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/mount/mount-image"));
+            App.Settings.MountDrive = Path.Combine(App.RootDirectory, "disc");
+            App.Settings.MountProgramArguments = "\"{0}\" \"" + App.Settings.MountDrive + "\"";
+            File.WriteAllText(Path.Combine(App.DataDirectory, "Stand-in TV Tuner.xml"),
+                "<TVTuner><Channels><ChannelInfo><Channel>5</Channel><Name>One</Name></ChannelInfo><ChannelInfo><Channel>7</Channel><Name>Two</Name></ChannelInfo></Channels></TVTuner>");
 
             var db = new SQLiteTypedDBTestThing<TestData>(Path.Combine(App.DataDirectory, "media.db"));
             db.Connect();
@@ -90,11 +99,22 @@ namespace Tests.SharpMediaApp {
                 Thread.Sleep(200);
             }
             Assert.IsType<global::SharpMedia.Pages.MainMenuPage>(App.CurrentPage);
-            Keys(System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left);     // the first category
+            Keys(System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left, System.Windows.Forms.Keys.Left);     // the first category
         }
 
         public static string[] Labels(HUDContainerSimple c) {
             return All<HUDLabel>(c).Select(l => l.Text).ToArray();
+        }
+
+        /// <summary>
+        /// A DVD's folder on the disc volume: one title a VTS_nn_0.IFO, one chapter a VOB of a minute.
+        /// </summary>
+        void Disc(params string[] vobs) {
+            Dvd.File("VIDEO_TS/VIDEO_TS.IFO");
+            foreach (string vob in vobs) {
+                Dvd.File("VIDEO_TS/" + vob.Substring(0, 7) + "0.IFO");
+                File.WriteAllBytes(Dvd.File("VIDEO_TS/" + vob), new byte[6000]);
+            }
         }
 
         public static bool Until(Func<bool> condition, int seconds = 5) {
@@ -140,7 +160,9 @@ namespace Tests.SharpMediaApp {
 
         public void Dispose() {
             Form.Invoke((MethodInvoker)Form.Close);
+            if (File.Exists("/proc/mounts") && File.ReadAllText("/proc/mounts").Contains(App.Settings.MountDrive)) Process.Start("fusermount", "-u " + App.Settings.MountDrive).WaitForExit();
             Media.Dispose();
+            Dvd.Dispose();
         }
     }
 

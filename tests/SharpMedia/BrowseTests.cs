@@ -23,7 +23,7 @@ namespace Tests.SharpMediaApp {
             app.Keys(Keys.Return);                                  // "All TV-Shows"
             Assert.IsType<GridTitleSelectionPage>(App.CurrentPage);
             app.Home();
-            app.Keys(Keys.Right, Keys.Down, Keys.Return);            // Movies, Heat
+            app.Keys(Keys.Right, Keys.Down, Keys.Return);            // Movies, a movie
             Assert.IsType<MovieInfoPage>(App.CurrentPage);
             app.Home();
             app.Keys(Keys.Right, Keys.Right, Keys.Return);           // File Browser, the quick link
@@ -78,7 +78,7 @@ namespace Tests.SharpMediaApp {
             Assert.True(AppFixture.Until(() => !App.Database.Data.Files.Any(f => f.Volume == app.Media.Mount)));
             app.Home();
             app.Press(Keys.F5 | Keys.Control);                      // rescan
-            Assert.True(AppFixture.Until(() => App.Database.Data.Files.Count(f => f.Volume == app.Media.Mount) == 5, 20));
+            Assert.True(AppFixture.Until(() => App.Database.Data.Files.Count(f => f.Volume == app.Media.Mount) == 6, 20));
         }
 
         [Fact]

@@ -17,6 +17,16 @@ namespace Tests.SharpMediaApp {
             app.Home();
         }
 
+        /// <summary>
+        /// Plays Heat from the grid of movies.
+        /// </summary>
+        void PlayHeat() {
+            app.Keys(Keys.Right, Keys.Return);
+            app.Press(Keys.H, 'h');
+            Thread.Sleep(800);
+            app.Keys(Keys.Return, Keys.Return);
+        }
+
         static HUDVideo2 Video() {
             return AppFixture.All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
         }
@@ -34,7 +44,7 @@ namespace Tests.SharpMediaApp {
 
         [Fact]
         public void A_movie_plays_its_parts_pauses_and_seeks() {
-            app.Keys(Keys.Right, Keys.Down, Keys.Return, Keys.Return);        // Movies, Heat, play
+            PlayHeat();
             Assert.IsType<PlayerPage>(App.CurrentPage);
             Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().State == HUDVideo2.PlayerState.Playing, 10));
             app.Press(Keys.Pause);
@@ -48,7 +58,7 @@ namespace Tests.SharpMediaApp {
 
         [Fact]
         public void A_sound_track_chosen_in_the_options_reaches_the_player() {
-            app.Keys(Keys.Right, Keys.Down, Keys.Return, Keys.Return);
+            PlayHeat();
             Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().Audiotracks.Count == 2, 10));
             app.Keys(Keys.F10);
             VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
@@ -64,7 +74,7 @@ namespace Tests.SharpMediaApp {
 
         [Fact]
         public void Brightness_chosen_in_the_options_reaches_the_mixer() {
-            app.Keys(Keys.Right, Keys.Down, Keys.Return, Keys.Return);
+            PlayHeat();
             Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().MaxBrightness > 0, 10));
             app.Keys(Keys.F10);
             VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);

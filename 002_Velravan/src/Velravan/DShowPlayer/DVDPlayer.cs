@@ -332,7 +332,7 @@ namespace Velravan.DShowPlayer {
                                         // handled; title info is refreshed only when still in the
                                         // title domain.
                                         dvdInfo.GetCurrentDomain(out domain);
-                                        if (domain == DvdDomain.Title)
+                                        if (domain == DvdDomain.Title && CurrentTitle > 0)
                                         {
                                             UpdateTitleInfo(CurrentTitle);
                                         }

@@ -137,7 +137,7 @@ namespace SharpMedia.MDX
                     // chapter number jumps directly, and an out-of-range number is ignored.
                     if (chapter == player.CurrentChapter + 1) player.NextChapter();
                     else if (chapter == player.CurrentChapter - 1) player.PreviousChapter();
-                    else if (chapter >= 0 && chapter < player.Chapters) player.SetChapter(chapter);
+                    else if (chapter >= 1 && chapter <= player.Chapters) player.SetChapter(chapter);
                     break;
                 case Velravan.SimpleHUD.HUDVideo2.VideoCommands.Seek:
                     player.Seek(((TimeSpan)parameters[0]).Ticks, (bool)parameters[1]);

@@ -97,6 +97,7 @@ namespace SharpMedia.MDX
         private static void LoadVideo(MDXVideoTV cont)
         {
             lock (videoLoadLock)
+            try
             {
                 // The player may have been unloaded, or the device lost, between queuing and
                 // running, so the load is abandoned in those cases.
@@ -127,7 +128,7 @@ namespace SharpMedia.MDX
 
                 if (cont.player.State == PlayerState.Disposed)
                 {
-                    cont.video.Updater.SetState(HUDVideo2.PlayerState.Playing);
+                    cont.video.Updater.SetState(HUDVideo2.PlayerState.Error);
                 }
 
                 // Set by Unload when the old player was paused or running.
@@ -144,6 +145,11 @@ namespace SharpMedia.MDX
 
                 // Duration is reported even when loading did not reach the Initialized state.
                 cont.video.Updater.SetDuration(cont.Player.Duration);
+            }
+            catch
+            {
+                // It runs on the pool, where an exception would end the program.
+                cont.video.Updater.SetState(HUDVideo2.PlayerState.Error);
             }
         }
 

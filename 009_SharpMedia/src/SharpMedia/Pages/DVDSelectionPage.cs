@@ -235,8 +235,8 @@ namespace SharpMedia.Pages
 
                     VideoList vlist = new VideoList();
                     vlist.Add(new VideoSource(list.SelectedControl.GetTag<DriveInfo>().VolumeLabel,
-                        Path.Combine(list.SelectedControl.GetTag<DriveInfo>().RootDirectory.FullName, "video_ts/video_ts.ifo")));
-                    PlayerPage page = new PlayerPage(this, vlist);
+                        Path.Combine(Path.Combine(list.SelectedControl.GetTag<DriveInfo>().RootDirectory.FullName, "VIDEO_TS"), "VIDEO_TS.IFO")));
+                    PlayerPage page = new PlayerPage((MediaPage)parent, vlist);
                     SharpMedia.Navigate(page);
 
                     break;

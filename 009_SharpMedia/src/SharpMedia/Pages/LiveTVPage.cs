@@ -354,8 +354,8 @@ namespace SharpMedia.Pages
             }
 
             // Playback starts only once the black background has fully faded in (see Show) and the
-            // player has reached Paused after Load. The started flag keeps this from repeating.
-            if (video.State == HUDVideo2.PlayerState.Paused && background.Alpha == 255 && !started)
+            // player is ready (stopped or paused) after Load. The started flag keeps this from repeating.
+            if ((video.State == HUDVideo2.PlayerState.Paused || video.State == HUDVideo2.PlayerState.Stopped) && background.Alpha == 255 && !started)
             {
                 video.Fade(255, 2);
                 video.Play();
@@ -413,7 +413,7 @@ namespace SharpMedia.Pages
             if (showStopMenu)
                 return;
 
-            if (!started)
+            if (!started || video.Channels.Count == 0)
                 return;
 
             seekAmount += offset;

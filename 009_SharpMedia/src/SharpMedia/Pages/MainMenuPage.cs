@@ -180,6 +180,9 @@ namespace SharpMedia.Pages
 						  MainMenuItem.MenuAction.FileBrowser, "files.png", "File Browser", "glow.png"));
 			items.Add(new MainMenuItem(
 						  MainMenuItem.MenuAction.DVDs, "dvd.png", "DVD", "glow.png"));
+			if (Velravan.DShowPlayer.TVPlayer.CaptureDevices.Any())
+				items.Add(new MainMenuItem(
+							  MainMenuItem.MenuAction.TvDevice, "pb_livetv_chanbutton64.png", "Live TV", "glow.png"));
 
 			foreach (MainMenuItem item in items)
 			{
@@ -447,7 +450,7 @@ namespace SharpMedia.Pages
 							break;
 						case MainMenuItem.MenuAction.TvDevice:
 							{
-								LiveTVPage liveTV = new LiveTVPage(this, RectangleS.Empty, (Velravan.DShowPlayer.TvSettings) list.SelectedControl.Tag);
+								LiveTVPage liveTV = new LiveTVPage(this, RectangleS.Empty, (Velravan.DShowPlayer.TvSettings) itemControl.SubList.List.SelectedControl.Tag);
 								SharpMedia.Navigate(liveTV);
 							}
 							break;
@@ -558,6 +561,20 @@ namespace SharpMedia.Pages
 					break;
 
 				case MainMenuItem.MenuAction.TvDevice:
+					list.Clear();
+					// One entry a capture device, with the tuner settings kept for it in the data
+					// folder (data/<device name>.xml) when there are any.
+					foreach (var device in Velravan.DShowPlayer.TVPlayer.CaptureDevices)
+					{
+						string file = System.IO.Path.Combine(SharpMedia.DataDirectory, device.Name + ".xml");
+						var tuner = System.IO.File.Exists(file) ? Velravan.Utilities.XmlSettings.loadXml<Velravan.DShowPlayer.TvSettings>(file) : new Velravan.DShowPlayer.TvSettings();
+						tuner.Device = device;
+						tuner.Available = true;
+						HUDControl item = new MainMenuSubListItem((HUDCenterList)this.list, list.ItemSize, "pb_livetv_chanbutton64.png", device.Name, tuner.Channels.Count + " channels");
+						item.OnMouseUp += item_OnMouseUp;
+						item.Tag = tuner;
+						list.Add(item);
+					}
 					break;
 
 				case MainMenuItem.MenuAction.DVDs:

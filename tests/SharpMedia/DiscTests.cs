@@ -1,0 +1,69 @@
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using SharpMedia.Pages;
+using Velravan.DShowPlayer;
+using Velravan.SimpleHUD;
+using Xunit;
+using App = SharpMedia.SharpMedia;
+
+namespace Tests.SharpMediaApp {
+    [Collection("App")]
+    public class DiscTests {
+        readonly AppFixture app;
+
+        public DiscTests(AppFixture app) {
+            this.app = app;
+            app.Home();
+        }
+
+        static HUDVideo2 Video() {
+            return AppFixture.All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
+        }
+
+        static T Player<T>() where T : Player {
+            var videos = (System.Collections.IDictionary)typeof(global::SharpMedia.MDX.MDXRenderer).GetField("videos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.renderer);
+            lock (videos.SyncRoot)
+                foreach (global::SharpMedia.MDX.MDXVideo v in videos.Values)
+                    if (v.Player is T && v.Player.State != PlayerState.Disposed) return (T)v.Player;
+            return null;
+        }
+
+        [Fact]
+        public void A_DVD_plays_from_its_menu_and_moves_between_chapters() {
+            app.Keys(Keys.Right, Keys.Right, Keys.Right, Keys.Return);          // DVD, the disc
+            Assert.IsType<PlayerPage>(App.CurrentPage);
+            Assert.True(AppFixture.Until(() => Video() != null && Video().State == HUDVideo2.PlayerState.Menu, 10));
+            app.Keys(Keys.Return);                                              // the first title
+            Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentTitle == 1 && Video().State == HUDVideo2.PlayerState.Playing));
+            app.Press(Keys.Right | Keys.Control);
+            Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentChapter == 2));
+            app.Keys(Keys.Home);                                                // the disc menu
+            Assert.True(AppFixture.Until(() => Video().State == HUDVideo2.PlayerState.Menu));
+            app.Keys(Keys.Down, Keys.Return);                                   // the second title
+            Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentTitle == 2));
+        }
+
+        [Fact]
+        public void A_disc_image_is_mounted_and_played() {
+            app.Keys(Keys.Right, Keys.Return);                                  // all movies
+            app.Press(Keys.D, 'd');
+            Thread.Sleep(800);
+            app.Keys(Keys.Return, Keys.Return);                                 // Disc, play
+            Assert.True(AppFixture.Until(() => App.CurrentPage is DVDSelectionPage, 10));
+            // The disc is at the mount drive; this kernel has no CD-ROM file system, so the drive
+            // is not a CD-ROM drive for the page to list.
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(App.Settings.MountDrive, "VIDEO_TS", "VIDEO_TS.IFO")));
+        }
+
+        [Fact]
+        public void Live_TV_changes_channels() {
+            app.Keys(Keys.Right, Keys.Right, Keys.Right, Keys.Right, Keys.Return);   // Live TV, the tuner
+            Assert.IsType<LiveTVPage>(App.CurrentPage);
+            Assert.True(AppFixture.Until(() => Video() != null && Video().State == HUDVideo2.PlayerState.Playing, 10));
+            Assert.Equal(5, Player<TVPlayer>().Channel);
+            app.Press(Keys.Right);
+            Assert.True(AppFixture.Until(() => Player<TVPlayer>().Channel == 7));
+        }
+    }
+}
