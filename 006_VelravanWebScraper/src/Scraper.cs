@@ -203,7 +203,15 @@ namespace Velravan.WebScraper
         private static void AsyncSearch(object o)
         {
             KeyValuePair<Scraper, string> kvp = (KeyValuePair<Scraper, string>)o;
-            kvp.Key.Search(kvp.Value);
+            try
+            {
+                kvp.Key.Search(kvp.Value);
+            }
+            catch (Exception e)
+            {
+                // A failure on this thread would end the program, so it is reported instead.
+                kvp.Key.UpdateProgress(new ScraperEventArgs(e.Message, ScraperEventArgs.ScaperStatus.Error));
+            }
         }
 
         public void BeginGetInfo(string id)
@@ -222,7 +230,14 @@ namespace Velravan.WebScraper
         private static void AsyncGetInfo(object o)
         {
             KeyValuePair<Scraper, string> kvp = (KeyValuePair<Scraper, string>)o;
-            kvp.Key.GetTitleInfo(kvp.Value);
+            try
+            {
+                kvp.Key.GetTitleInfo(kvp.Value);
+            }
+            catch (Exception e)
+            {
+                kvp.Key.UpdateProgress(new ScraperEventArgs(e.Message, ScraperEventArgs.ScaperStatus.Error));
+            }
         }
         #endregion
 
@@ -237,7 +252,9 @@ namespace Velravan.WebScraper
             Uri uri = new Uri(url);
             try
             {
-                using (Image img = Image.FromStream(Connect(uri).GetResponseStream()))
+                using (HttpWebResponse response = Connect(uri))
+                using (Stream stream = response.GetResponseStream())
+                using (Image img = Image.FromStream(stream))
                 {
                     // The caller owns the temporary file and must delete it. Always saved as PNG
                     // whatever the source format.

@@ -33,6 +33,7 @@ namespace Tests.SharpMediaApp {
             File.WriteAllBytes(Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E01.mkv"), new byte[50]);     // half a second
             Media.File("tvshows/Mr. Robot/Season 1/Mr.Robot.S01E02.mkv");
             Media.File("tvshows/Alpha/Alpha.S01E01.mkv");
+            Media.File("tvshows/Zeta/Zeta.S01E01.mkv");
             Media.File("movies/Heat/cd1/heat.cd1.avi");                               // a tenth of a second
             File.WriteAllBytes(Media.File("movies/Heat/cd2/heat.cd2.avi"), new byte[6000]);     // a minute
             Media.File("movies/Heat/cd2/heat.cd2.mka");                                // a second sound track
@@ -41,6 +42,10 @@ namespace Tests.SharpMediaApp {
             App.RootDirectory = Directory.CreateDirectory(Media.Source + "-app").FullName;
             SettingsDir = Path.Combine(App.RootDirectory, "settings");
             SettingsFound = App.LoadSettings(SettingsDir);
+            Tests.Scrapers.WebStandIn.Ensure();
+            string plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../009_SharpMedia/bin/Debug/net48/plugins");
+            Directory.CreateDirectory(Path.Combine(App.RootDirectory, "plugins"));
+            foreach (string dll in Directory.GetFiles(plugins, "*.dll")) File.Copy(dll, Path.Combine(App.RootDirectory, "plugins", Path.GetFileName(dll)));
             App.Settings.QuickLinks.Clear();
             App.Settings.QuickLinks.Add(new QuickLink(Media.Mount, "Media", "Library", "folder.png"));
             App.Settings.MountProgramPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/mount/mount-image"));

@@ -78,7 +78,7 @@ namespace Tests.SharpMediaApp {
             Assert.True(AppFixture.Until(() => !App.Database.Data.Files.Any(f => f.Volume == app.Media.Mount)));
             app.Home();
             app.Press(Keys.F5 | Keys.Control);                      // rescan
-            Assert.True(AppFixture.Until(() => App.Database.Data.Files.Count(f => f.Volume == app.Media.Mount) == 6, 20));
+            Assert.True(AppFixture.Until(() => App.Database.Data.Files.Count(f => f.Volume == app.Media.Mount) == 7, 20));
         }
 
         [Fact]

@@ -219,6 +219,7 @@ namespace SharpMedia
                 if (e.Result.Scraper.TryDownloadImage(e.Result.Result.ImageUrl, out img))
                 {
                     ImageCache.Save(e.Result.Title, img);
+                    File.Delete(img);
 
                     Volumes.Distibute(e.Result.Title, ImageCache, false);
                 }

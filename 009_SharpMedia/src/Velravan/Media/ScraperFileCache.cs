@@ -22,7 +22,7 @@ namespace Velravan.Media
 
         public void SaveCompleteCache(string targetFile)
         {
-            System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Dictionary<string, ScraperResult>));
+            System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Dictionary<string, ScraperResult>), Scraper.ResultTypes);
             using (FileStream fs = File.Create(targetFile))
             {
                 serializer.WriteObject(fs, this.inMemoryCache);
@@ -37,7 +37,7 @@ namespace Velravan.Media
             }
             try
             {
-                System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Dictionary<string, ScraperResult>));
+                System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Dictionary<string, ScraperResult>), Scraper.ResultTypes);
                 using (FileStream fs = File.OpenRead(file))
                 {
                     // Replaces the whole in-memory cache with the file's contents instead of
