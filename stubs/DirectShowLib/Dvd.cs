@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -54,6 +56,7 @@ namespace DirectShowLib.Dvd
     /// <summary>
     /// A place on the disc, as a bookmark keeps it.
     /// </summary>
+    [Guid("86303d6d-1c4a-4087-ab42-f711167048ef")]
     public class DvdState : IDvdState, IPersistStream
     {
         public int Title, Chapter;
@@ -61,7 +64,24 @@ namespace DirectShowLib.Dvd
 
         public int GetClassID(out Guid pClassID)
         {
-            pClassID = new Guid("86303d6d-1c4a-4087-ab42-f711167048ef");
+            pClassID = GetType().GUID;
+            return 0;
+        }
+
+        public int Save(IStream pStm, bool fClearDirty)
+        {
+            byte[] b = BitConverter.GetBytes(Title).Concat(BitConverter.GetBytes(Chapter)).Concat(BitConverter.GetBytes(Position)).ToArray();
+            pStm.Write(b, b.Length, IntPtr.Zero);
+            return 0;
+        }
+
+        public int Load(IStream pStm)
+        {
+            byte[] b = new byte[16];
+            pStm.Read(b, b.Length, IntPtr.Zero);
+            Title = BitConverter.ToInt32(b, 0);
+            Chapter = BitConverter.ToInt32(b, 4);
+            Position = BitConverter.ToInt64(b, 8);
             return 0;
         }
     }

@@ -7,7 +7,11 @@ using DirectShowLib.Dvd;
 namespace DirectShowLib
 {
     public interface IPersist { int GetClassID(out Guid pClassID); }
-    public interface IPersistStream : IPersist { }
+    public interface IPersistStream : IPersist
+    {
+        int Load(System.Runtime.InteropServices.ComTypes.IStream pStm);
+        int Save(System.Runtime.InteropServices.ComTypes.IStream pStm, bool fClearDirty);
+    }
     public interface IMediaFilter : IPersist { }
     public interface IBaseFilter : IMediaFilter { int QueryFilterInfo(out FilterInfo pInfo); }
     public interface IPin { }

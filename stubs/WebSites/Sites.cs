@@ -68,12 +68,13 @@ namespace WebSites
                 try { client = listener.AcceptTcpClient(); }
                 catch (SocketException) { return; }
                 catch (ObjectDisposedException) { return; }
-                ThreadPool.QueueUserWorkItem(o => Serve(client));
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
         /// <summary>
-        /// One request: a proxy's absolute URL or a path with a Host header.
+        /// The requests of a connection, each a proxy's absolute URL or a path with a Host header.
+        /// The connection is kept for the next request until the client closes it.
         /// </summary>
         void Serve(TcpClient client)
         {
@@ -83,18 +84,20 @@ namespace WebSites
                 using (NetworkStream stream = client.GetStream())
                 {
                     StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                    string request = reader.ReadLine(), host = "", line;
-                    if (request == null) return;
-                    while (!string.IsNullOrEmpty(line = reader.ReadLine()))
-                        if (line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) host = line.Substring(5).Trim();
-                    string target = request.Split(' ')[1];
-                    Response r = Answer(new Uri(target.StartsWith("http") ? target : "http://" + host + target));
-                    string head = "HTTP/1.1 " + r.Status + (r.Status == 200 ? " OK" : r.Status == 302 ? " Found" : " Not Found") + "\r\n" +
-                        "Content-Type: " + r.Type + "\r\nContent-Length: " + r.Body.Length + "\r\nConnection: close\r\n" +
-                        (r.Location != null ? "Location: " + r.Location + "\r\n" : "") + "\r\n";
-                    byte[] h = Encoding.ASCII.GetBytes(head);
-                    stream.Write(h, 0, h.Length);
-                    stream.Write(r.Body, 0, r.Body.Length);
+                    string request, host = "", line;
+                    while ((request = reader.ReadLine()) != null)
+                    {
+                        while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+                            if (line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) host = line.Substring(5).Trim();
+                        string target = request.Split(' ')[1];
+                        Response r = Answer(new Uri(target.StartsWith("http") ? target : "http://" + host + target));
+                        string head = "HTTP/1.1 " + r.Status + (r.Status == 200 ? " OK" : r.Status == 302 ? " Found" : " Not Found") + "\r\n" +
+                            "Content-Type: " + r.Type + "\r\nContent-Length: " + r.Body.Length + "\r\n" +
+                            (r.Location != null ? "Location: " + r.Location + "\r\n" : "") + "\r\n";
+                        byte[] h = Encoding.ASCII.GetBytes(head);
+                        stream.Write(h, 0, h.Length);
+                        stream.Write(r.Body, 0, r.Body.Length);
+                    }
                 }
             }
             catch (IOException)

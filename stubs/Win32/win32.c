@@ -1,4 +1,4 @@
-/* Stand-in for the Win32 entry points that SharpMedia calls (kernel32, dwmapi, ole32), for systems
+/* Stand-in for the Win32 entry points that SharpMedia calls (kernel32, dwmapi), for systems
    without Windows. Mono's dllmap in the program's and the players' .config files points the
    DllImports here. */
 #include <stdint.h>
@@ -30,31 +30,4 @@ int DwmIsCompositionEnabled(int *enabled)
 int DwmEnableComposition(unsigned int action)
 {
     return 0;
-}
-
-/* ole32: there is no structured storage, so bookmark files cannot be opened or created */
-#define STG_E_FILENOTFOUND ((int)0x80030002)
-#define E_NOTIMPL ((int)0x80004001)
-
-int StgOpenStorage(const void *name, void *priority, int mode, void *exclude, int reserved, void **storage)
-{
-    *storage = NULL;
-    return STG_E_FILENOTFOUND;
-}
-
-int StgCreateDocfile(const void *name, int mode, int reserved, void **storage)
-{
-    *storage = NULL;
-    return STG_E_FILENOTFOUND;
-}
-
-int OleSaveToStream(void *persist, void *stream)
-{
-    return E_NOTIMPL;
-}
-
-int OleLoadFromStream(void *stream, void *iid, void **obj)
-{
-    *obj = NULL;
-    return E_NOTIMPL;
 }

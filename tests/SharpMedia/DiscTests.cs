@@ -30,7 +30,7 @@ namespace Tests.SharpMediaApp {
         }
 
         [Fact]
-        public void A_DVD_plays_from_its_menu_and_moves_between_chapters() {
+        public void A_DVD_plays_from_its_menu_moves_between_chapters_and_resumes_where_it_was_left() {
             app.Keys(Keys.Right, Keys.Right, Keys.Right, Keys.Return);          // DVD, the disc
             Assert.IsType<PlayerPage>(App.CurrentPage);
             Assert.True(AppFixture.Until(() => Video() != null && Video().State == HUDVideo2.PlayerState.Menu, 10));
@@ -38,6 +38,11 @@ namespace Tests.SharpMediaApp {
             Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentTitle == 1 && Video().State == HUDVideo2.PlayerState.Playing));
             app.Press(Keys.Right | Keys.Control);
             Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentChapter == 2));
+            app.Keys(Keys.Back);                                                // the place is kept
+            Assert.True(AppFixture.Until(() => App.CurrentPage is MainMenuPage));
+            Assert.Single(System.IO.Directory.GetFiles(global::Velravan.DShowPlayer.DVDPlayer.BookMarkFile));
+            app.Keys(Keys.Return);
+            Assert.True(AppFixture.Until(() => Player<DVDPlayer>() != null && Player<DVDPlayer>().CurrentTitle == 1 && Player<DVDPlayer>().CurrentChapter == 2, 10));
             app.Keys(Keys.Home);                                                // the disc menu
             Assert.True(AppFixture.Until(() => Video().State == HUDVideo2.PlayerState.Menu));
             app.Keys(Keys.Down, Keys.Return);                                   // the second title

@@ -80,20 +80,46 @@ namespace Velravan.DShowPlayer
     }
 
     /// <summary>
-    /// The OLE structured storage calls that keep DVD bookmarks.
+    /// The OLE structured storage calls that keep DVD bookmarks: ole32 on Windows, the folder
+    /// storage stand-in elsewhere.
     /// </summary>
     internal static class NativeMethods
     {
-        [System.Runtime.InteropServices.DllImport("ole32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, PreserveSig = true)]
-        public static extern int StgOpenStorage(string pwcsName, IStorage pstgPriority, STGM grfMode, IntPtr snbExclude, int reserved, out IStorage ppstgOpen);
+        static readonly bool ole32 = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
-        [System.Runtime.InteropServices.DllImport("ole32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, PreserveSig = true)]
-        public static extern int StgCreateDocfile(string pwcsName, STGM grfMode, int reserved, out IStorage ppstgOpen);
+        public static int StgOpenStorage(string pwcsName, IStorage pstgPriority, STGM grfMode, IntPtr snbExclude, int reserved, out IStorage ppstgOpen)
+        {
+            return ole32 ? Ole32.StgOpenStorage(pwcsName, pstgPriority, grfMode, snbExclude, reserved, out ppstgOpen) : FolderStorage.Open(pwcsName, out ppstgOpen);
+        }
 
-        [System.Runtime.InteropServices.DllImport("ole32.dll", PreserveSig = true)]
-        public static extern int OleSaveToStream(IPersistStream pPStm, IStream pStm);
+        public static int StgCreateDocfile(string pwcsName, STGM grfMode, int reserved, out IStorage ppstgOpen)
+        {
+            return ole32 ? Ole32.StgCreateDocfile(pwcsName, grfMode, reserved, out ppstgOpen) : FolderStorage.Create(pwcsName, out ppstgOpen);
+        }
 
-        [System.Runtime.InteropServices.DllImport("ole32.dll", PreserveSig = true)]
-        public static extern int OleLoadFromStream(IStream pStm, ref Guid iidInterface, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.IUnknown)] out object ppvObj);
+        public static int OleSaveToStream(IPersistStream pPStm, IStream pStm)
+        {
+            return ole32 ? Ole32.OleSaveToStream(pPStm, pStm) : FolderStorage.Save(pPStm, pStm);
+        }
+
+        public static int OleLoadFromStream(IStream pStm, ref Guid iidInterface, out object ppvObj)
+        {
+            return ole32 ? Ole32.OleLoadFromStream(pStm, ref iidInterface, out ppvObj) : FolderStorage.Load(pStm, out ppvObj);
+        }
+
+        static class Ole32
+        {
+            [System.Runtime.InteropServices.DllImport("ole32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, PreserveSig = true)]
+            public static extern int StgOpenStorage(string pwcsName, IStorage pstgPriority, STGM grfMode, IntPtr snbExclude, int reserved, out IStorage ppstgOpen);
+
+            [System.Runtime.InteropServices.DllImport("ole32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, PreserveSig = true)]
+            public static extern int StgCreateDocfile(string pwcsName, STGM grfMode, int reserved, out IStorage ppstgOpen);
+
+            [System.Runtime.InteropServices.DllImport("ole32.dll", PreserveSig = true)]
+            public static extern int OleSaveToStream(IPersistStream pPStm, IStream pStm);
+
+            [System.Runtime.InteropServices.DllImport("ole32.dll", PreserveSig = true)]
+            public static extern int OleLoadFromStream(IStream pStm, ref Guid iidInterface, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.IUnknown)] out object ppvObj);
+        }
     }
 }
