@@ -140,6 +140,17 @@ namespace Tests.SharpMediaApp {
         }
 
         /// <summary>
+        /// The player of a kind that the renderer made for a video being shown.
+        /// </summary>
+        public static T Player<T>() where T : global::Velravan.DShowPlayer.Player {
+            var videos = (System.Collections.IDictionary)typeof(MDXRenderer).GetField("videos", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.renderer);
+            lock (videos.SyncRoot)
+                foreach (MDXVideo v in videos.Values)
+                    if (v.Player is T && v.Player.State != global::Velravan.DShowPlayer.PlayerState.Disposed) return (T)v.Player;
+            return null;
+        }
+
+        /// <summary>
         /// A left click on the middle of a control.
         /// </summary>
         public void Click(HUDControl c) {

@@ -21,32 +21,24 @@ namespace Tests.SharpMediaApp {
             return AppFixture.All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
         }
 
-        static T Player<T>() where T : Player {
-            var videos = (System.Collections.IDictionary)typeof(global::SharpMedia.MDX.MDXRenderer).GetField("videos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.renderer);
-            lock (videos.SyncRoot)
-                foreach (global::SharpMedia.MDX.MDXVideo v in videos.Values)
-                    if (v.Player is T && v.Player.State != PlayerState.Disposed) return (T)v.Player;
-            return null;
-        }
-
         [Fact]
         public void A_DVD_plays_from_its_menu_moves_between_chapters_and_resumes_where_it_was_left() {
             app.Keys(Keys.Right, Keys.Right, Keys.Right, Keys.Return);          // DVD, the disc
             Assert.IsType<PlayerPage>(App.CurrentPage);
             Assert.True(AppFixture.Until(() => Video() != null && Video().State == HUDVideo2.PlayerState.Menu, 10));
             app.Keys(Keys.Return);                                              // the first title
-            Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentTitle == 1 && Video().State == HUDVideo2.PlayerState.Playing));
+            Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>().CurrentTitle == 1 && Video().State == HUDVideo2.PlayerState.Playing));
             app.Press(Keys.Right | Keys.Control);
-            Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentChapter == 2));
+            Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>().CurrentChapter == 2));
             app.Keys(Keys.Back);                                                // the place is kept
             Assert.True(AppFixture.Until(() => App.CurrentPage is MainMenuPage));
             Assert.Single(System.IO.Directory.GetFiles(global::Velravan.DShowPlayer.DVDPlayer.BookMarkFile));
             app.Keys(Keys.Return);
-            Assert.True(AppFixture.Until(() => Player<DVDPlayer>() != null && Player<DVDPlayer>().CurrentTitle == 1 && Player<DVDPlayer>().CurrentChapter == 2, 10));
+            Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>() != null && AppFixture.Player<DVDPlayer>().CurrentTitle == 1 && AppFixture.Player<DVDPlayer>().CurrentChapter == 2, 10));
             app.Keys(Keys.Home);                                                // the disc menu
             Assert.True(AppFixture.Until(() => Video().State == HUDVideo2.PlayerState.Menu));
             app.Keys(Keys.Down, Keys.Return);                                   // the second title
-            Assert.True(AppFixture.Until(() => Player<DVDPlayer>().CurrentTitle == 2));
+            Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>().CurrentTitle == 2));
         }
 
         [Fact]
@@ -66,9 +58,9 @@ namespace Tests.SharpMediaApp {
             app.Keys(Keys.Right, Keys.Right, Keys.Right, Keys.Right, Keys.Return);   // Live TV, the tuner
             Assert.IsType<LiveTVPage>(App.CurrentPage);
             Assert.True(AppFixture.Until(() => Video() != null && Video().State == HUDVideo2.PlayerState.Playing, 10));
-            Assert.Equal(5, Player<TVPlayer>().Channel);
+            Assert.Equal(5, AppFixture.Player<TVPlayer>().Channel);
             app.Press(Keys.Right);
-            Assert.True(AppFixture.Until(() => Player<TVPlayer>().Channel == 7));
+            Assert.True(AppFixture.Until(() => AppFixture.Player<TVPlayer>().Channel == 7));
         }
     }
 }

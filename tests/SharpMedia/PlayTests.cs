@@ -31,17 +31,6 @@ namespace Tests.SharpMediaApp {
             return AppFixture.All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
         }
 
-        /// <summary>
-        /// The player that the renderer made for the video being shown.
-        /// </summary>
-        static global::Velravan.DShowPlayer.Player Player() {
-            var videos = (System.Collections.IDictionary)typeof(global::SharpMedia.MDX.MDXRenderer).GetField("videos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.renderer);
-            lock (videos.SyncRoot)
-                foreach (global::SharpMedia.MDX.MDXVideo v in videos.Values)
-                    if (v.Player != null && v.Player.State != global::Velravan.DShowPlayer.PlayerState.Disposed) return v.Player;
-            return null;
-        }
-
         [Fact]
         public void A_movie_plays_its_parts_pauses_and_seeks() {
             PlayHeat();
@@ -64,7 +53,7 @@ namespace Tests.SharpMediaApp {
             VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
             for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.AudioTrackSelector); i++) app.Press(Keys.Right);
             app.Press(Keys.Down);
-            Assert.True(AppFixture.Until(() => Player().AudioTrack == 1));
+            Assert.True(AppFixture.Until(() => AppFixture.Player<global::Velravan.DShowPlayer.Player>().AudioTrack == 1));
             app.Keys(Keys.Back);                                     // the options close, and open again
             Assert.True(AppFixture.Until(() => App.CurrentPage is PlayerPage));
             app.Keys(Keys.F10);
@@ -80,7 +69,7 @@ namespace Tests.SharpMediaApp {
             VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
             for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.BrightnessSelector); i++) app.Press(Keys.Right);
             app.Press(Keys.Up);
-            Assert.True(AppFixture.Until(() => ((DirectShowLib.VideoMixingRenderer9)Player().GrabVMR9Filter()).ProcAmp.Brightness > 0));
+            Assert.True(AppFixture.Until(() => ((DirectShowLib.VideoMixingRenderer9)AppFixture.Player<global::Velravan.DShowPlayer.Player>().GrabVMR9Filter()).ProcAmp.Brightness > 0));
             app.Home();
         }
 
