@@ -145,10 +145,6 @@ namespace DirectShowLib.Dvd
             clock = new Timer(Tick, null, 1000, 1000);
         }
 
-        public DvdDomain Domain { get { return domain; } }
-        public int CurrentTitle { get { return title; } }
-        public int Button { get { return button; } }
-
         void Post(EventCode code, int p1, int p2 = 0)
         {
             graph.Notify(code, new IntPtr(p1), new IntPtr(p2));

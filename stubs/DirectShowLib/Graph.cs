@@ -306,21 +306,15 @@ namespace DirectShowLib
             enabled[streams[lIndex].Item1] = lIndex;
             return 0;
         }
-
-        /// <summary>
-        /// The stream enabled in a group (1 audio, 2 subtitles), or -1.
-        /// </summary>
-        public int Enabled(int group) { return enabled[group]; }
     }
 
     /// <summary>
-    /// The renderer: it keeps its allocator and its picture controls; it draws nothing.
+    /// The renderer: it keeps its picture controls; it draws nothing.
     /// </summary>
     public class VideoMixingRenderer9 : IBaseFilter, IVMRFilterConfig9, IVMRSurfaceAllocatorNotify9, IVMRMixerControl9
     {
         VMR9ProcAmpControl procAmp = new VMR9ProcAmpControl { dwFlags = VMR9ProcAmpControlFlags.Mask, Contrast = 1, Saturation = 1 };
 
-        public IVMRSurfaceAllocator9 Allocator { get; private set; }
         public VMR9ProcAmpControl ProcAmp { get { return procAmp; } }
 
         public int GetClassID(out Guid pClassID)
@@ -338,11 +332,7 @@ namespace DirectShowLib
         public int SetNumberOfStreams(int dwMaxStreams) { return 0; }
         public int SetRenderingMode(VMR9Mode Mode) { return 0; }
 
-        public int AdviseSurfaceAllocator(IntPtr dwUserID, IVMRSurfaceAllocator9 lpIVRMSurfaceAllocator)
-        {
-            Allocator = lpIVRMSurfaceAllocator;
-            return 0;
-        }
+        public int AdviseSurfaceAllocator(IntPtr dwUserID, IVMRSurfaceAllocator9 lpIVRMSurfaceAllocator) { return 0; }
 
         public int SetD3DDevice(IntPtr lpD3DDevice, IntPtr hMonitor) { return 0; }
         public int SetMixingPrefs(VMR9MixerPrefs dwMixerPrefs) { return 0; }
@@ -424,8 +414,6 @@ namespace DirectShowLib
         int channel = MinChannel;
 
         public TunerFilter(string name) { this.name = name; }
-
-        public int Channel { get { return channel; } }
 
         public int GetClassID(out Guid pClassID)
         {

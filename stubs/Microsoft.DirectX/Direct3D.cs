@@ -129,20 +129,17 @@ namespace Microsoft.DirectX.Direct3D
     public class Device : IDisposable
     {
         readonly Control window;
-        PresentParameters presentParameters;
         Surface target;
 
         public Device(int adapter, DeviceType deviceType, Control renderWindow, CreateFlags behaviorFlags, params PresentParameters[] presentationParameters)
         {
             window = renderWindow;
-            presentParameters = presentationParameters[0];
             CreationParameters = new DeviceCreationParameters { AdapterOrdinal = adapter, DeviceType = deviceType };
             target = new Surface(window.ClientSize);
         }
 
         public Caps DeviceCaps { get { return new Caps { TextureCaps = new TextureCaps { SupportsPower2 = false } }; } }
         public DeviceCreationParameters CreationParameters { get; private set; }
-        public PresentParameters PresentationParameters { get { return presentParameters; } }
 
         public void Clear(ClearFlags flags, Color color, float zdepth, int stencil) { }
         public void BeginScene() { }
@@ -160,7 +157,6 @@ namespace Microsoft.DirectX.Direct3D
 
         public void Reset(params PresentParameters[] presentationParameters)
         {
-            presentParameters = presentationParameters[0];
             target = new Surface(window.ClientSize);
         }
 

@@ -178,7 +178,6 @@ namespace WebSites
         static string Name(XElement t) { return HttpUtility.HtmlEncode((string)t.Attribute("name")); }
         static string A(XElement t, string name) { return HttpUtility.HtmlEncode((string)t.Attribute(name)); }
         static string Summary(XElement t) { return HttpUtility.HtmlEncode((string)t.Element("Summary")); }
-        static string Year(XElement t) { return ((string)t.Attribute("year")).Substring(((string)t.Attribute("year")).Length - 4); }
 
         static string AniDBList(IEnumerable<XElement> hits)
         {

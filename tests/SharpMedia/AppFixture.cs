@@ -140,6 +140,13 @@ namespace Tests.SharpMediaApp {
         }
 
         /// <summary>
+        /// The video of the page that is shown.
+        /// </summary>
+        public static HUDVideo2 Video() {
+            return All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
+        }
+
+        /// <summary>
         /// The player of a kind that the renderer made for a video being shown.
         /// </summary>
         public static T Player<T>() where T : global::Velravan.DShowPlayer.Player {

@@ -17,17 +17,13 @@ namespace Tests.SharpMediaApp {
             app.Home();
         }
 
-        static HUDVideo2 Video() {
-            return AppFixture.All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
-        }
-
         [Fact]
         public void A_DVD_plays_from_its_menu_moves_between_chapters_and_resumes_where_it_was_left() {
             app.Keys(Keys.Right, Keys.Right, Keys.Right, Keys.Return);          // DVD, the disc
             Assert.IsType<PlayerPage>(App.CurrentPage);
-            Assert.True(AppFixture.Until(() => Video() != null && Video().State == HUDVideo2.PlayerState.Menu, 10));
+            Assert.True(AppFixture.Until(() => AppFixture.Video() != null && AppFixture.Video().State == HUDVideo2.PlayerState.Menu, 10));
             app.Keys(Keys.Return);                                              // the first title
-            Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>().CurrentTitle == 1 && Video().State == HUDVideo2.PlayerState.Playing));
+            Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>().CurrentTitle == 1 && AppFixture.Video().State == HUDVideo2.PlayerState.Playing));
             app.Press(Keys.Right | Keys.Control);
             Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>().CurrentChapter == 2));
             app.Keys(Keys.Back);                                                // the place is kept
@@ -36,7 +32,7 @@ namespace Tests.SharpMediaApp {
             app.Keys(Keys.Return);
             Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>() != null && AppFixture.Player<DVDPlayer>().CurrentTitle == 1 && AppFixture.Player<DVDPlayer>().CurrentChapter == 2, 10));
             app.Keys(Keys.Home);                                                // the disc menu
-            Assert.True(AppFixture.Until(() => Video().State == HUDVideo2.PlayerState.Menu));
+            Assert.True(AppFixture.Until(() => AppFixture.Video().State == HUDVideo2.PlayerState.Menu));
             app.Keys(Keys.Down, Keys.Return);                                   // the second title
             Assert.True(AppFixture.Until(() => AppFixture.Player<DVDPlayer>().CurrentTitle == 2));
         }
@@ -57,7 +53,7 @@ namespace Tests.SharpMediaApp {
         public void Live_TV_changes_channels() {
             app.Keys(Keys.Right, Keys.Right, Keys.Right, Keys.Right, Keys.Return);   // Live TV, the tuner
             Assert.IsType<LiveTVPage>(App.CurrentPage);
-            Assert.True(AppFixture.Until(() => Video() != null && Video().State == HUDVideo2.PlayerState.Playing, 10));
+            Assert.True(AppFixture.Until(() => AppFixture.Video() != null && AppFixture.Video().State == HUDVideo2.PlayerState.Playing, 10));
             Assert.Equal(5, AppFixture.Player<TVPlayer>().Channel);
             app.Press(Keys.Right);
             Assert.True(AppFixture.Until(() => AppFixture.Player<TVPlayer>().Channel == 7));

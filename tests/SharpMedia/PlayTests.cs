@@ -27,20 +27,16 @@ namespace Tests.SharpMediaApp {
             app.Keys(Keys.Return, Keys.Return);
         }
 
-        static HUDVideo2 Video() {
-            return AppFixture.All<HUDVideo2>(App.CurrentPage).FirstOrDefault();
-        }
-
         [Fact]
         public void A_movie_plays_its_parts_pauses_and_seeks() {
             PlayHeat();
             Assert.IsType<PlayerPage>(App.CurrentPage);
-            Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().State == HUDVideo2.PlayerState.Playing, 10));
+            Assert.True(AppFixture.Until(() => AppFixture.Video() != null && AppFixture.Video().SourceUrl.EndsWith("heat.cd2.avi") && AppFixture.Video().State == HUDVideo2.PlayerState.Playing, 10));
             app.Press(Keys.Pause);
-            Assert.True(AppFixture.Until(() => Video().State == HUDVideo2.PlayerState.Paused));
-            TimeSpan at = Video().Position;
+            Assert.True(AppFixture.Until(() => AppFixture.Video().State == HUDVideo2.PlayerState.Paused));
+            TimeSpan at = AppFixture.Video().Position;
             app.Press(Keys.Right);                                              // 15 s on
-            Assert.True(AppFixture.Until(() => Video().Position - at > TimeSpan.FromSeconds(14)));
+            Assert.True(AppFixture.Until(() => AppFixture.Video().Position - at > TimeSpan.FromSeconds(14)));
             app.Press(Keys.Back);
             Assert.True(AppFixture.Until(() => App.CurrentPage is MovieInfoPage));
         }
@@ -48,7 +44,7 @@ namespace Tests.SharpMediaApp {
         [Fact]
         public void A_sound_track_chosen_in_the_options_reaches_the_player() {
             PlayHeat();
-            Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().Audiotracks.Count == 2, 10));
+            Assert.True(AppFixture.Until(() => AppFixture.Video() != null && AppFixture.Video().SourceUrl.EndsWith("heat.cd2.avi") && AppFixture.Video().Audiotracks.Count == 2, 10));
             app.Keys(Keys.F10);
             VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
             for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.AudioTrackSelector); i++) app.Press(Keys.Right);
@@ -64,7 +60,7 @@ namespace Tests.SharpMediaApp {
         [Fact]
         public void Brightness_chosen_in_the_options_reaches_the_mixer() {
             PlayHeat();
-            Assert.True(AppFixture.Until(() => Video() != null && Video().SourceUrl.EndsWith("heat.cd2.avi") && Video().MaxBrightness > 0, 10));
+            Assert.True(AppFixture.Until(() => AppFixture.Video() != null && AppFixture.Video().SourceUrl.EndsWith("heat.cd2.avi") && AppFixture.Video().MaxBrightness > 0, 10));
             app.Keys(Keys.F10);
             VideoContextPage options = Assert.IsType<VideoContextPage>(App.CurrentPage);
             for (int i = 0; i < 8 && !(options.VOptions.SelectedItem is global::SharpMedia.Controls.BrightnessSelector); i++) app.Press(Keys.Right);
