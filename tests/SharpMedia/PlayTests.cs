@@ -37,6 +37,10 @@ namespace Tests.SharpMediaApp {
             TimeSpan at = AppFixture.Video().Position;
             app.Press(Keys.Right);                                              // 15 s on
             Assert.True(AppFixture.Until(() => AppFixture.Video().Position - at > TimeSpan.FromSeconds(14)));
+            app.Press(Keys.Down);                                               // a minute on, to the end of the last part
+            Assert.True(AppFixture.Until(() => App.CurrentPage is StopMenuPage, 10));
+            app.Press(Keys.Back);                                               // back to the player, and out of it
+            Assert.True(AppFixture.Until(() => App.CurrentPage is PlayerPage));
             app.Press(Keys.Back);
             Assert.True(AppFixture.Until(() => App.CurrentPage is MovieInfoPage));
         }

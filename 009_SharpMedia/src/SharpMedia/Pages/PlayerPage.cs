@@ -251,8 +251,8 @@ namespace SharpMedia.Pages
 			if (!CurrentFileIsDVD && !playbackStopped && playbackStarted)
 				if (video.Duration.TotalMilliseconds - video.Position.TotalMilliseconds < 100 && video.Duration.Ticks > 0)
 				{
-					EndOfFile();
 					playbackStopped = true;
+					EndOfFile();
 					// Returns early so the seek bar is not refreshed from the video that EndOfFile
 					// may just have replaced.
 					base.Update(ts);
