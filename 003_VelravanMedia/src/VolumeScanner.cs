@@ -668,6 +668,14 @@ namespace Velravan.Media
         /// </summary>
         public string[] FindAllMediaRoots(params DriveType[] acceptedTypes)
         {
+            return FindAllMediaRoots(MaxDepth, Scanners.Select(scanner => scanner.Type).ToArray(), acceptedTypes);
+        }
+
+        /// <summary>
+        /// The same search for the given type folder names.
+        /// </summary>
+        public static string[] FindAllMediaRoots(int maxDepth, string[] types, params DriveType[] acceptedTypes)
+        {
             var paths = new List<string>();
 
             // get a list of drives
@@ -699,7 +707,7 @@ namespace Velravan.Media
 
                 // if its ready or the network problem is fixed
                 // find the media root if it exists
-                var root = FindMediaRoot(drive.RootDirectory.FullName, MaxDepth);
+                var root = FindMediaRoot(drive.RootDirectory.FullName, maxDepth, types);
                 if (root != null) paths.Add(root);
             }
 

@@ -258,7 +258,7 @@ namespace Velravan.SimpleHUD
         /// </summary>
         PointS Approach(PointS from, PointS to, float speed, float seconds)
         {
-            float part = movementPattern == MovementPattern.Linear ? 1 : Math.Min(1, seconds * speed);
+            float part = Math.Min(1, seconds * speed);
             PointS delta = to - from;
             if (movementPattern == MovementPattern.Linear)
             {

@@ -13,8 +13,7 @@ namespace Velravan.Utilities {
         }
 
         public static void saveXml<T>(T obj, string file) {
-            string dir = Path.GetDirectoryName(Path.GetFullPath(file));
-            if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
             using (FileStream fs = File.Create(file)) {
                 new XmlSerializer(typeof(T)).Serialize(fs, obj);
             }

@@ -203,15 +203,7 @@ namespace Velravan.WebScraper
         private static void AsyncSearch(object o)
         {
             KeyValuePair<Scraper, string> kvp = (KeyValuePair<Scraper, string>)o;
-            try
-            {
-                kvp.Key.Search(kvp.Value);
-            }
-            catch (Exception e)
-            {
-                // A failure on this thread would end the program, so it is reported instead.
-                kvp.Key.UpdateProgress(new ScraperEventArgs(e.Message, ScraperEventArgs.ScaperStatus.Error));
-            }
+            kvp.Key.ReportFailure(() => kvp.Key.Search(kvp.Value));
         }
 
         public void BeginGetInfo(string id)
@@ -230,13 +222,21 @@ namespace Velravan.WebScraper
         private static void AsyncGetInfo(object o)
         {
             KeyValuePair<Scraper, string> kvp = (KeyValuePair<Scraper, string>)o;
+            kvp.Key.ReportFailure(() => kvp.Key.GetTitleInfo(kvp.Value));
+        }
+
+        /// <summary>
+        /// A failure on a scraper thread would end the program, so it is reported instead.
+        /// </summary>
+        private void ReportFailure(Action work)
+        {
             try
             {
-                kvp.Key.GetTitleInfo(kvp.Value);
+                work();
             }
             catch (Exception e)
             {
-                kvp.Key.UpdateProgress(new ScraperEventArgs(e.Message, ScraperEventArgs.ScaperStatus.Error));
+                UpdateProgress(new ScraperEventArgs(e.Message, ScraperEventArgs.ScaperStatus.Error));
             }
         }
         #endregion

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Velravan.Media;
-using Velravan.Utilities.Net;
 
 namespace MediaData
 {
@@ -30,14 +29,10 @@ namespace MediaData
         public void Refresh()
         {
             var roots = new List<MediaRoot>();
-            foreach (var drive in DriveInfo.GetDrives())
+            foreach (var path in VolumeScanner.FindAllMediaRoots(MaxDepth, types, DriveType.Fixed, DriveType.Network))
             {
-                if (drive.DriveType != DriveType.Fixed && drive.DriveType != DriveType.Network) continue;
-                if (drive.DriveType == DriveType.Network && !NetworkDrive.IsNetworkDriveOnline(drive.RootDirectory.FullName, 1000)) continue;
-                if (!drive.IsReady || roots.Any(r => r.Volume == drive.VolumeLabel)) continue;
-
-                var root = VolumeScanner.FindMediaRoot(drive.RootDirectory.FullName, MaxDepth, types);
-                if (root != null) roots.Add(new MediaRoot(drive.VolumeLabel, root));
+                var volume = new DriveInfo(path).VolumeLabel;
+                if (!roots.Any(r => r.Volume == volume)) roots.Add(new MediaRoot(volume, path));
             }
             roots.Sort();
             Roots = roots;

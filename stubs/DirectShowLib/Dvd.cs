@@ -258,6 +258,7 @@ namespace DirectShowLib.Dvd
         }
 
         const int DVDPlayerInhibited = -2147220874;
+        const int InvalidArgument = unchecked((int)0x80070057);
 
         public int ActivateButton()
         {
@@ -304,7 +305,7 @@ namespace DirectShowLib.Dvd
         {
             DvdState s = (DvdState)pState;
             ppCmd = null;
-            if (s.Title < 1 || s.Title > titles.Count) return unchecked((int)0x80070057);
+            if (s.Title < 1 || s.Title > titles.Count) return InvalidArgument;
             Play(s.Title, Math.Max(1, s.Chapter), s.Position);
             return Done(dwFlags, out ppCmd);
         }
@@ -336,7 +337,7 @@ namespace DirectShowLib.Dvd
                 sent.TryGetValue(lParam1.ToInt32(), out pCmdObj);
                 sent.Remove(lParam1.ToInt32());
             }
-            return pCmdObj == null ? unchecked((int)0x80070057) : 0;
+            return pCmdObj == null ? InvalidArgument : 0;
         }
 
         public int GetCurrentLocation(out DvdPlaybackLocation2 pLocation)
@@ -367,7 +368,7 @@ namespace DirectShowLib.Dvd
         public int GetTitleAttributes(int ulTitle, out DvdMenuAttributes pMenu, DvdTitleAttributes pTitle)
         {
             pMenu = new DvdMenuAttributes();
-            if (ulTitle < 1 || ulTitle > titles.Count) return unchecked((int)0x80070057);
+            if (ulTitle < 1 || ulTitle > titles.Count) return InvalidArgument;
             pTitle.ulNumberOfAudioStreams = 1;
             pTitle.AudioAttributes[0] = new DvdAudioAttributes { Language = 0x0409, bNumberOfChannels = 2 };
             pTitle.ulNumberOfSubpictureStreams = 1;
@@ -378,7 +379,7 @@ namespace DirectShowLib.Dvd
         public int GetNumberOfChapters(int ulTitle, out int pulNumOfChapters)
         {
             pulNumOfChapters = ulTitle >= 1 && ulTitle <= titles.Count ? titles[ulTitle - 1].Length : 0;
-            return pulNumOfChapters > 0 ? 0 : unchecked((int)0x80070057);
+            return pulNumOfChapters > 0 ? 0 : InvalidArgument;
         }
 
         public int IsAudioStreamEnabled(int ulStreamNum, out bool pbEnabled)

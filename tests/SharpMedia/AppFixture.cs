@@ -94,6 +94,17 @@ namespace Tests.SharpMediaApp {
         }
 
         /// <summary>
+        /// Opens the grid of a main menu category (0 the first) and selects a title by typing its
+        /// first letter.
+        /// </summary>
+        public void Pick(int category, Keys letter) {
+            for (int i = 0; i < category; i++) Press(System.Windows.Forms.Keys.Right);
+            Keys(System.Windows.Forms.Keys.Return);
+            Press(letter, char.ToLower((char)letter));
+            Thread.Sleep(800);                                       // the typing window closes
+        }
+
+        /// <summary>
         /// Back to the main menu.
         /// </summary>
         public void Home() {

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using SharpMedia.Pages;
 using Velravan.Media;
@@ -40,9 +39,7 @@ namespace Tests.SharpMediaApp {
 
         [Fact]
         public void The_grid_finds_a_title_by_typing_and_opens_its_episodes() {
-            app.Keys(Keys.Return);
-            app.Press(Keys.M, 'm');
-            Thread.Sleep(800);                                       // the typing window closes
+            app.Pick(0, Keys.M);
             app.Keys(Keys.Return);
             Assert.Equal("EpisodeSelectionPage", App.CurrentPage.GetType().Name);     // internal to the program
             Assert.Contains("Mr. Robot", AppFixture.Labels(App.CurrentPage));

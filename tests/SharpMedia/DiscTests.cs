@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using SharpMedia.Pages;
 using Velravan.DShowPlayer;
@@ -39,9 +38,7 @@ namespace Tests.SharpMediaApp {
 
         [Fact]
         public void A_disc_image_is_mounted_and_played() {
-            app.Keys(Keys.Right, Keys.Return);                                  // all movies
-            app.Press(Keys.D, 'd');
-            Thread.Sleep(800);
+            app.Pick(1, Keys.D);                                                // all movies
             app.Keys(Keys.Return, Keys.Return);                                 // Disc, play
             Assert.True(AppFixture.Until(() => App.CurrentPage is DVDSelectionPage, 10));
             // The disc is at the mount drive; this kernel has no CD-ROM file system, so the drive

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using SharpMedia.Pages;
 using Velravan.SimpleHUD;
@@ -21,9 +20,7 @@ namespace Tests.SharpMediaApp {
         /// Plays Heat from the grid of movies.
         /// </summary>
         void PlayHeat() {
-            app.Keys(Keys.Right, Keys.Return);
-            app.Press(Keys.H, 'h');
-            Thread.Sleep(800);
+            app.Pick(1, Keys.H);
             app.Keys(Keys.Return, Keys.Return);
         }
 
@@ -75,9 +72,7 @@ namespace Tests.SharpMediaApp {
 
         [Fact]
         public void An_episode_played_past_half_is_marked_watched() {
-            app.Keys(Keys.Return);
-            app.Press(Keys.M, 'm');
-            Thread.Sleep(800);
+            app.Pick(0, Keys.M);
             app.Keys(Keys.Return, Keys.Return);                    // Mr. Robot, play from the first episode
             Assert.True(AppFixture.Until(() => App.CurrentPage is StopMenuPage, 10));
             app.Press(Keys.End);                                     // stop

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using SharpMedia;
 using SharpMedia.Pages;
@@ -22,10 +21,7 @@ namespace Tests.SharpMediaApp {
         /// Selects a title in a category's grid by typing its first letter.
         /// </summary>
         TestData.TitlesRow Select(int category, Keys letter, string name) {
-            for (int i = 0; i < category; i++) app.Press(Keys.Right);
-            app.Keys(Keys.Return);
-            app.Press(letter, char.ToLower((char)letter));
-            Thread.Sleep(800);
+            app.Pick(category, letter);
             return App.Database.Data.Titles.Single(t => t.Name == name);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -10,19 +9,8 @@ using Xunit;
 
 namespace Tests.Utilities {
     public class DiskMonitorTests {
-        static bool Run(string cmd, string args) {
-            try {
-                using (Process p = Process.Start(new ProcessStartInfo(cmd, args) { UseShellExecute = false, RedirectStandardError = true })) {
-                    p.WaitForExit();
-                    return p.ExitCode == 0;
-                }
-            } catch { return false; }
-        }
-
         [Fact]
         public void A_mounted_volume_is_found_and_then_removed_after_a_device_message() {
-            string src = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dm-src-" + Guid.NewGuid().ToString("N"))).FullName;
-            string mnt = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dm-mnt-" + Guid.NewGuid().ToString("N"))).FullName;
             List<string> found = new List<string>(), removed = new List<string>();
             AutoResetEvent seen = new AutoResetEvent(false);
             DiskMonitor dm = new DiskMonitor();
@@ -30,18 +18,17 @@ namespace Tests.Utilities {
             dm.DiskRemoved += (s, d) => { lock (removed) removed.Add(d.Name); seen.Set(); };
             Thread.Sleep(500);                                 // the silent first pass
             Message msg = Message.Create(IntPtr.Zero, DiskMonitor.WM_DEVICECHANGE, IntPtr.Zero, IntPtr.Zero);
-            if (!Run("mount", "--bind " + src + " " + mnt)) return;   // binding a mount needs root
+            string mnt = null;
             // Other tests mount volumes of their own meanwhile, so this waits for its own one.
             Func<List<string>, bool> reported = list => { while (seen.WaitOne(5000)) lock (list) if (list.Contains(mnt)) return true; return false; };
-            try {
+            using (Tests.Media.MountedRoot volume = new Tests.Media.MountedRoot()) {
+                mnt = volume.Mount;
                 Assert.False(dm.PreFilterMessage(ref msg));
                 Assert.True(reported(found));
-            } finally { Run("umount", mnt); }
+            }
             dm.PreFilterMessage(ref msg);
             Assert.True(reported(removed));
             dm.Dispose();
-            Directory.Delete(src);
-            Directory.Delete(mnt);
         }
 
         [Fact]

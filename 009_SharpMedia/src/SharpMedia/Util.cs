@@ -176,7 +176,7 @@ namespace SharpMedia
                     drive.IsReady)
                 {
                     // A disc is recognised by its VIDEO_TS.IFO file at the drive root.
-                    string path = Path.Combine(Path.Combine(drive.RootDirectory.FullName, "VIDEO_TS"), "VIDEO_TS.IFO");
+                    string path = Path.Combine(drive.RootDirectory.FullName, "VIDEO_TS", "VIDEO_TS.IFO");
                     if (File.Exists(path))
                     {
                         files.Add(path);

@@ -235,7 +235,7 @@ namespace SharpMedia.Pages
 
                     VideoList vlist = new VideoList();
                     vlist.Add(new VideoSource(list.SelectedControl.GetTag<DriveInfo>().VolumeLabel,
-                        Path.Combine(Path.Combine(list.SelectedControl.GetTag<DriveInfo>().RootDirectory.FullName, "VIDEO_TS"), "VIDEO_TS.IFO")));
+                        Path.Combine(list.SelectedControl.GetTag<DriveInfo>().RootDirectory.FullName, "VIDEO_TS", "VIDEO_TS.IFO")));
                     PlayerPage page = new PlayerPage((MediaPage)parent, vlist);
                     SharpMedia.Navigate(page);
 
