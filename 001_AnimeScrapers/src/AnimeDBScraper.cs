@@ -116,9 +116,9 @@ namespace AnimeScrapers
         }
 
         /// <summary>
-        /// Fills ar from a full title page; any missing node among title, year, description,
-        /// episode table or image makes SelectSingleNode return null and this throws
-        /// NullReferenceException.
+        /// Fills ar from a full title page; any missing node among title, year, description
+        /// or image makes SelectSingleNode return null and this throws NullReferenceException.
+        /// A page without an episode table gives a title without episodes.
         /// </summary>
         private void FillTitleInfo(string input, ScraperResult ar)
         {
@@ -139,7 +139,7 @@ namespace AnimeScrapers
             string desc = doc.DocumentNode.SelectSingleNode("//div[@class='desc']").InnerText.Trim();
 			ar.Summary = desc;
             // We're making the assumption that the first cell of the table for an episode contains the episode's number.
-            foreach (HtmlNode node in doc.DocumentNode.SelectNodes("//table[@id='eplist']//td[@class='id eid']"))
+            foreach (HtmlNode node in doc.DocumentNode.SelectNodes("//table[@id='eplist']//td[@class='id eid']") ?? new HtmlNodeCollection(null))
             {
                 int episodeNumber;
                 // Rows whose id cell is not a plain integer, such as special episodes with a

@@ -68,11 +68,11 @@ namespace Velravan.Media {
 		}
 
 		/// <summary>
-		/// The extension must be lowercase and without its dot; anything not listed maps to the
+		/// The extension is without its dot, in any case; anything not listed maps to the
 		/// generic binary type.
 		/// </summary>
 		public static string GetMimeType(string extension) {
-			switch (extension) {
+			switch (extension.ToLower()) {
 			case "mkv":
 				return "video/x-matroska";
 			case "mp4":
@@ -81,6 +81,7 @@ namespace Velravan.Media {
 				return "video/x-msvideo";
 			case "ogm":
 				return "video/x-mpeg";
+			case "mpg":
 			case "mpeg":
 				return "video/mpeg";
 			default:

@@ -151,7 +151,7 @@ namespace Velravan.Media {
 					type = "text";
 
 				// Columns of any type other than int, long or string get an empty type name.
-				columns.Add(string.Format("`{0}` {1} NOT NULL", c.ColumnName, type));
+				columns.Add(string.Format("`{0}` {1}{2}", c.ColumnName, type, c.AllowDBNull ? "" : " NOT NULL"));
 			}
 
 			if (keys.Count > 0) {

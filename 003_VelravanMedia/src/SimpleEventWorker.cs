@@ -29,9 +29,10 @@ namespace Velravan.Media
                 // Wakes the worker blocked in Monitor.Wait; the pulse must be sent while holding
                 // the queue lock.
                 Monitor.PulseAll(queue);
+                // Restarts the worker if it was never started or has stopped; under the lock, so
+                // two callers never start two workers.
+                StartThread();
             }
-            // Restarts the worker if it was never started or has stopped.
-            StartThread();
         }
 
         private void ProcessQueue()

@@ -106,7 +106,7 @@ namespace Velravan.Media {
 
 			try {
 				// If the season folder already has that name, the file goes into the show folder
-				// itself; if that is taken too, nothing moves.
+				// itself; if that is taken too, nothing moves and the file keeps its path.
 				if (File.Exists(newPath))
 					newPath = showDir + Path.DirectorySeparatorChar + newName;
 
@@ -127,7 +127,8 @@ namespace Velravan.Media {
 						if (!File.Exists(rn))
 							File.Move(f, rn);
 					}
-				}
+				} else
+					return path;
 			} catch {
 				return path;
 			}

@@ -133,7 +133,7 @@ namespace Velravan.Media {
 							number = m.Groups[3].ToString();
 							while ((m = numOnly.Match(number)).Success) {
 								nums.Add(m.Groups[1].ToString());
-								number = number.Replace(m.Groups[1].ToString(), "");
+								number = number.Remove(m.Groups[1].Index, m.Groups[1].Length);
 							}
 
 							number = "";

@@ -79,8 +79,8 @@ namespace Velravan.Media
 
             lock (CompletionLock)
             {
-                // remove finished imports
-                var complete = importers.Where(a => a.Value.Complete).Select(a => a.Key).ToArray();
+                // remove finished imports, once the last of them has flushed their queues
+                var complete = importers.Where(a => Complete && a.Value.Complete).Select(a => a.Key).ToArray();
                 foreach (var volume in complete)
                 {
                     importers.Remove(volume);
@@ -217,6 +217,7 @@ namespace Velravan.Media
         /// </summary>
         private void Added(VideoData v)
         {
+            lock (CompletionLock)
             if (importers.ContainsKey(v.volume))
             {
                 var importer = importers[v.volume];

@@ -163,11 +163,12 @@ namespace Velravan.SimpleHUD
             }
             set
             {
+                // Only replaces the displayed file when nothing else (or the old default) is shown,
+                // and does so without fading.
+                bool showingDefault = CurrentImage == null;
                 defaultImage = value;
 
-                // Only replaces the displayed file when nothing else is shown, and does so without
-                // fading.
-                if (CurrentImage == null)
+                if (showingDefault)
                 {
                     currentImage.File = value;
                 }

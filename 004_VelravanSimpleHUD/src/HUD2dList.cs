@@ -246,8 +246,10 @@ namespace Velravan.SimpleHUD
             {
                 HUDControl item = this[i];
 
-                if (maxRowHeight < item.Bounds.Height)
-                    maxRowHeight = item.Bounds.Height;
+                // Rows are a tile high, as the start row's offset above assumes; an item's own
+                // height may still be animating.
+                if (maxRowHeight < currentItemSize.Height)
+                    maxRowHeight = currentItemSize.Height;
 
                 SizeS newSize = currentItemSize;
 

@@ -586,7 +586,7 @@ namespace Velravan.SimpleHUD
 					// The wrap width excludes left and right padding, because DrawString_internal
 					// grows each source and destination rectangle by the pad on both sides.
 					CountCharWidth((int)r.Width - padLeft - padRight, str, out nChars, out pxWidth);
-					if (nChars <= 0) { break; }		// not one character fits, or the font has no glyphs
+					if (nChars <= 0) { break; }		// not one character fits
 					strs.Add(str.Substring(0, nChars));
 					widths.Add(pxWidth);
 					str = str.Substring(nChars);
@@ -725,9 +725,11 @@ namespace Velravan.SimpleHUD
 					break;
 				}
 
-				// Characters without a glyph add no width and are not counted in nChars, so the
-				// Substring cut in TextBox2 can fall short of them.
-				if (glyphs.ContainsKey(ch))
+				// Characters without a glyph add no width but are counted in nChars, so the
+				// Substring cut in TextBox2 keeps them on this line.
+				if (!glyphs.ContainsKey(ch))
+					nChars++;
+				else
 				{
 					BMChar f = glyphs[ch];
 
@@ -755,7 +757,7 @@ namespace Velravan.SimpleHUD
 						pxWidth = pxBreakPoint;
 						// A zero break width means no usable whitespace, so the word is split
 						// mid-word. A line whose first character is too wide yields nChars 0, and
-						// TextBox2 then loops on the same string until the rectangle fills.
+						// TextBox2 then stops.
 						if (pxWidth == 0)
 						{
 							pxWidth = pxBeforeAdding;

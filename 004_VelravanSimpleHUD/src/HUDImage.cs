@@ -22,6 +22,7 @@ namespace Velravan.SimpleHUD
             set { fadeOnLoad = value; }
         }
 
+        [field: NonSerialized]
         public event EventHandler ImageSizeChanged;
 
         public string File

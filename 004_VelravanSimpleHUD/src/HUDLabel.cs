@@ -122,6 +122,7 @@ namespace Velravan.SimpleHUD
             set
             {
                 characterOffset = value;
+                dirty = true;
             }
         }
 

@@ -273,13 +273,15 @@ namespace Velravan.SimpleHUD
 
         public override void Update(TimeSpan ts)
         {
-            // Sends a single Stop per error state. The flag is never reset here, so a later error
-            // does not send another Stop.
+            // Sends a single Stop per error state; the flag is reset once the error is cleared,
+            // so a later error sends another Stop.
             if (Error && !stopSent)
             {
                 EnqueueCommand(VideoCommands.Stop, null);
                 stopSent = true;
             }
+            else if (!Error)
+                stopSent = false;
             base.Update(ts);
         }
 

@@ -646,14 +646,15 @@ namespace Velravan.SimpleHUD
                 }
             }
 
-            /// <summary>
-            /// Stores the value as given, with no id-to-index lookup as the other active setters
-            /// do.
-            /// </summary>
             public void SetActiveAngle(int id)
             {
-                
-                video.activeAngle = id;
+                for (int a = 0; a < video.angles.Count; a++)
+                {
+                    if (video.angles[a].id == id)
+                    {
+                        video.activeAngle = a;
+                    }
+                }
                 if (video.TrackChange != null)
                 {
                     video.TrackChange(video, EventArgs.Empty);

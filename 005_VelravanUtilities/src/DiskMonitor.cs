@@ -24,6 +24,7 @@ namespace Velravan.Utilities {
 
         private Thread slave;               // Threaded extension
         private AutoResetEvent are = new AutoResetEvent(false);   // Mutex
+        private EventHandler exitHandler;
         private bool loaded = false;
         private bool kill = false;
         private bool hooked = false;            // Hook status
@@ -43,7 +44,8 @@ namespace Velravan.Utilities {
 
             // This static event and the NetworkChange subscriptions hold references to this
             // instance, so the finalizer cannot run while they are attached.
-            Application.ApplicationExit += delegate(object sender, EventArgs ea) { Dispose(); };    // Self destruct on program exit
+            exitHandler = delegate(object sender, EventArgs ea) { Dispose(); };
+            Application.ApplicationExit += exitHandler;                                             // Self destruct on program exit
 
             if (Array.IndexOf(acceptedTypes, DriveType.Network) > -1) {                             // If we plan to track network devices, we need to monitor for network errors that also polls for changes
                 System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged += new System.Net.NetworkInformation.NetworkAddressChangedEventHandler(this.NetworkChange_NetworkAddressChanged);
@@ -93,13 +95,14 @@ namespace Velravan.Utilities {
         /// </summary>
         public void Dispose() {
             RemoveHook();                           // Remove Message Hook
+            Application.ApplicationExit -= exitHandler;
 
             // The worker checks kill before each pass. The Set below wakes it if it is blocked in
             // WaitOne, so the loop can exit.
             kill = true;                            // Cause worker thread to terminate
 
-            if (slave != null && slave.ThreadState == ThreadState.WaitSleepJoin) {
-                are.Set();                          // Ping thread again if it's waiting             
+            if (slave != null && slave.IsAlive) {
+                are.Set();                          // Ping thread again if it's waiting or about to
             }
 
             // Unsubscribe network events to prevent leaks

@@ -99,9 +99,14 @@ namespace Velravan.WebScraper
             {
                 int first, second;
 
-                // If start is missing, IndexOf returns -1 and first becomes start.Length - 1, so
-                // the search silently continues from near the beginning rather than failing.
-                first = s.IndexOf(start, i) + start.Length;
+                // A missing start gives an empty string with endIndex 0, as a missing end does.
+                first = s.IndexOf(start, i);
+                if (first < 0)
+                {
+                    endIndex = 0;
+                    return "";
+                }
+                first += start.Length;
                 // A missing end makes second -1, Substring throws and the catch returns an empty
                 // string with endIndex 0.
                 second = s.IndexOf(end, first);
@@ -175,7 +180,7 @@ namespace Velravan.WebScraper
         {
             // Only one background operation runs per instance; a running one is aborted before
             // another starts, so its completion event never fires.
-            if (this.asyncThread != null && this.asyncThread.ThreadState == System.Threading.ThreadState.Running)
+            if (this.asyncThread != null && this.asyncThread.IsAlive)
             {
                 this.asyncThread.Abort();
                 this.asyncThread = null;
@@ -189,7 +194,7 @@ namespace Velravan.WebScraper
 
         public void StopAsyncScrape()
         {
-            if (this.asyncThread != null && this.asyncThread.ThreadState == System.Threading.ThreadState.Running)
+            if (this.asyncThread != null && this.asyncThread.IsAlive)
             {
                 this.asyncThread.Abort();
                 this.asyncThread = null;
@@ -208,7 +213,7 @@ namespace Velravan.WebScraper
 
         public void BeginGetInfo(string id)
         {
-            if (this.asyncThread != null && this.asyncThread.ThreadState == System.Threading.ThreadState.Running)
+            if (this.asyncThread != null && this.asyncThread.IsAlive)
             {
                 this.asyncThread.Abort();
                 this.asyncThread = null;
@@ -234,7 +239,7 @@ namespace Velravan.WebScraper
             {
                 work();
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is System.Threading.ThreadAbortException))
             {
                 UpdateProgress(new ScraperEventArgs(e.Message, ScraperEventArgs.ScaperStatus.Error));
             }
@@ -303,9 +308,9 @@ namespace Velravan.WebScraper
         }
 
         /// <summary>
-        /// Also runs each new scraper type's parameterless constructor once; a type without one
-        /// throws a NullReferenceException. Duplicate types are skipped, so reloading an assembly
-        /// is harmless.
+        /// Also runs each new scraper type's parameterless constructor once; abstract types and
+        /// types without one are not registered. Duplicate types are skipped, so reloading an
+        /// assembly is harmless.
         /// </summary>
         public static void LoadPluginAssembly(System.Reflection.Assembly ass)
         {
@@ -318,7 +323,7 @@ namespace Velravan.WebScraper
                         resultTypes.Add(t);
                 }
 
-                if (t.IsSubclassOf(typeof(Scraper)))
+                if (t.IsSubclassOf(typeof(Scraper)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 {
                     if (!Scraper.scrapers.Contains(t))
                     {

@@ -64,14 +64,10 @@ namespace Velravan.WebScraper
             // Resolves the type list at call time, so plugin assemblies holding derived result
             // types must be loaded before this runs or their elements will not deserialize.
             XmlSerializer xs = new XmlSerializer(Scraper.ResultTypes[0], Scraper.ResultTypes.ToArray());
-            FileStream fs = new FileStream(xmlFile, FileMode.Open);
-            
-            // The stream is not closed if deserialization throws; a malformed file leaves it open
-            // until collected.
-            ScraperResult item = (ScraperResult)xs.Deserialize(fs);
-            fs.Close();
-
-            return item;
+            using (FileStream fs = new FileStream(xmlFile, FileMode.Open))
+            {
+                return (ScraperResult)xs.Deserialize(fs);
+            }
         }
 
         public override string ToString()
@@ -164,9 +160,10 @@ namespace Velravan.WebScraper
             // Uses the runtime type as the root so fields of a derived result are written, and
             // passes every registered result type so FromFile can read it back.
             XmlSerializer xs = new XmlSerializer(sr.GetType(), Scraper.ResultTypes.ToArray());
-            StreamWriter sw = new StreamWriter(xmlFile);
-            xs.Serialize(sw, sr);
-            sw.Close();
+            using (StreamWriter sw = new StreamWriter(xmlFile))
+            {
+                xs.Serialize(sw, sr);
+            }
         }
 
         /// <summary>

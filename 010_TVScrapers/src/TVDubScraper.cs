@@ -62,16 +62,12 @@ namespace TVScrapers
                 scraperResults[i].Summary = searchResults[i].Overview;
             }
 
-            // A single match goes straight to the full series details instead of a pick list. The
-            // returned array then holds that one result, which is null if the details could not be
-            // fetched.
+            // A single match goes straight to the full series details instead of a pick list;
+            // GetTitleInfo raises ScrapeComplete. The returned array then holds that one result,
+            // which is null if the details could not be fetched.
             if (scraperResults.Length == 1)
             {
                 var result = GetTitleInfo(scraperResults[0].ID.ToString());
-                if (result != null)
-                {
-                    ScrapeComplete(result);
-                }
                 return new ScraperResult[] { result };
             }
             
@@ -194,13 +190,9 @@ namespace TVScrapers
 
             if (scraperResults.Length == 1)
             {
-                // A single match goes straight to the full series details. The returned array
-                // holds null if that fetch failed.
+                // A single match goes straight to the full series details, and GetTitleInfo raises
+                // ScrapeComplete. The returned array holds null if that fetch failed.
                 var result = GetTitleInfo(scraperResults[0].ID.ToString());
-                if (result != null)
-                {
-                    ScrapeComplete(result);
-                }
                 return new ScraperResult[] { result };
             }
 

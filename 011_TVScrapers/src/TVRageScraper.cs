@@ -14,7 +14,7 @@ namespace TVScrapers
         /// Matches link text such as "3: 1x05 - Title", capturing season (group 1), episode number
         /// (group 2) and episode title (group 3).
         /// </summary>
-        private Regex episodeRX = new Regex(@"\d+\s*:(\d+)x(\d+)\s*-\s*([^<]+)");
+        private Regex episodeRX = new Regex(@"\d+\s*:\s*(\d+)x(\d+)\s*-\s*([^<]+)");
 
         public override ScraperResult[] Search(string search)
         {
@@ -136,6 +136,9 @@ namespace TVScrapers
                 return sr;
 
             }
+            // The episode worker signals even so; its signal is taken here, so it cannot release
+            // the next call's wait early.
+            are.WaitOne();
             UpdateProgress(new ScraperEventArgs("Unable to connect to TVRage.com", ScraperEventArgs.ScaperStatus.NotConnected));
             return null;
         }

@@ -246,7 +246,7 @@ namespace WebSites
             int n = 0;
             return "<html><body><table>\n" + string.Concat(t.Elements("Episode").Select(e =>
             {
-                string code = ++n + ":" + A(e, "season") + "x" + A(e, "number").PadLeft(2, '0');
+                string code = ++n + ": " + A(e, "season") + "x" + A(e, "number").PadLeft(2, '0');
                 return "<tr><td>" + code + " <a class='wlink' href='/shows/id-" + Id(t) + "/episodes/" + n + "'>" + code + " - " + A(e, "title") + "</a> (" + A(e, "aired") + ")<br>\n" +
                     "<font color='black'>" + HttpUtility.HtmlEncode(e.Value) + "</font></td></tr>\n";
             })) + "</table></body></html>";

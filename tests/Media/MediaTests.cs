@@ -153,6 +153,8 @@ namespace Tests.Media {
             Assert.Equal(3, Anime("[Grp] Title - 03 [ABCD1234].mkv").episode);
             VideoData range = Anime("[Grp] Title - 01-02 [ABCD1234].mkv");
             Assert.Equal("1-2", range.episode + "-" + range.lastepisode);
+            range = Anime("[Grp] Title - 1-12 [ABCD1234].mkv");
+            Assert.Equal("1-12", range.episode + "-" + range.lastepisode);
             Assert.Equal(5, Anime("[Grp] Title - 05v2 [ABCD1234].mkv").episode);
         }
 
@@ -164,6 +166,8 @@ namespace Tests.Media {
             Assert.Equal(MediaUtil.FileType.Iso, MediaUtil.GetFiletype("/a/b.iso"));
             Assert.Equal(MediaUtil.FileType.Music, MediaUtil.GetFiletype("/a/b.mp3"));
             Assert.Equal(MediaUtil.FileType.Unknown, MediaUtil.GetFiletype("/a/README"));
+            Assert.Equal("video/x-matroska", MediaUtil.GetMimeType("MKV"));
+            Assert.Equal("video/mpeg", MediaUtil.GetMimeType("mpg"));
         }
     }
 }

@@ -56,6 +56,9 @@ namespace Tests.Scrapers {
             Assert.Equal(1998, bebop.Year);
             Assert.Equal("Bounty hunters travel the solar system.", bebop.Summary);
             Assert.Equal(new[] { "0x1 Asteroid Blues", "0x2 Stray Dog Strut" }, bebop.Episodes.Select(e => e.Season + "x" + e.EpisodeNumber + " " + e.Title).ToArray());
+            ScraperResult flcl = new AnimeDBScraper().GetTitleInfo("246");     // no episode list yet
+            Assert.Equal("FLCL", flcl.Title);
+            Assert.Empty(flcl.Episodes);
         }
 
         [Fact]
@@ -82,6 +85,12 @@ namespace Tests.Scrapers {
             Assert.Equal(new[] { "0x0 Pilot preview", "0x1 eps1.0_hellofriend.mov", "0x2 eps1.1_ones-and-zer0es.mpeg" },
                 anime.Episodes.Select(e => e.Season + "x" + e.EpisodeNumber + " " + e.Title).ToArray());
             Assert.Empty(new TVDBScraper().Search("no such show"));
+            foreach (Scraper one in new Scraper[] { new TVDBScraper(), new AnimeTVDBScraper() }) {    // one hit, one completion
+                int completed = 0;
+                one.ScapeCompleted += (o, e) => completed++;
+                one.Search("robot");
+                Assert.Equal(1, completed);
+            }
         }
     }
 }

@@ -32,6 +32,8 @@ namespace Tests.SharpMediaApp {
             Assert.True(AppFixture.Until(() => App.CurrentPage is HarddiskConfigPage));
             app.Press(Keys.Back);
             Assert.True(AppFixture.Until(() => App.CurrentPage is MainMenuPage));
+            App.Back();                                             // the first page stays
+            Assert.IsType<MainMenuPage>(App.CurrentPage);
         }
 
         [Fact]

@@ -13,9 +13,7 @@ namespace MediaData {
 		}
 
 		private string MakeCachePath(MediaDataSet.TitlesRow title) {
-			// ChangeExtension replaces whatever follows the last dot in the name, so a title
-			// "Vol.2" maps to "Vol.png".
-			return Path.ChangeExtension (Path.Combine (Root, title.Type + Path.DirectorySeparatorChar + title.Name), ".png");
+			return Path.Combine (Root, title.Type + Path.DirectorySeparatorChar + title.Name) + ".png";
 		}
 
 		public override bool Contains(MediaDataSet.TitlesRow title) {

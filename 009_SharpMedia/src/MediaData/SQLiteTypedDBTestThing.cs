@@ -143,7 +143,7 @@ namespace MediaData {
 				}else if (column.DataType == typeof(string)) {
 					t = "text";
 				}
-				cs.Add(string.Format ("`{0}` {1} NOT NULL", column.ColumnName, t));
+				cs.Add(string.Format ("`{0}` {1}{2}", column.ColumnName, t, column.AllowDBNull ? "" : " NOT NULL"));
 			}
 			if (primaryKeys.Count > 0) {
 				cs.Add ("PRIMARY KEY  (" + string.Join(",", primaryKeys.ToArray()) + ")");

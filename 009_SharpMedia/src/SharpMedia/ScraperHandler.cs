@@ -171,8 +171,11 @@ namespace SharpMedia
                 activeScrapes.Add(title, new ScraperState(s, title, ScraperStatus.InProgress));
             else
             {
-                // A new scraper replaces the old one. The old instance still has these handlers
-                // attached, and its late events resolve to the same title through Tag.
+                // A new scraper replaces the old one, whose late events are no longer heard.
+                Scraper old = activeScrapes[title].Scraper;
+                old.ProgressUpdated -= s_ProgressUpdated;
+                old.ScapeCompleted -= s_ScapeCompleted;
+                old.SearchCompleted -= s_SearchCompleted;
                 activeScrapes[title].Scraper = s;
                 activeScrapes[title].Status = ScraperStatus.InProgress;
             }

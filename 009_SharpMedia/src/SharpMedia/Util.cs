@@ -188,9 +188,11 @@ namespace SharpMedia
 
         public static void MountImage(string path)
         {
-            Process p = Process.Start(SharpMedia.Settings.MountProgramPath, string.Format(SharpMedia.Settings.MountProgramArguments, path));
-            // Blocks until the mount program exits, so the image can be used straight after.
-            p.WaitForExit();
+            using (Process p = Process.Start(SharpMedia.Settings.MountProgramPath, string.Format(SharpMedia.Settings.MountProgramArguments, path)))
+            {
+                // Blocks until the mount program exits, so the image can be used straight after.
+                p.WaitForExit();
+            }
         }
 
         public static void CheckForManagedDirectX()

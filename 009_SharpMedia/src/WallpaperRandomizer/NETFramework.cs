@@ -61,11 +61,13 @@ namespace WallpaperRandomizer
                         // Install is read as a boxed int; a missing value or one of another type
                         // gives null, which does not equal 1, so that version is skipped.
                         bool success = ((installation.GetValue("Install") as int?) == 1);
+                        installation.Close();
                         if (success)
                         {
                             installedVersions.Add(version);
                         }
                     }
+                    key.Close();
                 }
                 return installedVersions; 
             }

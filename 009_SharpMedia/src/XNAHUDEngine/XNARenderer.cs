@@ -619,8 +619,7 @@ namespace XNAHUDEngine
             }
 
             // The font is registered before its pages load, so Add throws if the name is already
-            // present. A missing page stops loading, and the font stays registered with only the
-            // pages loaded so far.
+            // present. A missing page stops loading and takes the font out again.
             fonts.Add(hUDFont.Name, new List<ImageContainer>());
 
             // Load all the textures files.
@@ -628,7 +627,10 @@ namespace XNAHUDEngine
             {
                 string pagePath = Path.Combine(Path.GetDirectoryName(fontfile), page);
                 if (!File.Exists(pagePath))
+                {
+                    fonts.Remove(hUDFont.Name);
                     return;
+                }
 
                 XNAImage i = XNAImage.FromFile(form.GraphicsDevice,
                     Path.GetFullPath(pagePath).ToLower(),

@@ -201,6 +201,11 @@ namespace Velravan.DShowPlayer
                 graphBuilder = new FilterGraph() as IFilterGraph2;
                 BuildGraph();
                 SetDevice();
+                if (tvdevice == null)
+                {
+                    Dispose();
+                    return;
+                }
 
                 // Reads back the video window after the graph is rendered. An audio-only graph
                 // skips all window setup.
@@ -238,15 +243,14 @@ namespace Velravan.DShowPlayer
             object comObj = null;
             Guid iBaseFilterGUID = typeof(IBaseFilter).GUID;
 
-            // Devices are matched by DevicePath. Every non-matching DsDevice is disposed. The loop
-            // stops at the match, so later entries are not disposed.
+            // Devices are matched by DevicePath; the first match is bound, and every DsDevice is
+            // disposed.
             foreach (DsDevice d in DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice))
             {
-                if (d.DevicePath == tuner.Device.DevicePath)
+                if (dev == null && d.DevicePath == tuner.Device.DevicePath)
                 {
                     dev = d;
                     dev.Mon.BindToObject(null, null, ref iBaseFilterGUID, out comObj);
-                    break;
                 }
                 d.Dispose();
             }
@@ -313,6 +317,10 @@ namespace Velravan.DShowPlayer
                     }
                 }
             }
+
+            // A capture device without a tuner (a camera) has no input type or channel to read.
+            if (tunerFilter == null)
+                return;
 
             TunerInputType currentPinType;
             // Only input index 0 is read. If the type is neither Antenna nor Cable, inputType

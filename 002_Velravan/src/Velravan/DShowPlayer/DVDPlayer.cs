@@ -218,9 +218,8 @@ namespace Velravan.DShowPlayer {
 
             IDvdCmd cmd;
             int hr = 0;
-            // Turning subtitles off only sends a command when one is shown; id -1 while already
-            // off falls through to SelectSubpictureStream with -1.
-            if (id == -1 && subtitle != -1)
+            // Turning subtitles off only switches the subpicture off; stream -1 is never selected.
+            if (id == -1)
             {
                 hr = dvdControl.SetSubpictureState(false, DvdCmdFlags.Flush | DvdCmdFlags.SendEvents, out cmd);
                 if (hr != E_DVDOperationInhibited)

@@ -188,7 +188,7 @@ namespace Velravan.DShowPlayer
 			if (videoWindow != null) // As we share our window with our videoWindow, we need to forward messages to it
 				videoWindow.NotifyOwnerMessage(m.HWnd, m.Msg, m.WParam, m.LParam);
 
-			if (m.LParam.ToInt32() != GetHashCode()) return false; // Only process our thread events
+			if (m.LParam.ToInt64() != GetHashCode()) return false; // Only process our thread events
 
 			return Message(ref m);
 		}
@@ -563,7 +563,7 @@ namespace Velravan.DShowPlayer
 			}
 			else
 			{
-				Marshal.ReleaseComObject(frameStepTest);
+				// frameStepTest is the graph builder itself, which stays in use.
 				return false;
 			}
 		}
@@ -780,7 +780,7 @@ namespace Velravan.DShowPlayer
 						if (fi.pGraph != null) Marshal.ReleaseComObject(fi.pGraph);
 						Guid clsId;
 						filters[0].GetClassID(out clsId);
-						if (clsId != audioSelector) continue;
+						if (clsId != audioSelector) { Marshal.ReleaseComObject(filters[0]); continue; }
 						IAMStreamSelect streamSelector = filters[0] as IAMStreamSelect;
 						if (streamSelector != null)
 						{

@@ -158,6 +158,10 @@ namespace SharpMedia.Controls
                 }
             }
 
+            // Without a list there is nothing to lay out; the bar is fading out above.
+            if (List == null)
+                return;
+
             if (List.IsHorizontal)
             {
                 minusImage.Location = PointS.Empty;

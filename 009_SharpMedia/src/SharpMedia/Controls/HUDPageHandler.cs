@@ -53,8 +53,11 @@ namespace SharpMedia.Controls
 
         public void Back()
         {
-            if (currentPage >= 0)
-                Get<HUDPage>(currentPage).Close();
+            // The first page has none before it to go back to.
+            if (currentPage <= 0)
+                return;
+
+            Get<HUDPage>(currentPage).Close();
 
             // Back does not remove the closed page from the container; the next Navigate disposes
             // it.

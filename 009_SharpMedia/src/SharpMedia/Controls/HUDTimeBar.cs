@@ -77,8 +77,8 @@ namespace SharpMedia.Controls
                 return;
             }
             // Bar width is the share of duration reached, including any pending seek, times the
-            // width minus the 2 px borders. For example, 30 of 60 s at width 200 gives 96.
-            seekBar.Size = new SizeS((int)(((float)(Position + timer.StateVar).Ticks / Duration.Ticks) * Bounds.Width - 4), 23);
+            // width minus the 2 px borders. For example, 30 of 60 s at width 200 gives 98.
+            seekBar.Size = new SizeS((int)(((float)(Position + timer.StateVar).Ticks / Duration.Ticks) * (Bounds.Width - 4)), 23);
             labelPosition.Text = FormatTime(Position + timer.StateVar);
             // Text longer than "mm:ss" includes hours and needs the wider label.
             labelPosition.Size = labelPosition.Text.Length > 5 ? new SizeS(93, labelPosition.Size.Height) : new SizeS(65, labelPosition.Size.Height);

@@ -60,13 +60,12 @@ namespace SharpMedia.Input
 		}
 		#region IDisposable Members
 
-		/// <summary>
-		/// Only the MouseMove handler is detached here; the click and button handlers stay attached
-		/// to the form.
-		/// </summary>
 		public void Dispose()
 		{
 			form.MouseMove-=new MouseEventHandler(MouseMove);
+			form.MouseClick -= form_MouseClick;
+			form.MouseDown -= form_MouseDown;
+			form.MouseUp -= form_MouseUp;
 			mouseTrigger.Stop(true);
 			disposed = true;
 		}

@@ -296,14 +296,14 @@ namespace SharpMedia.MDX
         {
             Monitor.Enter(allocatorLock);
 
-            // Releases a blocked PresentImage. It only waits, up to 100 ms, while the player is
-            // paused or pausing, so it can pick up the single frame still pending.
+            // Releases a blocked PresentImage, which clears needTexture once it has the frame. It
+            // only waits, up to 100 ms, while the player is paused or pausing, so it can pick up
+            // the single frame still pending.
             needTexture = true;
             Monitor.PulseAll(allocatorLock);
             if (video.Player.State == Velravan.DShowPlayer.PlayerState.Paused || video.Player.State == Velravan.DShowPlayer.PlayerState.Pausing)
                 Monitor.Wait(allocatorLock, 100);
 
-            needTexture = false;
             Monitor.Exit( allocatorLock);
 
             return privateTexture;
@@ -350,6 +350,7 @@ namespace SharpMedia.MDX
 
             // Clearing hasImage and pulsing wakes a GetImage that is waiting on a paused player.
             hasImage = false;
+            needTexture = false;
             Monitor.PulseAll(allocatorLock);
 
             Monitor.Exit(allocatorLock);

@@ -167,15 +167,16 @@ namespace SharpMedia.MDX
                 if (String.IsNullOrEmpty(image.textureFile) || !File.Exists(image.textureFile))
                     return;
 
-                using (FileStream fs = File.OpenRead(image.textureFile))
+                try
                 {
-                    try
+                    using (FileStream fs = File.OpenRead(image.textureFile))
                     {
                         ImageInformation info = TextureLoader.ImageInformationFromStream(fs);
                         // Reading the image information advances the stream, so it is rewound
                         // before the texture loader reads the same file from the start.
                         fs.Seek(0, SeekOrigin.Begin);
 
+                        image.textureBounds = new Rectangle(0, 0, info.Width, info.Height);
                         if (image.device.DeviceCaps.TextureCaps.SupportsPower2)
                         {
                             Velravan.SimpleHUD.RectangleS newSize =
@@ -188,13 +189,12 @@ namespace SharpMedia.MDX
                         }                        
 
                         image.texture = TextureLoader.FromStream(image.device,
-                            fs, info.Width, info.Height, 2, Usage.None, 
+                            fs, image.textureBounds.Width, image.textureBounds.Height, 2, Usage.None, 
                             Format.A8R8G8B8, Pool.Managed, 
                             Filter.Linear, Filter.Linear, 0);
-                        image.textureBounds = new Rectangle(0, 0, info.Width, info.Height);
                     }
-                    catch (Exception) { }
                 }
+                catch (Exception) { }
 
                 // A missing file or a failed load leaves the texture null, IsLoaded false, and
                 // raises no event.

@@ -616,9 +616,9 @@ namespace SharpMedia.MDX
                 hUDFont.LoadFromFile(doc);
             }
 
-            // The list is added before the pages load. If a page file is missing, the loop stops
-            // and HasFont still reports the font, with fewer pages. Add throws if the name is
-            // already present.
+            // The list is added before the pages load. If a page file is missing, the font is
+            // taken out again, so HasFont never reports one with fewer pages. Add throws if the
+            // name is already present.
             fonts.Add(hUDFont.Name, new List<ImageContainer>());
 
             foreach (string str in hUDFont.Pages.Values)
@@ -628,7 +628,10 @@ namespace SharpMedia.MDX
                 string texturePath = Path.Combine(Path.GetDirectoryName(target), str);
 
                 if (!File.Exists(texturePath))
+                {
+                    fonts.Remove(hUDFont.Name);
                     return;
+                }
 
 
                 MDXImage im = MDXImage.MDXImageLoader.FromFile(form.GraphicsDevice, Path.GetFullPath(texturePath), null, Size.Empty);

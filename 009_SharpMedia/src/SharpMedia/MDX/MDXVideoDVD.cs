@@ -75,6 +75,8 @@ namespace SharpMedia.MDX
         {
             lock (loadLock)
             {
+            // After Unload there is no player to command until a restart builds one.
+            if (player == null) return;
             if (allocator != null) allocator.Wait = true;
             switch (command)
             {

@@ -202,11 +202,11 @@ namespace SharpMedia.MDX
         {
             // The active values are indices into the track lists while the event carries track
             // ids, so ids are compared and an update is sent only on a real change.
-            if (video.Audiotracks.Count > 0 && video.Audiotracks[video.ActiveAudiotrack].id != e.AudioTrack)
+            if (video.Audiotracks.Count > 0 && (video.ActiveAudiotrack < 0 || video.ActiveAudiotrack >= video.Audiotracks.Count || video.Audiotracks[video.ActiveAudiotrack].id != e.AudioTrack))
             {
                 video.Updater.SetActiveAudiotrack(e.AudioTrack);
             }
-            if (video.Subtitles.Count > 0 && video.Subtitles[video.ActiveSubtitle].id != e.Subtitle)
+            if (video.Subtitles.Count > 0 && (video.ActiveSubtitle < 0 || video.ActiveSubtitle >= video.Subtitles.Count || video.Subtitles[video.ActiveSubtitle].id != e.Subtitle))
             {
                 video.Updater.SetActiveSubtitle(e.Subtitle);
             }

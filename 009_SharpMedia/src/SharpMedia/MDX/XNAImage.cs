@@ -173,8 +173,20 @@ namespace SharpMedia.MDX
                     return;
                 }
 
-                FileStream fStream = File.OpenRead(image.textureFile);
-                Image img = Image.FromStream(fStream, false, true);
+                FileStream fStream = null;
+                Image img;
+                try
+                {
+                    fStream = File.OpenRead(image.textureFile);
+                    img = Image.FromStream(fStream, false, true);
+                }
+                catch (Exception)
+                {
+                    // A missing, locked or broken file leaves the image unloaded.
+                    if (fStream != null)
+                        fStream.Dispose();
+                    return;
+                }
 
                 // Bounds start as the file's own size and are replaced by the resized size when
                 // powers of two are required.

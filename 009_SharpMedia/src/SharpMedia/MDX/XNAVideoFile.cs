@@ -268,13 +268,14 @@ namespace SharpMedia.MDX
 
         void player_LanguageChanged(object sender, LanguageEventArgs e)
         {
-            // ActiveAudiotrack is used as an index into Audiotracks and compared with the track
-            // id; the active track is set only when it differs, and empty lists are skipped.
-            if (video.Audiotracks.Count > 0 && video.Audiotracks[video.ActiveAudiotrack].id != e.AudioTrack)
+            // ActiveAudiotrack is an index into Audiotracks whose entry is compared with the track
+            // id; the active track is set when the index is out of range or the id differs, and
+            // empty lists are skipped.
+            if (video.Audiotracks.Count > 0 && (video.ActiveAudiotrack < 0 || video.ActiveAudiotrack >= video.Audiotracks.Count || video.Audiotracks[video.ActiveAudiotrack].id != e.AudioTrack))
             {
                 video.Updater.SetActiveAudiotrack(e.AudioTrack);
             }
-            if (video.Subtitles.Count > 0 && video.Subtitles[video.ActiveSubtitle].id != e.Subtitle)
+            if (video.Subtitles.Count > 0 && (video.ActiveSubtitle < 0 || video.ActiveSubtitle >= video.Subtitles.Count || video.Subtitles[video.ActiveSubtitle].id != e.Subtitle))
             {
                 video.Updater.SetActiveSubtitle(e.Subtitle);
             }

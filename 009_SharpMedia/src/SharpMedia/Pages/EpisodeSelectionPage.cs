@@ -113,9 +113,9 @@ namespace SharpMedia.Pages
                 this.itemSize = itemSize;
                 this.File = file;
                 InitalizeControls();
-                this.ShowVolumes = disks;
                 // For an extra file, "offline" means its single volume is not online.
                 this.Offline = !SharpMedia.Volumes.IsOnline(file.Volume);
+                this.ShowVolumes = disks;
             }
 
             public EpisodeItem(SizeS itemSize, bool selected, bool disks, TestData.EpisodesRow episode, int maxSeason, int maxEpisode)
@@ -642,7 +642,7 @@ namespace SharpMedia.Pages
                     // Keeps the last item at or before the target, so when the episode itself is
                     // hidden the selection lands on the closest earlier visible one; with nothing
                     // matching it falls back to the first column and row.
-                    if (item.HasEpisode && item.Episode.Season <= episode.Season && item.Episode.Episode <= episode.Episode)
+                    if (item.HasEpisode && (item.Episode.Season < episode.Season || (item.Episode.Season == episode.Season && item.Episode.Episode <= episode.Episode)))
                     {
                         colToSelect = i;
                         rowToSelect = j;

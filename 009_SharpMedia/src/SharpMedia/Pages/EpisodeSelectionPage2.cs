@@ -161,15 +161,16 @@ namespace SharpMedia.Pages
             }
             else
             {
-                // Only the genre text is refreshed here; the genres label is never created after
-                // the first build.
-                if (genres != null && scrapedInfo != null)
+                // The scraped info is read again, as a scrape may have ended while the page is open;
+                // the genres label is never created after the first build.
+                scrapedInfo = SharpMedia.ScraperCache.GetResult(title);
+                if (genres != null && scrapedInfo != null && scrapedInfo.Genres.Count > 0)
                 {
-                    if (scrapedInfo.Genres.Count > 0)
-                        genres.Text = string.Join(", ", scrapedInfo.Genres.ToArray());
+                    genres.Text = string.Join(", ", scrapedInfo.Genres.ToArray());
+                    summary.Text = scrapedInfo.Summary;
                 }
-
-                summary.Text = title.Description;
+                else
+                    summary.Text = title.Description;
                 titleImage.File = SharpMedia.ImageCache.TryGetImagePath(title, "film.png");
             }
         }

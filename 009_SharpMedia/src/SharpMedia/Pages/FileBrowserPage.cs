@@ -244,8 +244,19 @@ namespace SharpMedia.Pages
             if (!Directory.Exists(filePath))
                 return false;
 
+            // A folder that may not be read is left the same way, before the list is touched.
+            FileSystemInfo[] entries;
+            try
+            {
+                entries = new DirectoryInfo(filePath).GetFileSystemInfos();
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+
             // Engine.Wait and Resume bracket the rebuild of the list. An early return on a missing
-            // directory happens before Wait, so it never leaves the engine waiting.
+            // or unreadable directory happens before Wait, so it never leaves the engine waiting.
             SharpMedia.Engine.Wait();
             list.Clear();
             DirectoryInfo oldInfo = currentDir;
@@ -258,7 +269,7 @@ namespace SharpMedia.Pages
 
             list.SelectedIndex = 0;
             fileHead.Text = currentDir.FullName;
-            foreach (FileSystemInfo f in currentDir.GetFileSystemInfos())
+            foreach (FileSystemInfo f in entries)
             {
                 // Only directories, and files that MediaUtil classes as video or music, are
                 // listed. Other files are skipped.

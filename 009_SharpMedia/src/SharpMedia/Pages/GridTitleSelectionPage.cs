@@ -196,11 +196,10 @@ namespace SharpMedia.Pages
 			// Both the database rows and the list are sorted by name, so every InsertTitle search
 			// picks up at the last index it returned rather than at zero.
 			int index = 0;
-			foreach (TestData.TitlesRow title in SharpMedia.Database.Data.Titles.Where(t => t.Type == currentType).OrderBy(t => t.Name))
+			// A deleted row can still be in the table until changes are accepted, and reading its
+			// columns would throw; titles without files are left out, as in ListItems.
+			foreach (TestData.TitlesRow title in SharpMedia.Database.Data.Titles.Where(t => t.RowState != System.Data.DataRowState.Deleted && t.Type == currentType && t.GetFilesRows().Length > 0).OrderBy(t => t.Name))
 			{
-				// A deleted row can still be in the table until changes are accepted, and reading
-				// its columns would throw.
-				if (title.RowState == System.Data.DataRowState.Deleted) continue;
 				if (!Util.IsTitleOffline(title) || showOffline)
 					index = InsertTitle(index, title);
 			}

@@ -230,7 +230,7 @@ namespace SharpMedia.Pages
 
 						  // Inserting before the selected control shifts it right, so the selected
 						  // index is bumped to keep the same control selected.
-						  if (list.SelectedIndex == index)
+						  if (list.SelectedIndex >= index)
 							  list.SelectedIndex++;
 					}
 					else
@@ -465,6 +465,10 @@ namespace SharpMedia.Pages
 
 									string data = (string) selected;
 									var di = new System.IO.DriveInfo(data);
+									// A disc taken out since the list was made has no label to
+									// read, and nothing is played.
+									if (!di.IsReady)
+										break;
 									VideoList videoList = new VideoList();
 									videoList.Add(new VideoSource(di.VolumeLabel, data));
 									PlayerPage playerPage = new PlayerPage(this, videoList);

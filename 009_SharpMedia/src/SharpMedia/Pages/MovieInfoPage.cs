@@ -73,7 +73,8 @@ namespace SharpMedia.Pages
 			lblRating.Text = scrapedInfo != null && scrapedInfo.Rating != 0 ? scrapedInfo.Rating + "/10" : "";
 			lblRating.Visible = scrapedInfo != null && scrapedInfo.Rating != 0;
 			// The pane is rebuilt from scratch, so it holds only one child, the content container
-			// that the scroll commands move.
+			// that the scroll commands move; the old summary and cast go with it.
+			summary = cast = castTitle = null;
 			scrollablePane.Clear();
 			scrollablePane.Add(MakeScrollableInfo());
 		}
@@ -144,6 +145,7 @@ namespace SharpMedia.Pages
 			// status.
 			scraperImage.Alpha = 0;
 			scraperImage.Anchor = Anchor.Top | Anchor.Right;
+			scraperImage.FadingStopped += w_FadingStopped;
 			options.Add(scraperImage);
 			AdjustOptions();
 		}

@@ -118,7 +118,14 @@ namespace SharpMedia.Pages
                     item.Destination = item.Location + new PointS(200, 0);
 
                 }
+                // A disk plugged back in before this timeout keeps its row and is shown again.
+                else if (item.Disconnected)
+                    item.Disconnected = false;
             }
+
+            // The remaining rows close up, as after a reconcile in Update.
+            hdList.DestinationSize = (PointS)new SizeS(200, 70 * hdList.Count);
+            hdList.MoveItems(true);
         }
 
         void volumeBoxTrigger_TimeOut(object sender, EventArgs e)

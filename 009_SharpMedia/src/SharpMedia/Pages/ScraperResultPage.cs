@@ -103,9 +103,9 @@ namespace SharpMedia.Pages
             lblPress = new HUDLabel("Press web/ok button to Save", "tahoma20b");
             lblPress.Size = new SizeS(boxContainer.Size.Width - 110, 70);
             lblPress.Location = new PointS(0, button.Bounds.Top);
-            // button and lblPress are configured but never added to boxContainer, so neither is
-            // drawn.
             lblPress.Alignment = Alignment.BottomRight;
+            boxContainer.Add(button);
+            boxContainer.Add(lblPress);
 
         }
 
@@ -180,8 +180,9 @@ namespace SharpMedia.Pages
                     break;
                 case HUDCommands.Select:
                     // Applies the selected result, then leaves the page. With an empty result list
-                    // there is no selected control.
-                    SharpMedia.ScraperHandler.ScrapeInfo(title, list.SelectedControl.GetTag<ScraperResult>());
+                    // there is no selected control, and the page is only left.
+                    if (list.SelectedControl != null)
+                        SharpMedia.ScraperHandler.ScrapeInfo(title, list.SelectedControl.GetTag<ScraperResult>());
                     SharpMedia.Back();
                     break;
                 default:
