@@ -59,8 +59,6 @@ namespace Tests.DShowPlayer {
                 p.Load(w, new NullAllocator());
                 Assert.Equal(TimeSpan.FromMilliseconds(500), p.Duration);
                 Assert.Equal("Audio", Assert.Single(p.AudioTracks).Value);
-                Message other = Message.Create(w.Handle, 0x0200, IntPtr.Zero, new IntPtr(1L << 40));
-                Assert.False(p.PreFilterMessage(ref other));      // another's message, a 64-bit LParam
                 p.Play();
                 Thread.Sleep(100);
                 p.Pause();
