@@ -50,6 +50,7 @@ namespace Tests.MediaData {
                 importer.ScanVolumes(mine);
                 Assert.Equal("end 0 2", log[1]);
                 Assert.True(images.Contains(robot));     // the commit took the poster from the show folder
+                Assert.True(File.Exists(Path.Combine(r.Source + "-data", "tvshows", "Mr. Robot.png")));     // the whole name, dot and all
                 Assert.Equal(new[] { "FLCL", "Mr. Robot" }, data.Titles.Select(t => t.Name).OrderBy(n => n).ToArray());
                 Assert.Equal(new[] { "1x1" }, robot.GetEpisodesRows().Where(e => e.GetEpisodeFilesRows().Length > 0).Select(e => e.Season + "x" + e.Episode).ToArray());
             }
