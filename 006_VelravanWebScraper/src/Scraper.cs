@@ -180,11 +180,7 @@ namespace Velravan.WebScraper
         {
             // Only one background operation runs per instance; a running one is aborted before
             // another starts, so its completion event never fires.
-            if (this.asyncThread != null && this.asyncThread.IsAlive)
-            {
-                this.asyncThread.Abort();
-                this.asyncThread = null;
-            }
+            StopAsyncScrape();
 
             asyncThread = new System.Threading.Thread(AsyncSearch);
             // Background threads do not keep the process alive on exit.
@@ -213,11 +209,7 @@ namespace Velravan.WebScraper
 
         public void BeginGetInfo(string id)
         {
-            if (this.asyncThread != null && this.asyncThread.IsAlive)
-            {
-                this.asyncThread.Abort();
-                this.asyncThread = null;
-            }
+            StopAsyncScrape();
 
             asyncThread = new System.Threading.Thread(AsyncGetInfo);
             asyncThread.IsBackground = true;
