@@ -19,7 +19,7 @@ namespace AnimeScrapers
     public class AnimeDBScraper : Scraper
     {
         //the row regex we use is for the main anime screen
-        Regex r = new Regex(".*?animedb.pl\\?show=anime&amp;aid=(\\d+)\">(?:<i>)?(.+?)(?:</i>)?</a>.*?");
+        Regex rowRegex = new Regex(".*?animedb.pl\\?show=anime&amp;aid=(\\d+)\">(?:<i>)?(.+?)(?:</i>)?</a>.*?");
         /// <summary>
         /// Takes the first run of four digits in the date cell, so "01.04.1998" gives 1998.
         /// </summary>
@@ -40,11 +40,11 @@ namespace AnimeScrapers
 
             // Redirects are followed on purpose: a search with a single hit lands straight on the
             // title page, which the check below detects.
-            HttpWebRequest s = (HttpWebRequest)WebRequest.Create("http://anidb.net/perl-bin/animedb.pl?show=animelist&adb.search=" + HttpUtility.UrlEncode(search) + "&do.search=search");
-            s.AutomaticDecompression = DecompressionMethods.GZip;
-            s.AllowAutoRedirect = true;
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://anidb.net/perl-bin/animedb.pl?show=animelist&adb.search=" + HttpUtility.UrlEncode(search) + "&do.search=search");
+            request.AutomaticDecompression = DecompressionMethods.GZip;
+            request.AllowAutoRedirect = true;
 
-            WebResponse response = s.GetResponse();
+            WebResponse response = request.GetResponse();
 
             // A redirected URL carrying aid= means the site skipped the list and sent the title
             // page itself, so it is parsed as full title info instead of rows.
@@ -78,16 +78,14 @@ namespace AnimeScrapers
                     // The list is parsed line by line, because each row's fields sit on fixed
                     // lines after the line holding the title link.
                     UpdateProgress(new ScraperEventArgs("Waiting for anidb.info", ScraperEventArgs.ScaperStatus.Waiting));
-                    string line, text = "";
+                    string line;
                     while ((line = reader.ReadLine()) != null)
                     {
-                        // The whole page is built up in text, but nothing below reads it.
-                        text += line;
-                        var m = r.Match(line); //we get the matches for the names
+                        var m = rowRegex.Match(line); //we get the matches for the names
                         if (m.Success)
                         {
-                            var ar = new ScraperResult(m.Groups[1].ToString());
-                            ar.Title = HttpUtility.HtmlDecode(m.Groups[2].ToString());
+                            var result = new ScraperResult(m.Groups[1].ToString());
+                            result.Title = HttpUtility.HtmlDecode(m.Groups[2].ToString());
                             //3 times to get the information
                             line = reader.ReadLine();
                             // Two lines are skipped after the title line; the result of the scrape
@@ -103,10 +101,10 @@ namespace AnimeScrapers
                             if (m.Success)
                             {
                                 // Cannot overflow, since the group is exactly four digits.
-                                ar.Year = int.Parse(m.Groups[1].ToString());
+                                result.Year = int.Parse(m.Groups[1].ToString());
                             }
 
-                            results.Add(ar);
+                            results.Add(result);
                         }
                     }
             }
@@ -116,16 +114,16 @@ namespace AnimeScrapers
         }
 
         /// <summary>
-        /// Fills ar from a full title page; any missing node among title, year, description
+        /// Fills result from a full title page; any missing node among title, year, description
         /// or image makes SelectSingleNode return null and this throws NullReferenceException.
         /// A page without an episode table gives a title without episodes.
         /// </summary>
-        private void FillTitleInfo(string input, ScraperResult ar)
+        private void FillTitleInfo(string input, ScraperResult result)
         {
             var doc = new HtmlAgilityPack.HtmlDocument();
             doc.LoadHtml(input);
             // Strips one trailing parenthesised note, so "Name (Japanese)" becomes "Name".
-            ar.Title = Regex.Replace(doc.DocumentNode.SelectSingleNode("//div[@class='data']//tr[th='Main Title']/td").InnerText.Trim(), @"\(.*?\)$", "").Trim();
+            result.Title = Regex.Replace(doc.DocumentNode.SelectSingleNode("//div[@class='data']//tr[th='Main Title']/td").InnerText.Trim(), @"\(.*?\)$", "").Trim();
 
             // grab the year the anime aired
             string yearString = doc.DocumentNode.SelectSingleNode("//div[@class='data']//tr[th='Year']/td").InnerText.Trim();
@@ -133,11 +131,10 @@ namespace AnimeScrapers
             // its own leaves Year unset.
             Match yearMatch = Regex.Match(yearString, @"^\d{2}\.\d{2}\.(\d{4})");
             if (yearMatch.Success) {
-              ar.Year = int.Parse(yearMatch.Groups[1].Value);
+              result.Year = int.Parse(yearMatch.Groups[1].Value);
             }
 
-            string desc = doc.DocumentNode.SelectSingleNode("//div[@class='desc']").InnerText.Trim();
-			ar.Summary = desc;
+            result.Summary = doc.DocumentNode.SelectSingleNode("//div[@class='desc']").InnerText.Trim();
             // We're making the assumption that the first cell of the table for an episode contains the episode's number.
             foreach (HtmlNode node in doc.DocumentNode.SelectNodes("//table[@id='eplist']//td[@class='id eid']") ?? new HtmlNodeCollection(null))
             {
@@ -165,12 +162,12 @@ namespace AnimeScrapers
                         ep.Season = 0;
                         ep.EpisodeNumber = episodeNumber;
 
-                        ar.Episodes.Add(ep);
+                        result.Episodes.Add(ep);
                     }
                 }
             }
 
-            ar.ImageUrl = doc.DocumentNode.SelectSingleNode("//div[@class='image']/img").GetAttributeValue("src", "");
+            result.ImageUrl = doc.DocumentNode.SelectSingleNode("//div[@class='image']/img").GetAttributeValue("src", "");
         }
 
         /// <summary>
@@ -184,23 +181,22 @@ namespace AnimeScrapers
 
             // expandall=1 asks for the full page, so the whole episode list is present for
             // FillTitleInfo.
-            HttpWebRequest s = (HttpWebRequest)WebRequest.Create("http://anidb.info/perl-bin/animedb.pl?show=anime&aid=" + HttpUtility.UrlEncode(id) + "&expandall=1");
-            s.AutomaticDecompression = DecompressionMethods.GZip;
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://anidb.info/perl-bin/animedb.pl?show=anime&aid=" + HttpUtility.UrlEncode(id) + "&expandall=1");
+            request.AutomaticDecompression = DecompressionMethods.GZip;
 
-            WebResponse response = s.GetResponse();
+            WebResponse response = request.GetResponse();
 
-            // Despite its name, text is the result object that gets filled and returned.
-            var text = new ScraperResult(id);
+            var result = new ScraperResult(id);
             string data;
             using (StreamReader sr = new StreamReader(response.GetResponseStream()))
             {
                 data = sr.ReadToEnd();
             }
 
-            FillTitleInfo(data, text);
+            FillTitleInfo(data, result);
             UpdateProgress(new ScraperEventArgs("Information Scraped", ScraperEventArgs.ScaperStatus.Success));
-            ScrapeComplete(text);
-            return text;
+            ScrapeComplete(result);
+            return result;
         }
     }
 }
