@@ -171,11 +171,11 @@ namespace Velravan.DShowPlayer {
             dvdGraphBuilder.GetDvdInterface(typeof(IDvdInfo2).GUID, out o);
             dvdInfo = (IDvdInfo2)o;
 
-            int tt, pp, pos;
+            int volumes, volume, titles;
             DvdDiscSide side;
             // Volume info is read only to confirm a usable disc is present; any failure throws
             // before playback starts.
-            hr = dvdInfo.GetDVDVolumeInfo(out tt, out pp, out side, out pos);
+            hr = dvdInfo.GetDVDVolumeInfo(out volumes, out volume, out side, out titles);
             DsError.ThrowExceptionForHR(hr);
 
             mediaControl.Run();
@@ -343,7 +343,7 @@ namespace Velravan.DShowPlayer {
                                 if (AfterSendAsync != null) AfterSendAsync(this, null);
                                 break;
                             case EventCode.DvdTitleChange:
-                                CurrentTitle = ((IntPtr)eParam1).ToInt32();
+                                CurrentTitle = eParam1.ToInt32();
                                 if (BeforeSendAsync != null) BeforeSendAsync(this, null);
                                 // Track lists depend on title attributes, which are only valid in
                                 // the title domain; menus leave the current lists untouched here.
@@ -359,12 +359,12 @@ namespace Velravan.DShowPlayer {
                                 if (TrackChanged != null) TrackChanged(this, EventArgs.Empty);
                                 break;
                             case EventCode.DvdChapterStart:
-                                CurrentChapter = ((IntPtr)eParam1).ToInt32();
+                                CurrentChapter = eParam1.ToInt32();
                                 ChangeState(PlayerState.Playing);
                                 if (TrackChanged != null) TrackChanged(this, EventArgs.Empty);
                                 break;
                             case EventCode.DvdAudioStreamChange:
-                                audioTrack = ((IntPtr)eParam1).ToInt32();
+                                audioTrack = eParam1.ToInt32();
                                 if (TrackChanged != null) TrackChanged(this, EventArgs.Empty);
                                 break;
                             case EventCode.DvdSubPicictureStreamChange:
@@ -373,18 +373,18 @@ namespace Velravan.DShowPlayer {
                                 if (state != PlayerState.Menu)
                                 {
                                     if (!subtitlesDisabled)
-                                        subtitle = ((IntPtr)eParam1).ToInt32();
+                                        subtitle = eParam1.ToInt32();
                                     else subtitle = -1;
                                     if (TrackChanged != null) TrackChanged(this, EventArgs.Empty);
                                 }
                                 break;
                             case EventCode.DvdAngleChange:
-                                Angles = ((IntPtr)eParam1).ToInt32();
+                                Angles = eParam1.ToInt32();
                                 CurrentAngle = eParam2.ToInt32();
                                 if (TrackChanged != null) TrackChanged(this, EventArgs.Empty);
                                 break;
                             case EventCode.DvdButtonChange:
-                                buttons = ((IntPtr)eParam1).ToInt32();
+                                buttons = eParam1.ToInt32();
                                 selectedButton = eParam2.ToInt32();
                                 break;
 
@@ -398,11 +398,11 @@ namespace Velravan.DShowPlayer {
                                 if (BeforeSendAsync != null) BeforeSendAsync(this, null);
                                 // eParam1 of 1 means the current block offers several angles;
                                 // otherwise one angle is assumed and both counters are set to 1.
-                                if (((IntPtr)eParam1).ToInt32() == 1)
+                                if (eParam1.ToInt32() == 1)
                                 {
-                                    int ano, angle;
-                                    dvdInfo.GetCurrentAngle(out ano, out angle);
-                                    Angles = ano;
+                                    int angles, angle;
+                                    dvdInfo.GetCurrentAngle(out angles, out angle);
+                                    Angles = angles;
                                     CurrentAngle = angle;
                                 }
                                 else CurrentAngle = Angles = 1;
@@ -435,7 +435,7 @@ namespace Velravan.DShowPlayer {
                                                 CurrentTitle = location.TitleNum;
                                                 // Frames are discarded; position has whole-second
                                                 // resolution.
-                                                position = new TimeSpan((int)location.TimeCode.bHours, (int)location.TimeCode.bMinutes, (int)location.TimeCode.bSeconds);
+                                                position = new TimeSpan(location.TimeCode.bHours, location.TimeCode.bMinutes, location.TimeCode.bSeconds);
                                                 ChangeState(PlayerState.Playing);
                                                 break;
                                         }
@@ -459,7 +459,7 @@ namespace Velravan.DShowPlayer {
                                 // The HMSF time code is packed into the low bytes of eParam1: byte
                                 // 0 hours, byte 1 minutes, byte 2 seconds, so 0x00_1E_05_01 gives
                                 // 1:05:30; the frame byte is dropped.
-                                byte[] bytes = BitConverter.GetBytes(((IntPtr)eParam1).ToInt32());
+                                byte[] bytes = BitConverter.GetBytes(eParam1.ToInt32());
                                 position = new TimeSpan(bytes[0], bytes[1], bytes[2]);
 
                                 break;
@@ -597,7 +597,7 @@ namespace Velravan.DShowPlayer {
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject((object)enumFilters);
+                    Marshal.ReleaseComObject(enumFilters);
                 }
             }
 
@@ -732,7 +732,7 @@ namespace Velravan.DShowPlayer {
             // Duration uses whole seconds of the current title's total time; frames are dropped.
             hr = dvdInfo.GetTotalTitleTime(totalTime, out DvdTimeCodeFlags flags);
             DsError.ThrowExceptionForHR(hr);
-            duration = new TimeSpan((int)totalTime.bHours, (int)totalTime.bMinutes, (int)totalTime.bSeconds);
+            duration = new TimeSpan(totalTime.bHours, totalTime.bMinutes, totalTime.bSeconds);
 
             hr = dvdInfo.GetTitleAttributes(title, out DvdMenuAttributes menuAtt, atts);
             DsError.ThrowExceptionForHR(hr);
@@ -867,11 +867,11 @@ namespace Velravan.DShowPlayer {
 
             try
             {
-                IPersistStream st1 = (IPersistStream)state;
+                IPersistStream persistStream = (IPersistStream)state;
                 // The DVD state object persists itself into the named stream; the result of the
                 // save is not checked.
-                hr = NativeMethods.OleSaveToStream(st1, st);
-                Marshal.ReleaseComObject(st1);
+                hr = NativeMethods.OleSaveToStream(persistStream, st);
+                Marshal.ReleaseComObject(persistStream);
                 Marshal.ReleaseComObject(storage);
                 Marshal.ReleaseComObject(st);
                 Marshal.ReleaseComObject(state);

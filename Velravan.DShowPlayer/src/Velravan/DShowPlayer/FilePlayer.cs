@@ -551,8 +551,7 @@ namespace Velravan.DShowPlayer
 		{
 			int hr = 0;
 
-			IVideoFrameStep frameStepTest = null;
-			frameStepTest = (IVideoFrameStep) graphBuilder;
+			IVideoFrameStep frameStepTest = (IVideoFrameStep) graphBuilder;
 
 			// Check if this decoder can step            
 			hr = frameStepTest.CanStep(0, null);
@@ -662,8 +661,8 @@ namespace Velravan.DShowPlayer
 			}
 			else
 			{
-				OABool onTop;
-				hr = videoWindow.get_Visible(out onTop);
+				OABool isVisible;
+				hr = videoWindow.get_Visible(out isVisible);
 				if (hr < 0)
 				{
 					if (hr == unchecked((int) 0x80004002))
@@ -738,7 +737,7 @@ namespace Velravan.DShowPlayer
 				hr = mediaSeeking.GetDuration(out l);
 				DsError.ThrowExceptionForHR(hr);
 			}
-			duration = new TimeSpan(l); ;
+			duration = new TimeSpan(l);
 		}
 
 		public void Pause()
@@ -813,7 +812,7 @@ namespace Velravan.DShowPlayer
 		{
 			if (m.Msg == WMGraphNotify)
 			{
-				if (mediaEventEx == null) return false; ;
+				if (mediaEventEx == null) return false;
 				EventCode evCode;
 				IntPtr evParam1, evParam2;
 				int hr = 0;
