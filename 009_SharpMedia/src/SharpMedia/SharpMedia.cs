@@ -221,7 +221,7 @@ namespace SharpMedia
                     ImageCache.Save(e.Result.Title, img);
                     File.Delete(img);
 
-                    Volumes.Distibute(e.Result.Title, ImageCache, false);
+                    Volumes.Distribute(e.Result.Title, ImageCache, false);
                 }
             }
 
@@ -235,7 +235,7 @@ namespace SharpMedia
             iLock.WorkDone();
 
             // Runs after WorkDone, so distribution to volumes does not keep the interface locked.
-            Volumes.Distibute(e.Result.Title, ScraperCache, true);
+            Volumes.Distribute(e.Result.Title, ScraperCache, true);
         }
 
         public static void Render()

@@ -25,7 +25,7 @@ namespace Velravan.Media {
 		/// <summary>
 		/// Defaults to long.MaxValue until a scan sets a real file time.
 		/// </summary>
-		public long lastmodified = 9223372036854775807;
+		public long lastmodified = long.MaxValue;
 		public int episode;
 		public int total_episodes;
 		public int season;

@@ -468,7 +468,7 @@ namespace Velravan.Media
         /// the cached image is copied into the folder. Each volume is visited once even when it
         /// holds many of the title's files.
         /// </summary>
-        public void Distibute(TestData.TitlesRow title, FileCache cache, bool overwrite)
+        public void Distribute(TestData.TitlesRow title, FileCache cache, bool overwrite)
         {
             // Distribute poster
             var distributed = new List<string>(OnlineVolumes.Count);
@@ -560,7 +560,7 @@ namespace Velravan.Media
             while (path != null && !string.Equals(Path.GetFileName(path), show, StringComparison.OrdinalIgnoreCase)) path = Path.GetDirectoryName(path);
             return path;
         }
-        #region Scanning for Showsu
+        #region Scanning for Shows
 
         /// <summary>
         /// Returns the first folder, searching breadth-first at each level up to depth levels down,

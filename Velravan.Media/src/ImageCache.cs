@@ -34,8 +34,7 @@ namespace Velravan.Media
 
         public string TryGetImagePath(TestData.TitlesRow title, string def)
         {
-            var cx = Contains(title) ? MakeCachePath(title) : null;
-            return cx == null ? def : cx;
+            return Contains(title) ? MakeCachePath(title) : def;
         }
 
         public override bool Save(TestData.TitlesRow title, string artworkPath)

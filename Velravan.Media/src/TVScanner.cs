@@ -86,9 +86,9 @@ namespace Velravan.Media {
 			string comment = v.comment;
 			// Strips leading and trailing separators from the comment, so "_-extended." becomes
 			// "extended".
-			var cm = Regex.Match(comment, "(?i)^[_\\-\\. ]*(.*?)[_\\-\\. ]*$");
-			if (cm.Success)
-				comment = cm.Groups[1].Value;
+			var commentMatch = Regex.Match(comment, "(?i)^[_\\-\\. ]*(.*?)[_\\-\\. ]*$");
+			if (commentMatch.Success)
+				comment = commentMatch.Groups[1].Value;
 			if (comment.Length > 0)
 				comment = "." + comment.Trim();
 
@@ -123,9 +123,9 @@ namespace Velravan.Media {
 						if (GetVideoType(f) != null)
 							continue;
 
-						string rn = Path.ChangeExtension(newPath, Path.GetExtension(f));
-						if (!File.Exists(rn))
-							File.Move(f, rn);
+						string renamed = Path.ChangeExtension(newPath, Path.GetExtension(f));
+						if (!File.Exists(renamed))
+							File.Move(f, renamed);
 					}
 				} else
 					return path;

@@ -130,7 +130,7 @@ namespace Velravan.Media {
 			dataAdapters.Add(table.TableName, adapter);
 			// The command builder generates the insert, update and delete commands the adapter
 			// uses in Commit.
-			var s = new SQLiteCommandBuilder(adapter);
+			new SQLiteCommandBuilder(adapter);
 			Fill(Data, table.TableName, new SQLiteCommand("SELECT * FROM " + table.TableName, connection));
 			filledTables.Add(table.TableName);
 		}
