@@ -179,14 +179,14 @@ namespace SharpMedia
 
             HUDLabel nameLabel = new HUDLabel(name, "tahoma25b");
             nameLabel.Bounds = new RectangleS(98, 25, itemSize.Width - 98, 40);
-            nameLabel.Alignment = Alignment.CenterVertical;
+            nameLabel.Alignment = Alignment.VCenter;
             nameLabel.WordBreak = false;
 
             Add(nameLabel);
 
             HUDLabel daysLabel = new HUDLabel(days, "tahoma14b");
             daysLabel.Bounds = new RectangleS(110, 50, itemSize.Width - 102, 20);
-            daysLabel.Alignment = Alignment.CenterVertical;
+            daysLabel.Alignment = Alignment.VCenter;
             daysLabel.WordBreak = false;
             Add(daysLabel);
 

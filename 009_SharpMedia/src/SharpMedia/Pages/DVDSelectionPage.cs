@@ -129,7 +129,7 @@ namespace SharpMedia.Pages
             lblTitle = new HUDLabel("Select DVD Drive", "tahoma30b");
             lblTitle.Size = new SizeS(boxContainer.Size.Width - icon.Bounds.Right - 10, 64);
             lblTitle.Location = new PointS(icon.Bounds.Right + 5, icon.Bounds.Top);
-            lblTitle.Alignment = Alignment.Midleft;
+            lblTitle.Alignment = Alignment.MiddleLeft;
             boxContainer.Add(lblTitle);
 
             button = new HUDImage("webbutton.png");
@@ -141,7 +141,7 @@ namespace SharpMedia.Pages
             lblPress = new HUDLabel("Press web/ok button to Save", "tahoma20b");
             lblPress.Size = new SizeS(boxContainer.Size.Width - 110, 70);
             lblPress.Location = new PointS(0, button.Bounds.Top);
-            lblPress.Alignment = Alignment.Midright;
+            lblPress.Alignment = Alignment.MiddleRight;
 
             this.trigger.TimeOut += new EventHandler(trigger_TimeOut);
             this.trigger.Trigger();

@@ -95,7 +95,7 @@ namespace SharpMedia.Pages
 
 			titleLabel = new HUDLabel(title.Name, "tahoma28bo");
 			titleLabel.Bounds = new RectangleS(5, image.Bounds.Bottom - 20, itemSize.Width - 10, itemSize.Height - image.Bounds.Bottom + 20);
-			titleLabel.Alignment = Alignment.Bottom | Alignment.Centered;
+			titleLabel.Alignment = Alignment.Bottom | Alignment.Center;
 			titleLabel.Anchor = Anchor.Left | Anchor.Bottom | Anchor.Right;
 			Add(titleLabel);
 		}

@@ -83,7 +83,7 @@ namespace SharpMedia.Pages
             public HarddiskItem()
             {
                 Bounds = new RectangleS(0, 0, 400, 70);
-                Add(label = new HUDLabel("", "tahoma23b") { Bounds = new RectangleS(70, 3, 360, 64), Alignment = Alignment.CenterLeft });
+                Add(label = new HUDLabel("", "tahoma23b") { Bounds = new RectangleS(70, 3, 360, 64), Alignment = Alignment.MiddleLeft });
                 Add(Icon = new HUDImage("harddisk.png") { Bounds = new RectangleS(0, 3, 64, 64) });
             }
         }

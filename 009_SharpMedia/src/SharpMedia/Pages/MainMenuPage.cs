@@ -80,7 +80,7 @@ namespace SharpMedia.Pages
 			Add(typeContainer);
 			typeLabel = new HUDLabel("", "tahoma23b");
 			typeLabel.Bounds = new RectangleS(70, 0, 250, 64);
-			typeLabel.Alignment = Alignment.CenterLeft;
+			typeLabel.Alignment = Alignment.MiddleLeft;
 			typeLabel.Alpha = 0;
 			typeContainer.Add(typeLabel);
 			typeSelection = new HUDImage();
@@ -129,7 +129,7 @@ namespace SharpMedia.Pages
 			clock = new HUDLabel("00:00", "tahoma50b");
 			clock.Color = ColorS.White;
 			clock.Anchor = Anchor.LeftRight | Anchor.Bottom;
-			clock.Alignment = Alignment.CenterRight;
+			clock.Alignment = Alignment.MiddleRight;
 			clock.Bounds = new RectangleS(10, Bounds.Height - 83, Bounds.Width - 20, 80);
 			Add(clock);
 			#endregion

@@ -92,7 +92,7 @@ namespace SharpMedia.Pages
             lblTitle = new HUDLabel("Results for " + title["name"], "tahoma30b");
             lblTitle.Size = new SizeS(boxContainer.Size.Width - icon.Bounds.Right - 10, 64);
             lblTitle.Location = new PointS(icon.Bounds.Right + 5, icon.Bounds.Top);
-            lblTitle.Alignment = Alignment.CenterLeft;
+            lblTitle.Alignment = Alignment.MiddleLeft;
 
             boxContainer.Add(lblTitle);
 

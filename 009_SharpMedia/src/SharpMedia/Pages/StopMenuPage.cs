@@ -62,22 +62,22 @@ namespace SharpMedia.Pages
 
             lblStopNext = new HUDLabel("Next episode", "tahoma38b");
             lblStopNext.Size = new SizeS(220, 50);
-            lblStopNext.Alignment = Alignment.Centre;
+            lblStopNext.Alignment = Alignment.MiddleCenter;
             stopMenu.Add(lblStopNext);
 
             lblStopPlay = new HUDLabel("Resume episode", "tahoma38b");
             lblStopPlay.Size = new SizeS(220, 50);
-            lblStopPlay.Alignment = Alignment.Centre;
+            lblStopPlay.Alignment = Alignment.MiddleCenter;
             stopMenu.Add(lblStopPlay);
 
             lblStopPrev = new HUDLabel("Previous episode", "tahoma38b");
             lblStopPrev.Size = new SizeS(320, 50);
-            lblStopPrev.Alignment = Alignment.Centre;
+            lblStopPrev.Alignment = Alignment.MiddleCenter;
             stopMenu.Add(lblStopPrev);
 
             lblStopStop = new HUDLabel("Return to menu", "tahoma38b");
             lblStopStop.Size = new SizeS(320, 50);
-            lblStopStop.Alignment = Alignment.Centre;
+            lblStopStop.Alignment = Alignment.MiddleCenter;
             stopMenu.Add(lblStopStop);
 
             SetStopMenuPos();

@@ -40,13 +40,6 @@ namespace Velravan.SimpleHUD
         MiddleLeft = VCenter | Left,
         MiddleCenter = VCenter | Center,
         MiddleRight = VCenter | Right,
-        Midleft = MiddleLeft,
-        Midright = MiddleRight,
-        CenterLeft = MiddleLeft,
-        CenterRight = MiddleRight,
-        CenterVertical = VCenter,
-        Centered = Center,
-        Centre = VCenter | Center,
         BottomLeft = Bottom | Left,
         BottomRight = Bottom | Right
     }

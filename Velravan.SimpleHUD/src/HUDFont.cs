@@ -595,11 +595,11 @@ namespace Velravan.SimpleHUD
 				}
 				else
 				{
-					string result2;
+					string line;
 					// Without wrap only one line is produced, and it is cut with "..." when wider
 					// than the rectangle; the whole width is used here, not the padded width.
-					Ellipses((int)r.Width, str, "...", out result2, out pxWidth);
-					strs.Add(result2);
+					Ellipses((int)r.Width, str, "...", out line, out pxWidth);
+					strs.Add(line);
 					widths.Add(pxWidth);
 					break;
 				}

@@ -93,9 +93,9 @@ namespace Velravan.SimpleHUD
         public static RectangleS Intersect(RectangleS a, RectangleS b)
         {
             float x = Math.Max(a.X, b.X), y = Math.Max(a.Y, b.Y);
-            float r = Math.Min(a.Right, b.Right), bottom = Math.Min(a.Bottom, b.Bottom);
-            if (r <= x || bottom <= y) return Empty;
-            return new RectangleS(x, y, r - x, bottom - y);
+            float right = Math.Min(a.Right, b.Right), bottom = Math.Min(a.Bottom, b.Bottom);
+            if (right <= x || bottom <= y) return Empty;
+            return new RectangleS(x, y, right - x, bottom - y);
         }
 
         public static RectangleS operator +(RectangleS r, PointS p) { return new RectangleS(r.X + p.X, r.Y + p.Y, r.Width, r.Height); }

@@ -22,7 +22,7 @@ namespace Velravan.SimpleHUD
         {
             if (value is ColorS && destinationType == typeof(string))
             {
-                ColorS col = ((ColorS)value);
+                ColorS col = (ColorS)value;
                 return col.R.ToString("X2") + col.G.ToString("X2") + col.B.ToString("X2") + col.A.ToString("X2");
             }
             return base.ConvertTo(context, culture, value, destinationType);

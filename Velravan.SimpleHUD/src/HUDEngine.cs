@@ -56,21 +56,21 @@ namespace Velravan.SimpleHUD
 
             // Children are painted in collection order, so later items are drawn over earlier
             // ones.
-            foreach (HUDControl bme in (ICollection)cont)
+            foreach (HUDControl control in (ICollection)cont)
             {
-                if(bme.Visible == false)
+                if(control.Visible == false)
                 {
                     continue;
                 }
                 // The child is clipped against this container's visible area, not the whole
                 // canvas.
-                if (bme is ICollection)
+                if (control is ICollection)
                 {
-                    PaintContainer(alpha, thisRect, visibleRect, bme);
+                    PaintContainer(alpha, thisRect, visibleRect, control);
                 }
-                else if (bme is HUDLabel)
+                else if (control is HUDLabel)
                 {
-                    HUDLabel label = (HUDLabel)bme;
+                    HUDLabel label = (HUDLabel)control;
                     // Labels without a font name are skipped; the font is loaded lazily the first
                     // time it is needed.
                     if (!string.IsNullOrEmpty(label.Font))
@@ -82,9 +82,9 @@ namespace Velravan.SimpleHUD
                         PaintText2(alpha, thisRect, visibleRect, label);
                     }
                 }
-                else if (bme is HUDVideo2)
+                else if (control is HUDVideo2)
                 {
-                    HUDVideo2 video = (HUDVideo2)bme;
+                    HUDVideo2 video = (HUDVideo2)control;
                     if (!string.IsNullOrEmpty(video.SourceUrl))
                     {
                         if (!renderer.VideoLoaded(video))
@@ -94,9 +94,9 @@ namespace Velravan.SimpleHUD
                         PaintVideo(alpha, thisRect, visibleRect, video);
                     }
                 }
-                else if (bme is HUDImage)
+                else if (control is HUDImage)
                 {
-                    HUDImage image = (HUDImage)bme;
+                    HUDImage image = (HUDImage)control;
                     if (image.File != null)
                     {
                         // A reload request unloads and loads again; the flag is cleared afterwards
@@ -119,13 +119,13 @@ namespace Velravan.SimpleHUD
             renderer.LeaveContainer(visibleRect);
         }
 
-        private void PaintVideo(int cAlpha, RectangleS parentRect, RectangleS canvas, HUDVideo2 gi)
+        private void PaintVideo(int cAlpha, RectangleS parentRect, RectangleS canvas, HUDVideo2 video)
         {
             RectangleS thisRect;
-            thisRect = new RectangleS(parentRect.X + gi.Bounds.X, parentRect.Y + gi.Bounds.Y, gi.Bounds.Width, gi.Bounds.Height);
+            thisRect = new RectangleS(parentRect.X + video.Bounds.X, parentRect.Y + video.Bounds.Y, video.Bounds.Width, video.Bounds.Height);
 
             RectangleS visibleRect = RectangleS.Intersect(canvas, thisRect);
-            int alpha = (int)(cAlpha * (gi.Alpha / 255f));
+            int alpha = (int)(cAlpha * (video.Alpha / 255f));
             if (alpha <= 0)
             {
                 return;
@@ -139,35 +139,35 @@ namespace Velravan.SimpleHUD
             // a width of 300.
             RectangleS newBounds = new RectangleS();
 
-            RectangleS dimBound = HUDImage.ResizeConstrained(gi.ConstrainProportions, gi.SourceSize, gi.Size);
-            dimBound.X += gi.Bounds.X;
-            dimBound.Y += gi.Bounds.Y;
+            RectangleS dimBound = HUDImage.ResizeConstrained(video.ConstrainProportions, video.SourceSize, video.Size);
+            dimBound.X += video.Bounds.X;
+            dimBound.Y += video.Bounds.Y;
 
             thisRect = new RectangleS(parentRect.X + dimBound.X, parentRect.Y + dimBound.Y, dimBound.Width, dimBound.Height);
             visibleRect = RectangleS.Intersect(canvas, thisRect);
 
-            RectangleS shiftBounds = new RectangleS((thisRect.X - visibleRect.X) / dimBound.Width * gi.SourceSize.Width, (thisRect.Y - visibleRect.Y) / dimBound.Height * gi.SourceSize.Height,
-                visibleRect.Width / dimBound.Width * gi.SourceSize.Width, visibleRect.Height / dimBound.Height * gi.SourceSize.Height);
+            RectangleS shiftBounds = new RectangleS((thisRect.X - visibleRect.X) / dimBound.Width * video.SourceSize.Width, (thisRect.Y - visibleRect.Y) / dimBound.Height * video.SourceSize.Height,
+                visibleRect.Width / dimBound.Width * video.SourceSize.Width, visibleRect.Height / dimBound.Height * video.SourceSize.Height);
 
             // The offsets are negated because thisRect.X - visibleRect.X is zero or negative after
             // clipping.
             newBounds = new RectangleS(shiftBounds.X * -1, shiftBounds.Y * -1, shiftBounds.Width, shiftBounds.Height);
 
-            renderer.PaintVideo(visibleRect, newBounds, (byte)alpha, gi);
+            renderer.PaintVideo(visibleRect, newBounds, (byte)alpha, video);
         }
 
-        private void PaintImage(int cAlpha, RectangleS parentRect, RectangleS canvas, HUDImage gi)
+        private void PaintImage(int cAlpha, RectangleS parentRect, RectangleS canvas, HUDImage image)
         {
-            if (!renderer.ImageLoaded(gi))
+            if (!renderer.ImageLoaded(image))
             {
                 return;
             }
 
             RectangleS thisRect;
-            thisRect = new RectangleS(parentRect.X + gi.Bounds.X, parentRect.Y + gi.Bounds.Y, gi.Bounds.Width, gi.Bounds.Height);
+            thisRect = new RectangleS(parentRect.X + image.Bounds.X, parentRect.Y + image.Bounds.Y, image.Bounds.Width, image.Bounds.Height);
 
             RectangleS visibleRect = RectangleS.Intersect(canvas, thisRect);
-            int alpha = (int)(cAlpha * (gi.Alpha / 255f));
+            int alpha = (int)(cAlpha * (image.Alpha / 255f));
             if (alpha <= 0)
             {
                 return;
@@ -177,19 +177,19 @@ namespace Velravan.SimpleHUD
 
             RectangleS newBounds = new RectangleS();
 
-            RectangleS dimBound = HUDImage.ResizeConstrained(gi.ConstrainProportions, gi.ImageSize.Size, gi.Size);
-            dimBound.X += gi.Bounds.X;
-            dimBound.Y += gi.Bounds.Y;
+            RectangleS dimBound = HUDImage.ResizeConstrained(image.ConstrainProportions, image.ImageSize.Size, image.Size);
+            dimBound.X += image.Bounds.X;
+            dimBound.Y += image.Bounds.Y;
 
             thisRect = new RectangleS(parentRect.X + dimBound.X, parentRect.Y + dimBound.Y, dimBound.Width, dimBound.Height);
             visibleRect = RectangleS.Intersect(canvas, thisRect);
 
-            RectangleS shiftBounds = new RectangleS((thisRect.X - visibleRect.X) / dimBound.Width * gi.ImageSize.Width, (thisRect.Y - visibleRect.Y) / dimBound.Height * gi.ImageSize.Height,
-                visibleRect.Width / dimBound.Width * gi.ImageSize.Width, visibleRect.Height / dimBound.Height * gi.ImageSize.Height);
+            RectangleS shiftBounds = new RectangleS((thisRect.X - visibleRect.X) / dimBound.Width * image.ImageSize.Width, (thisRect.Y - visibleRect.Y) / dimBound.Height * image.ImageSize.Height,
+                visibleRect.Width / dimBound.Width * image.ImageSize.Width, visibleRect.Height / dimBound.Height * image.ImageSize.Height);
 
             newBounds = new RectangleS(shiftBounds.X * -1, shiftBounds.Y * -1, shiftBounds.Width, shiftBounds.Height);
 
-            renderer.PaintImage(visibleRect, newBounds, (byte)alpha, gi);
+            renderer.PaintImage(visibleRect, newBounds, (byte)alpha, image);
         }
 
         private void PaintText2(int cAlpha, RectangleS parentRect, RectangleS canvas, HUDLabel label)
