@@ -28,7 +28,7 @@ namespace Tests.Utilities {
             }
             dm.PreFilterMessage(ref msg);
             Assert.True(reported(removed));
-            Thread worker = (Thread)typeof(DiskMonitor).GetField("slave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dm);
+            Thread worker = (Thread)typeof(DiskMonitor).GetField("worker", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dm);
             dm.Dispose();
             Assert.True(worker.Join(2000));                   // the waiting worker is woken and ends
         }

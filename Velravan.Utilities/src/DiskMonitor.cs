@@ -22,8 +22,8 @@ namespace Velravan.Utilities {
 
         private DriveType[] acceptedTypes = new DriveType[] { DriveType.Network, DriveType.Fixed, DriveType.CDRom };
 
-        private Thread slave;               // Threaded extension
-        private AutoResetEvent are = new AutoResetEvent(false);   // Mutex
+        private Thread worker;               // Threaded extension
+        private AutoResetEvent wakeUp = new AutoResetEvent(false);   // Wakes the worker for another pass
         private EventHandler exitHandler;
         private bool loaded = false;
         private bool kill = false;
@@ -101,8 +101,8 @@ namespace Velravan.Utilities {
             // WaitOne, so the loop can exit.
             kill = true;                            // Cause worker thread to terminate
 
-            if (slave != null && slave.IsAlive) {
-                are.Set();                          // Ping thread again if it's waiting or about to
+            if (worker != null && worker.IsAlive) {
+                wakeUp.Set();                          // Ping thread again if it's waiting or about to
             }
 
             // Unsubscribe network events to prevent leaks
@@ -124,12 +124,12 @@ namespace Velravan.Utilities {
 
             // The loop only ends after kill is set, and kill is checked above, so in practice a
             // thread is only created on the first call.
-            if (slave == null || slave.ThreadState == ThreadState.Stopped) {                                    // If we don't have a thread yet, create one
-                slave = new Thread(FindDisks);             // Thread
-                slave.IsBackground = true;                  // terminate with application (if it forgot to DiskMonitor.Dispose)
-                slave.Start();                              // Run
+            if (worker == null || worker.ThreadState == ThreadState.Stopped) {                                    // If we don't have a thread yet, create one
+                worker = new Thread(FindDisks);             // Thread
+                worker.IsBackground = true;                  // terminate with application (if it forgot to DiskMonitor.Dispose)
+                worker.Start();                              // Run
             } else {
-                are.Set();                                  // Ping the thread if it's already here
+                wakeUp.Set();                                  // Ping the thread if it's already here
             }
         }
 
@@ -187,7 +187,7 @@ namespace Velravan.Utilities {
                 // Signals that arrive during a scan leave the AutoResetEvent set, so exactly one
                 // more pass follows. Several signals before the wait collapse into a single
                 // rescan.
-                are.WaitOne();                  // Wait until event is triggered again
+                wakeUp.WaitOne();                  // Wait until event is triggered again
             }
         }
 
