@@ -51,7 +51,7 @@ namespace TVScrapers
                 UpdateProgress(new ScraperEventArgs("Unable to connect to TheTVDB", ScraperEventArgs.ScaperStatus.Error));
                 return new ScraperResult[0];
             }
-            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Download));
+            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
             var searchResults = Instance.Search(search);
 
             var scraperResults = new ScraperResult[searchResults.Count];
@@ -71,7 +71,7 @@ namespace TVScrapers
                 return new ScraperResult[] { result };
             }
             
-            UpdateProgress(new ScraperEventArgs("Search completed!", ScraperEventArgs.ScaperStatus.Success));
+            UpdateProgress(new ScraperEventArgs("Search completed!", ScraperEventArgs.ScaperStatus.Done));
             SearchComplete(scraperResults);
             return scraperResults;
         }
@@ -93,7 +93,7 @@ namespace TVScrapers
                 return null;
             }
 
-            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Download));
+            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
 
             //  Download the series
             var responses = Instance.GetSeries(_id);
@@ -135,7 +135,7 @@ namespace TVScrapers
                 result.Episodes.Add(ep);
             }
 
-            UpdateProgress(new ScraperEventArgs("Scrape completed!", ScraperEventArgs.ScaperStatus.Success));
+            UpdateProgress(new ScraperEventArgs("Scrape completed!", ScraperEventArgs.ScaperStatus.Done));
             ScrapeComplete(result);
             return result;
         }
@@ -177,7 +177,7 @@ namespace TVScrapers
                 UpdateProgress(new ScraperEventArgs("Unable to connect to TheTVDB", ScraperEventArgs.ScaperStatus.Error));
                 return new ScraperResult[0];
             }
-            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Download));
+            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
             var searchResults = Instance.Search(search);
 
             var scraperResults = new ScraperResult[searchResults.Count];
@@ -196,7 +196,7 @@ namespace TVScrapers
                 return new ScraperResult[] { result };
             }
 
-            UpdateProgress(new ScraperEventArgs("Search completed!", ScraperEventArgs.ScaperStatus.Success));
+            UpdateProgress(new ScraperEventArgs("Search completed!", ScraperEventArgs.ScaperStatus.Done));
             SearchComplete(scraperResults);
             return scraperResults;
         }
@@ -218,7 +218,7 @@ namespace TVScrapers
                 return null;
             }
 
-            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Download));
+            UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
 
             //  Download the series
             var responses = Instance.GetSeries(_id);
@@ -269,7 +269,7 @@ namespace TVScrapers
                 result.Episodes.Add(ep);
             }
 
-            UpdateProgress(new ScraperEventArgs("Scrape completed!", ScraperEventArgs.ScaperStatus.Success));
+            UpdateProgress(new ScraperEventArgs("Scrape completed!", ScraperEventArgs.ScaperStatus.Done));
             ScrapeComplete(result);
             return result;
         }

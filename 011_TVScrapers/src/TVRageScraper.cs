@@ -24,7 +24,7 @@ namespace TVScrapers
             // A null search is sent as an empty query.
             if (TryGetPage("http://www.tvrage.com/search.php?search=" + Uri.EscapeDataString(search ?? "") + "&show_ids=1", out html))
             {
-                UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Started));
+                UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
                 // Collapses a doubled "charset=charset" in the page before HtmlAgilityPack parses
                 // it.
                 html = html.Replace("charset=charset", "charset");
@@ -57,11 +57,11 @@ namespace TVScrapers
                         }
                     }
                 }
-                UpdateProgress(new ScraperEventArgs("Search completed!", ScraperEventArgs.ScaperStatus.Completed));
+                UpdateProgress(new ScraperEventArgs("Search completed!", ScraperEventArgs.ScaperStatus.Done));
                 SearchComplete(results);
                 return results.ToArray();
             }
-            UpdateProgress(new ScraperEventArgs("Unable to connect to TVRage.com", ScraperEventArgs.ScaperStatus.NotConnected));
+            UpdateProgress(new ScraperEventArgs("Unable to connect to TVRage.com", ScraperEventArgs.ScaperStatus.Error));
             return new ScraperResult[] { };
         }
 
@@ -75,7 +75,7 @@ namespace TVScrapers
             string html;
             if (TryGetPage("http://www.tvrage.com/shows/id-" + Uri.EscapeUriString(id), out html))
             {
-                UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Started));
+                UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
                 using (StringReader sr2 = new StringReader(html))
                 {
                     string line;
@@ -128,7 +128,7 @@ namespace TVScrapers
                         }
                     }
                 }
-                UpdateProgress(new ScraperEventArgs("Scrape completed!", ScraperEventArgs.ScaperStatus.Completed));
+                UpdateProgress(new ScraperEventArgs("Scrape completed!", ScraperEventArgs.ScaperStatus.Done));
                 // Waits for GetEpisodes, queued before the show page was fetched, so the result
                 // handed to ScrapeComplete already holds the episode list.
                 are.WaitOne();
@@ -139,7 +139,7 @@ namespace TVScrapers
             // The episode worker signals even so; its signal is taken here, so it cannot release
             // the next call's wait early.
             are.WaitOne();
-            UpdateProgress(new ScraperEventArgs("Unable to connect to TVRage.com", ScraperEventArgs.ScaperStatus.NotConnected));
+            UpdateProgress(new ScraperEventArgs("Unable to connect to TVRage.com", ScraperEventArgs.ScaperStatus.Error));
             return null;
         }
 

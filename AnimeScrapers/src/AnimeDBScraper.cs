@@ -36,7 +36,7 @@ namespace AnimeScrapers
         {
             var results = new List<ScraperResult>();
 
-            UpdateProgress(new ScraperEventArgs("Connecting to anidb.info", ScraperEventArgs.ScaperStatus.Progress));
+            UpdateProgress(new ScraperEventArgs("Connecting to anidb.info", ScraperEventArgs.ScaperStatus.Connecting));
 
             // Redirects are followed on purpose: a search with a single hit lands straight on the
             // title page, which the check below detects.
@@ -52,18 +52,18 @@ namespace AnimeScrapers
             {
                 Regex regid = new Regex("aid=(\\d+)");
                 Match m = regid.Match(response.ResponseUri.AbsoluteUri);
-                UpdateProgress(new ScraperEventArgs("Search completed", ScraperEventArgs.ScaperStatus.Success));
+                UpdateProgress(new ScraperEventArgs("Search completed", ScraperEventArgs.ScaperStatus.Done));
                 if (m.Success)
                 {
                     string data;
                     using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                     {
-                        UpdateProgress(new ScraperEventArgs("Waiting for anidb.info", ScraperEventArgs.ScaperStatus.Waiting));
+                        UpdateProgress(new ScraperEventArgs("Waiting for anidb.info", ScraperEventArgs.ScaperStatus.Downloading));
                         data = sr.ReadToEnd();
                     }
                     ScraperResult result = new ScraperResult(m.Groups[1].ToString());
                     FillTitleInfo(data, result);
-                    UpdateProgress(new ScraperEventArgs("Information Scraped", ScraperEventArgs.ScaperStatus.Success));
+                    UpdateProgress(new ScraperEventArgs("Information Scraped", ScraperEventArgs.ScaperStatus.Done));
                     ScrapeComplete(result);
                     return new[] { result };
                 }
@@ -77,7 +77,7 @@ namespace AnimeScrapers
             {
                     // The list is parsed line by line, because each row's fields sit on fixed
                     // lines after the line holding the title link.
-                    UpdateProgress(new ScraperEventArgs("Waiting for anidb.info", ScraperEventArgs.ScaperStatus.Waiting));
+                    UpdateProgress(new ScraperEventArgs("Waiting for anidb.info", ScraperEventArgs.ScaperStatus.Downloading));
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
@@ -108,7 +108,7 @@ namespace AnimeScrapers
                         }
                     }
             }
-            UpdateProgress(new ScraperEventArgs("Search completed", ScraperEventArgs.ScaperStatus.Success));
+            UpdateProgress(new ScraperEventArgs("Search completed", ScraperEventArgs.ScaperStatus.Done));
             SearchComplete(results);
             return results.ToArray();
         }
@@ -177,7 +177,7 @@ namespace AnimeScrapers
         /// <returns>the scraped result</returns>
         public override ScraperResult GetTitleInfo(string id)
         {
-            UpdateProgress(new ScraperEventArgs("Connecting to anidb.info", ScraperEventArgs.ScaperStatus.Progress));
+            UpdateProgress(new ScraperEventArgs("Connecting to anidb.info", ScraperEventArgs.ScaperStatus.Connecting));
 
             // expandall=1 asks for the full page, so the whole episode list is present for
             // FillTitleInfo.
@@ -194,7 +194,7 @@ namespace AnimeScrapers
             }
 
             FillTitleInfo(data, result);
-            UpdateProgress(new ScraperEventArgs("Information Scraped", ScraperEventArgs.ScaperStatus.Success));
+            UpdateProgress(new ScraperEventArgs("Information Scraped", ScraperEventArgs.ScaperStatus.Done));
             ScrapeComplete(result);
             return result;
         }

@@ -12,7 +12,7 @@ namespace Tests.Scrapers {
 
         static ScraperResult Details(Scraper s, System.Func<ScraperResult[]> call) {
             ScraperResult done = null;
-            s.ScapeCompleted += (o, e) => done = e.Result;
+            s.ScrapeCompleted += (o, e) => done = e.Result;
             call();
             return done;
         }
@@ -87,7 +87,7 @@ namespace Tests.Scrapers {
             Assert.Empty(new TVDBScraper().Search("no such show"));
             foreach (Scraper one in new Scraper[] { new TVDBScraper(), new AnimeTVDBScraper() }) {    // one hit, one completion
                 int completed = 0;
-                one.ScapeCompleted += (o, e) => completed++;
+                one.ScrapeCompleted += (o, e) => completed++;
                 one.Search("robot");
                 Assert.Equal(1, completed);
             }

@@ -9,7 +9,7 @@ namespace Tests.WebScraper {
         public static readonly ManualResetEvent Slow = new ManualResetEvent(false);
         public override ScraperResult[] Search(string search) {
             if (search == "slow") Slow.WaitOne();
-            UpdateProgress(new ScraperEventArgs("Search completed", ScraperEventArgs.ScaperStatus.Success));
+            UpdateProgress(new ScraperEventArgs("Search completed", ScraperEventArgs.ScaperStatus.Done));
             ScraperResult[] r = { new ScraperResult("1") { Title = search } };
             SearchComplete(r);
             return r;

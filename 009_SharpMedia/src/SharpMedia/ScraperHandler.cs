@@ -161,7 +161,7 @@ namespace SharpMedia
                 return;
 
             s.ProgressUpdated += new EventHandler<ScraperEventArgs>(s_ProgressUpdated);
-            s.ScapeCompleted += new EventHandler<ScrapeEndResultArgs>(s_ScapeCompleted);
+            s.ScrapeCompleted += new EventHandler<ScrapeEndResultArgs>(s_ScrapeCompleted);
             s.SearchCompleted += new EventHandler<ScaperSearchArgs>(s_SearchCompleted);
             // The handlers find their title again through Tag, so this must be set before
             // BeginSearch starts.
@@ -174,7 +174,7 @@ namespace SharpMedia
                 // A new scraper replaces the old one, whose late events are no longer heard.
                 Scraper old = activeScrapes[title].Scraper;
                 old.ProgressUpdated -= s_ProgressUpdated;
-                old.ScapeCompleted -= s_ScapeCompleted;
+                old.ScrapeCompleted -= s_ScrapeCompleted;
                 old.SearchCompleted -= s_SearchCompleted;
                 activeScrapes[title].Scraper = s;
                 activeScrapes[title].Status = ScraperStatus.InProgress;
@@ -210,7 +210,7 @@ namespace SharpMedia
             }
         }
 
-        private void s_ScapeCompleted(object sender, ScrapeEndResultArgs e)
+        private void s_ScrapeCompleted(object sender, ScrapeEndResultArgs e)
         {
             Scraper s = (Scraper)sender;
             TitlesRow t = (TitlesRow)s.Tag;

@@ -12,7 +12,7 @@ namespace Velravan.WebScraper
     public abstract class Scraper
     {
         private EventHandler<ScraperEventArgs> progressUpdated;
-        private EventHandler<ScrapeEndResultArgs> scapeCompleted;
+        private EventHandler<ScrapeEndResultArgs> scrapeCompleted;
         private EventHandler<ScaperSearchArgs> searchCompleted;
 
         /// <summary>
@@ -40,15 +40,15 @@ namespace Velravan.WebScraper
             }
         }
 
-        public event EventHandler<ScrapeEndResultArgs> ScapeCompleted
+        public event EventHandler<ScrapeEndResultArgs> ScrapeCompleted
         {
             add
             {
-                this.scapeCompleted += value;
+                this.scrapeCompleted += value;
             }
             remove
             {
-                this.scapeCompleted -= value;
+                this.scrapeCompleted -= value;
             }
         }
 
@@ -84,9 +84,9 @@ namespace Velravan.WebScraper
         /// <param name="end">ending text</param>
         public static string Scrape(int i, string s, string start, string end)
         {
-            int side;
+            int endIndex;
 
-            return Scrape(i, s, start, end, out side);
+            return Scrape(i, s, start, end, out endIndex);
         }
 
         /// <summary>
@@ -304,10 +304,10 @@ namespace Velravan.WebScraper
         /// types without one are not registered. Duplicate types are skipped, so reloading an
         /// assembly is harmless.
         /// </summary>
-        public static void LoadPluginAssembly(System.Reflection.Assembly ass)
+        public static void LoadPluginAssembly(System.Reflection.Assembly assembly)
         {
 
-            foreach (Type t in ass.GetTypes())
+            foreach (Type t in assembly.GetTypes())
             {
                 if (t.IsSubclassOf(typeof(ScraperResult)))
                 {
@@ -321,10 +321,7 @@ namespace Velravan.WebScraper
                     {
                         Scraper.scrapers.Add(t);
 
-                        System.Reflection.ConstructorInfo info;
-
-                        info = t.GetConstructor(Type.EmptyTypes);
-                        info.Invoke(null);
+                        t.GetConstructor(Type.EmptyTypes).Invoke(null);
                     }
                 }
             }
@@ -334,8 +331,8 @@ namespace Velravan.WebScraper
 
         protected void ScrapeComplete(ScraperResult result)
         {
-            if (this.scapeCompleted != null)
-                this.scapeCompleted(this, new ScrapeEndResultArgs(result));
+            if (this.scrapeCompleted != null)
+                this.scrapeCompleted(this, new ScrapeEndResultArgs(result));
         }
 
         protected void SearchComplete(IEnumerable<ScraperResult> results)

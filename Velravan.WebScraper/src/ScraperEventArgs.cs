@@ -56,15 +56,7 @@ namespace Velravan.WebScraper
             Connecting,
             Downloading,
             Done,
-            Error,
-            // The names the scrapers report, each joined to the state it means
-            Progress = Connecting,
-            Waiting = Downloading,
-            Download = Downloading,
-            Started = Downloading,
-            Success = Done,
-            Completed = Done,
-            NotConnected = Error
+            Error
         }
     }
 }
