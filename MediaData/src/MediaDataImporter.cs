@@ -48,8 +48,8 @@ namespace MediaData
         {
             this.data = data;
 
-            BeginCommit += new EventHandler(TestDataImporter_BeginCommit);
-            EndCommit += new EventHandler(TestDataImporter_EndCommit);
+            BeginCommit += new EventHandler(MediaDataImporter_BeginCommit);
+            EndCommit += new EventHandler(MediaDataImporter_EndCommit);
 
             DistributeMetadata = true;
         }
@@ -58,14 +58,14 @@ namespace MediaData
         /// Runs after the commit: unused titles are dropped while the lock is still held, then the
         /// lock taken in BeginCommit is released.
         /// </summary>
-        void TestDataImporter_EndCommit(object sender, EventArgs e)
+        void MediaDataImporter_EndCommit(object sender, EventArgs e)
         {
             RemoveUnusedTitles();
 
             Monitor.Exit(data.LockObject);
         }
 
-        void TestDataImporter_BeginCommit(object sender, EventArgs e)
+        void MediaDataImporter_BeginCommit(object sender, EventArgs e)
         {
             // Held across the whole commit and released only in EndCommit, so both handlers must
             // always fire as a pair.

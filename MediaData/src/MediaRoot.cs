@@ -21,9 +21,9 @@ namespace MediaData
         /// </summary>
         public int CompareTo(object obj)
         {
-            MediaRoot uv = obj as MediaRoot;
-            if (uv == null) throw new ArgumentException("Object was not a Root");
-            return Volume.CompareTo(uv.Volume);
+            MediaRoot root = obj as MediaRoot;
+            if (root == null) throw new ArgumentException("Object was not a Root");
+            return Volume.CompareTo(root.Volume);
         }
 
         #endregion
