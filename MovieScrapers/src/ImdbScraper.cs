@@ -34,21 +34,21 @@ namespace MovieScrapers
 		public override ScraperResult GetTitleInfo(string id)
 		{
 			// create the information
-			ScraperResult ret = new ScraperResult(id);
-			GetTitleInfo(ret);
+			ScraperResult result = new ScraperResult(id);
+			GetTitleInfo(result);
 			// prepare to exit
-			this.ScrapeComplete(ret);
+			this.ScrapeComplete(result);
 						
-			return ret;			
+			return result;			
 		}
 		
 		public void GetEpisodes(ScraperResult title)
 		{
 			// download the episodes page
 			// create a web client
-			WebClient w = new WebClient();
+			WebClient client = new WebClient();
 
-			using (StreamReader sr = new StreamReader(w.OpenRead("http://www.imdb.com/title/" + title.ID + "/episodes")))
+			using (StreamReader sr = new StreamReader(client.OpenRead("http://www.imdb.com/title/" + title.ID + "/episodes")))
 			{
 				string line;
 				while ((line = sr.ReadLine()) != null)
@@ -114,16 +114,16 @@ namespace MovieScrapers
 		private void GetTitleInfo(ScraperResult title)
 		{
 			// create a web client
-			WebClient w = new WebClient();
+			WebClient client = new WebClient();
 
 			// update progress
 			this.UpdateProgress(new ScraperEventArgs("Connecting to IMDB", ScraperEventArgs.ScaperStatus.Connecting));
 			// download the imdb page
-			using (System.IO.StreamReader r = new System.IO.StreamReader(
-				w.OpenRead("http://www.imdb.com/title/" + title.ID + "/")))
+			using (StreamReader reader = new StreamReader(
+				client.OpenRead("http://www.imdb.com/title/" + title.ID + "/")))
 			{
 				// read the lines
-				this.FillTitle(title, r.ReadToEnd());
+				this.FillTitle(title, reader.ReadToEnd());
 			}
 
 			// update progress
@@ -310,16 +310,15 @@ namespace MovieScrapers
 
 			// If the search redirects straight to a title page, its URI holds the tt id. That page
 			// is filled in directly and returned as a single result.
-			Match tMatch = patternTitleID.Match(response.ResponseUri.ToString());
-			if (tMatch.Success)
+			Match idMatch = patternTitleID.Match(response.ResponseUri.ToString());
+			if (idMatch.Success)
 			{
 				this.UpdateProgress(new ScraperEventArgs("Search completed", ScraperEventArgs.ScaperStatus.Done));
 
-				ScraperResult r = new ScraperResult(tMatch.Groups[1].ToString());
-				using (System.IO.StreamReader sr = new System.IO.StreamReader(response.GetResponseStream()))
+				ScraperResult r = new ScraperResult(idMatch.Groups[1].ToString());
+				using (StreamReader sr = new StreamReader(response.GetResponseStream()))
 				{
-					string inputImdbTitleTemp = sr.ReadToEnd();
-					FillTitle(r, inputImdbTitleTemp);
+					FillTitle(r, sr.ReadToEnd());
 				}
 				// The direct-match path returns early, so SearchComplete is never raised for it,
 				// only ScrapeComplete.
