@@ -43,7 +43,7 @@ namespace Tests.SharpMediaApp {
             SettingsDir = Path.Combine(App.RootDirectory, "settings");
             SettingsFound = App.LoadSettings(SettingsDir);
             Tests.Scrapers.WebStandIn.Ensure();
-            string plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../009_SharpMedia/bin/Debug/net48/plugins");
+            string plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../SharpMedia/bin/Debug/net48/plugins");
             Directory.CreateDirectory(Path.Combine(App.RootDirectory, "plugins"));
             foreach (string dll in Directory.GetFiles(plugins, "*.dll")) File.Copy(dll, Path.Combine(App.RootDirectory, "plugins", Path.GetFileName(dll)));
             App.Settings.QuickLinks.Clear();

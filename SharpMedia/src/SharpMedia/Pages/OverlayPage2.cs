@@ -275,10 +275,10 @@ namespace SharpMedia.Pages
             public VolumeItem(string volume)
             {
                 this.Volume = volume;
-                InitalizeComponents();
+                InitializeComponents();
             }
 
-            public void InitalizeComponents()
+            public void InitializeComponents()
             {
                 this.Size = new SizeS(200, 70);
                 this.Anchor = Anchor.Right | Anchor.Top;

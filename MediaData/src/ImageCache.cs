@@ -17,8 +17,8 @@ namespace MediaData {
 		}
 
 		public override bool Contains(MediaDataSet.TitlesRow title) {
-			var cp = MakeCachePath(title);
-			return File.Exists(cp);
+			var cachePath = MakeCachePath(title);
+			return File.Exists(cachePath);
 		}
 
 		public string TryGetImagePath(MediaDataSet.TitlesRow title, string def) {
@@ -47,9 +47,9 @@ namespace MediaData {
 		public override void Distribute(MediaDataSet.TitlesRow title, string showPath) {
 			if (Contains (title)) {
 				try {
-					string cp = MakeCachePath (title);
+					string cachePath = MakeCachePath (title);
 					// The show folder's copy is overwritten; copy errors are ignored.
-					File.Copy (cp, Path.Combine (showPath, Path.GetFileName (cp)), true);
+					File.Copy (cachePath, Path.Combine (showPath, Path.GetFileName (cachePath)), true);
 				} catch {
 				}
 			}

@@ -67,11 +67,11 @@ namespace SharpMedia.Pages
                     {
                         // The disk label is shown when disks are switched on, or when an episode
                         // that has files is offline, so the user can see which disk to attach.
-                        lbl3.Fade((byte)((offline && Episode.GetEpisodeFilesRows().Count() > 0 || disks) ? 255 : 0), 6f);
+                        volumesLabel.Fade((byte)((offline && Episode.GetEpisodeFilesRows().Count() > 0 || disks) ? 255 : 0), 6f);
                     }
                     else
                     {
-                        lbl3.Fade((byte)((offline || disks) ? 255 : 0), 6f);
+                        volumesLabel.Fade((byte)((offline || disks) ? 255 : 0), 6f);
                     }
                 }
             }
@@ -100,7 +100,7 @@ namespace SharpMedia.Pages
 
             bool selected;
             SizeS itemSize;
-            HUDLabel lbl1, lbl2, lbl3;
+            HUDLabel titleLabel, numberLabel, volumesLabel;
             HUDImage icon;
             HUDImage selection;
             HUDImage watchedIcon;
@@ -112,7 +112,7 @@ namespace SharpMedia.Pages
                 this.selected = selected;
                 this.itemSize = itemSize;
                 this.File = file;
-                InitalizeControls();
+                InitializeControls();
                 // For an extra file, "offline" means its single volume is not online.
                 this.Offline = !SharpMedia.Volumes.IsOnline(file.Volume);
                 this.ShowVolumes = disks;
@@ -130,20 +130,20 @@ namespace SharpMedia.Pages
                 // opacity without fading in.
                 this.watched = episode.Watched == 1;
 
-                InitalizeControls();
+                InitializeControls();
                 this.Offline = Util.IsEpisodeOffline(episode);
                 this.ShowVolumes = disks;
             }
 
-            void InitalizeControls()
+            void InitializeControls()
             {
-                string lbl1Str, lbl2Str;
-                string lbl3Str = "";
+                string titleText, numberText;
+                string volumesText = "";
                 if(!HasEpisode)
                 {
-                    lbl1Str = "Unknown Title";
-                    lbl2Str = Path.GetFileName(File.Path);
-                    lbl3Str = File.Volume;
+                    titleText = "Unknown Title";
+                    numberText = Path.GetFileName(File.Path);
+                    volumesText = File.Volume;
                 }
                 else
                 {
@@ -151,25 +151,25 @@ namespace SharpMedia.Pages
                     {
                         // Season 0 items carry no season prefix; others read as season x episode,
                         // with the season padded with spaces and the episode with zeros.
-                        lbl2Str = String.Format("Episode {0}", Episode.Episode.ToString().PadLeft(maxEpisode, '0'));
+                        numberText = String.Format("Episode {0}", Episode.Episode.ToString().PadLeft(maxEpisode, '0'));
                     }
                     else
                     {
-                        lbl2Str = String.Format("{0}x{1}", Episode.Season.ToString().PadLeft(maxSeason, ' '), Episode.Episode.ToString().PadLeft(maxEpisode, '0'));
+                        numberText = String.Format("{0}x{1}", Episode.Season.ToString().PadLeft(maxSeason, ' '), Episode.Episode.ToString().PadLeft(maxEpisode, '0'));
                     }
 
                     if (String.IsNullOrEmpty(Episode.Name))
                     {
-                        lbl1Str = "Unknown Title";
+                        titleText = "Unknown Title";
                     }
                     else
                     {
-                        lbl1Str = Episode.Name;
+                        titleText = Episode.Name;
                     }
 
                     if (Episode.GetEpisodeFilesRows().Count() > 0)
                     {
-                        lbl3Str = String.Join(", ", Util.GetEpisodeVolumes(Episode));
+                        volumesText = String.Join(", ", Util.GetEpisodeVolumes(Episode));
                     }
                 }
 
@@ -181,27 +181,27 @@ namespace SharpMedia.Pages
                 selection.Alpha = selected ? 255 : 0;
                 Add(selection);
 
-                lbl1 = new HUDLabel(lbl1Str, "tahoma20b");
-                lbl1.Bounds = new RectangleS(66, 7, itemSize.Width - 66, 22);
-                lbl1.Alignment = Alignment.MiddleLeft;
-                lbl1.WordBreak = false;
-                lbl1.CharacterOffset = new PointS(0, -2);
-                Add(lbl1);
+                titleLabel = new HUDLabel(titleText, "tahoma20b");
+                titleLabel.Bounds = new RectangleS(66, 7, itemSize.Width - 66, 22);
+                titleLabel.Alignment = Alignment.MiddleLeft;
+                titleLabel.WordBreak = false;
+                titleLabel.CharacterOffset = new PointS(0, -2);
+                Add(titleLabel);
 
-                lbl2 = new HUDLabel(lbl2Str, "tahoma23b");
-                lbl2.Bounds = new RectangleS(70, 29, itemSize.Width - 70, 23);
-                lbl2.Alignment = Alignment.MiddleLeft;
-                lbl2.WordBreak = false;
-                lbl2.CharacterOffset = new PointS(0, -5);
-                Add(lbl2);
+                numberLabel = new HUDLabel(numberText, "tahoma23b");
+                numberLabel.Bounds = new RectangleS(70, 29, itemSize.Width - 70, 23);
+                numberLabel.Alignment = Alignment.MiddleLeft;
+                numberLabel.WordBreak = false;
+                numberLabel.CharacterOffset = new PointS(0, -5);
+                Add(numberLabel);
 
-                lbl3 = new HUDLabel(lbl3Str, "tahoma12b");
-                lbl3.Bounds = new RectangleS(66, 48, itemSize.Width - 70, 15);
-                lbl3.Alignment = Alignment.MiddleLeft;
-                lbl3.WordBreak = false;
-                lbl3.CharacterOffset = new PointS(0, -5);
-                lbl3.Alpha = 0;
-                Add(lbl3);
+                volumesLabel = new HUDLabel(volumesText, "tahoma12b");
+                volumesLabel.Bounds = new RectangleS(66, 48, itemSize.Width - 70, 15);
+                volumesLabel.Alignment = Alignment.MiddleLeft;
+                volumesLabel.WordBreak = false;
+                volumesLabel.CharacterOffset = new PointS(0, -5);
+                volumesLabel.Alpha = 0;
+                Add(volumesLabel);
 
                 icon = new HUDImage("harddisk.png");
                 icon.Size = new SizeS(64, 64);
@@ -972,16 +972,16 @@ namespace SharpMedia.Pages
                     showDisks = !showDisks;
                     for (int i = 0; i < list.Count; i++)
                     {
-                        for (int j = 0; j < list.Get<HUDContainer>(i).Count; j++)
+                        for (int j = 0; j < list.Get<HUDContainerSimple>(i).Count; j++)
                         {
-                            EpisodeItem item2 = list.Get<HUDContainer>(i).Get<EpisodeItem>(j);
+                            EpisodeItem episodeItem = list.Get<HUDContainerSimple>(i).Get<EpisodeItem>(j);
                             if (showDisks)
                             {
-                                item2.ShowVolumes = true;
+                                episodeItem.ShowVolumes = true;
                             }
                             else
                             {
-                                item2.ShowVolumes = false;
+                                episodeItem.ShowVolumes = false;
                             }
                         }
                     }

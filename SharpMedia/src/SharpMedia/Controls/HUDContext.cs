@@ -166,7 +166,7 @@ namespace SharpMedia.Controls
         {
             // The title comes from the Tag of child 1, the icon image set in AddItem; child 0 is
             // the glow.
-            ctxSelectionLabel.Text =                (string)((HUDContainer)ctxList.GetSelectedControl<HUDContainerSimple>()).Get<HUDImage>(1).Tag;
+            ctxSelectionLabel.Text = (string)ctxList.GetSelectedControl<HUDContainerSimple>().Get<HUDImage>(1).Tag;
             ctxList.GetSelectedControl<HUDContainerSimple>().Get<HUDImage>(0).Fade(255, 6);
             SelectedItem.Control.Fade(255, 6);
             // Makes the panel area as tall as the selected item's control.
@@ -181,8 +181,8 @@ namespace SharpMedia.Controls
             if (e.OldIndex > -1 && e.OldIndex < ctxList.Count)
             {
                 ((ContextBarItem)ctxList[e.OldIndex].Tag).Deselect();
-                ((HUDContainer)ctxList).Get<HUDContainerSimple>(e.OldIndex).Get<HUDImage>(0).Fade(0, 6);
-                ((HUDContainer)contextControls).Get<HUDCentering>(e.OldIndex)[0].Fade(0, 6);
+                ctxList.Get<HUDContainerSimple>(e.OldIndex).Get<HUDImage>(0).Fade(0, 6);
+                contextControls.Get<HUDCentering>(e.OldIndex)[0].Fade(0, 6);
             }
             trigger.Trigger();
 

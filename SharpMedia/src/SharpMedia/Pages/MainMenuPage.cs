@@ -418,7 +418,7 @@ namespace SharpMedia.Pages
 										EpisodeSelectionPage episodePage =
 											new EpisodeSelectionPage(this, title,
 																	 selectedImage.AbsoluteBounds,
-																	 itemControl.SubList.List.GetSelectedControl<HUDContainer>()
+																	 itemControl.SubList.List.GetSelectedControl<HUDContainerSimple>()
 																			 .Get<HUDImage>(1).ImageSize.Size, episode);
 
 										SharpMedia.Navigate(episodePage);
@@ -464,13 +464,13 @@ namespace SharpMedia.Pages
 								{
 
 									string data = (string) selected;
-									var di = new System.IO.DriveInfo(data);
+									var drive = new System.IO.DriveInfo(data);
 									// A disc taken out since the list was made has no label to
 									// read, and nothing is played.
-									if (!di.IsReady)
+									if (!drive.IsReady)
 										break;
 									VideoList videoList = new VideoList();
-									videoList.Add(new VideoSource(di.VolumeLabel, data));
+									videoList.Add(new VideoSource(drive.VolumeLabel, data));
 									PlayerPage playerPage = new PlayerPage(this, videoList);
 									SharpMedia.Navigate(playerPage);
 								}
@@ -692,9 +692,9 @@ namespace SharpMedia.Pages
 			TestData.TitlesRow selected = list.SelectedControl == null ? null : (TestData.TitlesRow) list.SelectedControl.Tag;
 			int selectIndex = 0;
 			list.Clear();
-			var c = new MainMenuSubListItem((HUDCenterList) this.list, list.ItemSize, "folder.png", allText, "");
-			c.OnMouseUp += item_OnMouseUp;
-			list.Add(c);
+			var allItem = new MainMenuSubListItem((HUDCenterList) this.list, list.ItemSize, "folder.png", allText, "");
+			allItem.OnMouseUp += item_OnMouseUp;
+			list.Add(allItem);
 
 			var watchedTitles = from t in SharpMedia.Database.Data.Titles
 								where

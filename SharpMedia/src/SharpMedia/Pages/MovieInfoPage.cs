@@ -149,7 +149,7 @@ namespace SharpMedia.Pages
 			options.Add(scraperImage);
 			AdjustOptions();
 		}
-		HUDContainer MakeScrollableInfo()
+		HUDContainerSimple MakeScrollableInfo()
 		{
 			// yOffset is reset on every rebuild and ends as the height of the fixed-height rows.
 			// Update reads it later, so it must not be changed elsewhere between the two.

@@ -568,9 +568,9 @@ namespace SharpMedia.Pages
 			}
 		}
 
-		void ShowStopMenu(bool p)
+		void ShowStopMenu(bool end)
 		{
-			smp = new StopMenuPage(PlaybackList, p, this);
+			smp = new StopMenuPage(PlaybackList, end, this);
 			smp.FileSwitched += new EventHandler((a, b) => { SwitchFile(); });
 			smp.StopPressed += new EventHandler(smp_StopPressed);
 			smp.PlayPressed += new EventHandler(smp_PlayPressed);

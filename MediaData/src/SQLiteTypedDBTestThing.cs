@@ -77,11 +77,11 @@ namespace MediaData {
 
 		private void Fill(DataSet set, string table, SQLiteCommand command) {
 			var reader = command.ExecuteReader ();
-			var td = set.Tables [table];
+			var target = set.Tables [table];
 			while (reader.Read ()) {
-				var v = new object[reader.FieldCount];
-				reader.GetValues (v);
-				td.Rows.Add (v);
+				var row = new object[reader.FieldCount];
+				reader.GetValues (row);
+				target.Rows.Add (row);
 			}
 			reader.Dispose ();
 			command.Dispose ();
@@ -129,27 +129,27 @@ namespace MediaData {
 
 		public string SimpleCreateTable(DataTable table) {
 			var primaryKeys = new List<string> ();
-			var cs = new List<string> ();
-			foreach (DataColumn pkc in table.PrimaryKey) {
-				primaryKeys.Add("`" + pkc.ColumnName + "`");
+			var columns = new List<string> ();
+			foreach (DataColumn key in table.PrimaryKey) {
+				primaryKeys.Add("`" + key.ColumnName + "`");
 			}
 			foreach (DataColumn column in table.Columns) {
 				// Types other than int, long and string get no SQL type name.
-				string t = "";
+				string type = "";
 				if (column.DataType == typeof(int)) {
-					t = "int";
+					type = "int";
 				}else if (column.DataType == typeof(long)) {
-					t = "bigint";
+					type = "bigint";
 				}else if (column.DataType == typeof(string)) {
-					t = "text";
+					type = "text";
 				}
-				cs.Add(string.Format ("`{0}` {1}{2}", column.ColumnName, t, column.AllowDBNull ? "" : " NOT NULL"));
+				columns.Add(string.Format ("`{0}` {1}{2}", column.ColumnName, type, column.AllowDBNull ? "" : " NOT NULL"));
 			}
 			if (primaryKeys.Count > 0) {
-				cs.Add ("PRIMARY KEY  (" + string.Join(",", primaryKeys.ToArray()) + ")");
+				columns.Add ("PRIMARY KEY  (" + string.Join(",", primaryKeys.ToArray()) + ")");
 			}
 			return "CREATE TABLE `" + table.TableName + "` (" + 
-				string.Join(",", cs.ToArray()) + 
+				string.Join(",", columns.ToArray()) + 
 				");";
 		}
 

@@ -41,8 +41,8 @@ namespace SharpMedia
 			if (!Directory.Exists(SharpMedia.RootDirectory))
 				Directory.CreateDirectory(SharpMedia.RootDirectory);
 
-			System.Security.Permissions.FileIOPermission f = new System.Security.Permissions.FileIOPermission(System.Security.Permissions.PermissionState.Unrestricted);
-			f.Demand();
+			System.Security.Permissions.FileIOPermission permission = new System.Security.Permissions.FileIOPermission(System.Security.Permissions.PermissionState.Unrestricted);
+			permission.Demand();
 
 			// The settings folder sits under the user's application data; false means no usable
 			// settings were found.
@@ -52,23 +52,23 @@ namespace SharpMedia
 			// thread.
 			if (args.Length > 0 || !settings)
 			{
-				SettingsForm f1 = new SettingsForm();
-				var mre = new ManualResetEvent(false);
+				SettingsForm settingsForm = new SettingsForm();
+				var formClosed = new ManualResetEvent(false);
 				// The main thread waits for the form to close only on first run; with settings and
 				// arguments present the program ends after starting the form.
 				if (!settings)
 				{
-					f1.FormClosed += (a, c) =>
+					settingsForm.FormClosed += (a, c) =>
 					{
-						mre.Set();
+						formClosed.Set();
 					};
 				}
-				var thread = new Thread(() => { Application.Run(f1); });
+				var thread = new Thread(() => { Application.Run(settingsForm); });
 				thread.SetApartmentState(ApartmentState.STA);
 				thread.Start();
 
 				if (!settings)
-					mre.WaitOne();
+					formClosed.WaitOne();
 				else return;
 			}
 

@@ -92,9 +92,9 @@ namespace MediaData {
 		}
 			
 		public override string FindExisting(string titlePath) {
-			var fp = Path.Combine (titlePath, Path.GetFileName (titlePath) + ".xml");
-			if (File.Exists (fp)) {
-				return fp;
+			var xmlPath = Path.Combine (titlePath, Path.GetFileName (titlePath) + ".xml");
+			if (File.Exists (xmlPath)) {
+				return xmlPath;
 			}
 			return null;
 		}

@@ -1,2 +1,0 @@
-// HUDContainer is the older name of HUDContainerSimple.
-global using HUDContainer = Velravan.SimpleHUD.HUDContainerSimple;
