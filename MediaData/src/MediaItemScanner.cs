@@ -20,7 +20,7 @@ namespace MediaData
             Type = type;
         }
 
-        public MediaType GetType(string fileName)
+        public MediaUtil.FileType GetType(string fileName)
         {
             return MediaUtil.GetFiletype(fileName);
         }
@@ -35,7 +35,7 @@ namespace MediaData
             foreach (var file in Directory.GetFiles(showDir, "*", SearchOption.AllDirectories))
             {
                 var t = GetType(Path.GetFileName(file));
-                if (t != MediaType.Video && t != MediaType.DiscImage) continue;
+                if (t != MediaUtil.FileType.Video && t != MediaUtil.FileType.DiscImage) continue;
                 var m = new MediaItem(root.Volume, file, Type) { Title = Path.GetFileName(showDir) };
                 if (exists(m)) continue;
 

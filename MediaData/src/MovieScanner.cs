@@ -23,7 +23,7 @@ namespace MediaData
                 foreach (var file in Directory.GetFiles(movieDir, "*", SearchOption.AllDirectories))
                 {
                     var t = GetType(Path.GetFileName(file));
-                    if (t != MediaType.Video && t != MediaType.DiscImage) continue;
+                    if (t != MediaUtil.FileType.Video && t != MediaUtil.FileType.DiscImage) continue;
                     var m = new MediaItem(root.Volume, file);
                     m.Title = dirName;
                     m.Type = Type;

@@ -1,2 +1,0 @@
-// A file's media type is MediaUtil's FileType.
-global using MediaType = MediaData.MediaUtil.FileType;
