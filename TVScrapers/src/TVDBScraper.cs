@@ -67,7 +67,7 @@ namespace TVScrapers
             // which is null if the details could not be fetched.
             if (scraperResults.Length == 1)
             {
-                var result = GetTitleInfo(scraperResults[0].ID.ToString());
+                var result = GetTitleInfo(scraperResults[0].ID);
                 return new ScraperResult[] { result };
             }
             
@@ -84,10 +84,10 @@ namespace TVScrapers
         public override ScraperResult GetTitleInfo(string id)
         {
             UpdateProgress(new ScraperEventArgs("Connecting to TVDB", ScraperEventArgs.ScaperStatus.Connecting));
-            int _id;
+            int seriesId;
             // An id that is not a whole number is rejected here too, and gets the same error
             // status and a null result as a failed connection.
-            if (!CheckConnection() || !int.TryParse(id, out _id))
+            if (!CheckConnection() || !int.TryParse(id, out seriesId))
             {
                 UpdateProgress(new ScraperEventArgs("Unable to connect to TheTVDB", ScraperEventArgs.ScaperStatus.Error));
                 return null;
@@ -96,11 +96,11 @@ namespace TVScrapers
             UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
 
             //  Download the series
-            var responses = Instance.GetSeries(_id);
+            var series = Instance.GetSeries(seriesId);
 
             // A missing series ends the scrape with an error status and a null result, and no
             // completion event is raised.
-            if (responses == null)
+            if (series == null)
             {
                 UpdateProgress(new ScraperEventArgs("Could not find series!", ScraperEventArgs.ScaperStatus.Error));
                 return null;
@@ -108,21 +108,21 @@ namespace TVScrapers
 
             var result = new ScraperResult(id);
             // A missing overview becomes an empty string, so callers never see null here.
-            result.Summary = string.IsNullOrEmpty(responses.Overview) ? "" : responses.Overview;
-            result.Title = responses.Name;
-            result.RuntimeInMinutes = responses.Runtime;
-            result.Rating = responses.Rating;
-            result.ImageUrl = Instance.GetBannerUrl(responses.BannerPath);
-            foreach (var actor in responses.Actors)
+            result.Summary = string.IsNullOrEmpty(series.Overview) ? "" : series.Overview;
+            result.Title = series.Name;
+            result.RuntimeInMinutes = series.Runtime;
+            result.Rating = series.Rating;
+            result.ImageUrl = Instance.GetBannerUrl(series.BannerPath);
+            foreach (var actor in series.Actors)
             {
                 // Only the actor's name is known, so the first argument is left empty and every
                 // person is marked as an actor.
                 result.People.Add(new Person("", actor) { Job = "Actor" });
             }
             // The year comes from the first air date alone.
-            result.Year = responses.FirstAired.Year;
-            result.Genres.AddRange(responses.Genres);
-            foreach (var episode in responses.Episodes)
+            result.Year = series.FirstAired.Year;
+            result.Genres.AddRange(series.Genres);
+            foreach (var episode in series.Episodes)
             {
                 var ep = new Episode(episode.Name);
                 ep.AirDate = episode.FirstAired;
@@ -192,7 +192,7 @@ namespace TVScrapers
             {
                 // A single match goes straight to the full series details, and GetTitleInfo raises
                 // ScrapeComplete. The returned array holds null if that fetch failed.
-                var result = GetTitleInfo(scraperResults[0].ID.ToString());
+                var result = GetTitleInfo(scraperResults[0].ID);
                 return new ScraperResult[] { result };
             }
 
@@ -209,10 +209,10 @@ namespace TVScrapers
         public override ScraperResult GetTitleInfo(string id)
         {
             UpdateProgress(new ScraperEventArgs("Connecting to TVDB", ScraperEventArgs.ScaperStatus.Connecting));
-            int _id;
+            int seriesId;
             // An id that is not a whole number is rejected here too, and gets the same error
             // status and a null result as a failed connection.
-            if (!CheckConnection() || !int.TryParse(id, out _id))
+            if (!CheckConnection() || !int.TryParse(id, out seriesId))
             {
                 UpdateProgress(new ScraperEventArgs("Unable to connect to TheTVDB", ScraperEventArgs.ScaperStatus.Error));
                 return null;
@@ -221,26 +221,26 @@ namespace TVScrapers
             UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
 
             //  Download the series
-            var responses = Instance.GetSeries(_id);
+            var series = Instance.GetSeries(seriesId);
 
-            if (responses == null)
+            if (series == null)
             {
                 UpdateProgress(new ScraperEventArgs("Could not find series!", ScraperEventArgs.ScaperStatus.Error));
                 return null;
             }
 
             var result = new ScraperResult(id);
-            result.Summary = string.IsNullOrEmpty(responses.Overview) ? "" : responses.Overview;
-            result.Title = responses.Name;
-            result.RuntimeInMinutes = responses.Runtime;
-            result.Rating = responses.Rating;
-            result.ImageUrl = Instance.GetBannerUrl(responses.BannerPath);
-            foreach (var actor in responses.Actors)
+            result.Summary = string.IsNullOrEmpty(series.Overview) ? "" : series.Overview;
+            result.Title = series.Name;
+            result.RuntimeInMinutes = series.Runtime;
+            result.Rating = series.Rating;
+            result.ImageUrl = Instance.GetBannerUrl(series.BannerPath);
+            foreach (var actor in series.Actors)
             {
                 result.People.Add(new Person("", actor) { Job = "Actor" });
             }
-            result.Year = responses.FirstAired.Year;
-            result.Genres.AddRange(responses.Genres);
+            result.Year = series.FirstAired.Year;
+            result.Genres.AddRange(series.Genres);
 
             // This is the running number shared across all seasons. It only advances for regular
             // episodes.
@@ -248,7 +248,7 @@ namespace TVScrapers
             // Sorting by season and then episode makes the running number follow broadcast order
             // across seasons. Season 0 sorts first, but its episodes are skipped by the check
             // below.
-            foreach (var episode in responses.Episodes.OrderBy(e => e.Season).ThenBy(e => e.EpisodeNumber))
+            foreach (var episode in series.Episodes.OrderBy(e => e.Season).ThenBy(e => e.EpisodeNumber))
             {
                 var ep = new Episode(episode.Name);
                 ep.AirDate = episode.FirstAired;
