@@ -9,7 +9,7 @@ namespace TVScrapers
 {
     public class TVRageScraper : Scraper
     {
-        private AutoResetEvent are = new AutoResetEvent(false);
+        private AutoResetEvent episodesDone = new AutoResetEvent(false);
         /// <summary>
         /// Matches link text such as "3: 1x05 - Title", capturing season (group 1), episode number
         /// (group 2) and episode title (group 3).
@@ -28,26 +28,26 @@ namespace TVScrapers
                 // Collapses a doubled "charset=charset" in the page before HtmlAgilityPack parses
                 // it.
                 html = html.Replace("charset=charset", "charset");
-                using (StringReader sr = new StringReader(html))
+                using (StringReader reader = new StringReader(html))
                 {
                     HtmlDocument doc = new HtmlDocument();
 
-                    doc.Load(sr);
-                    HtmlNodeCollection col = doc.DocumentNode.SelectNodes("//div[starts-with(@id, 'search_begin')]/table/tr/td[@align = 'right']");
-                    if (col != null)
+                    doc.Load(reader);
+                    HtmlNodeCollection cells = doc.DocumentNode.SelectNodes("//div[starts-with(@id, 'search_begin')]/table/tr/td[@align = 'right']");
+                    if (cells != null)
                     {
-                        foreach (HtmlNode re in col)
+                        foreach (HtmlNode cell in cells)
                         {
                             try
                             {
                                 // Walks from the right-aligned cell to a sibling cell in the same
                                 // row; rows without that shape throw NullReferenceException and
                                 // are skipped.
-                                HtmlNode date = re.ParentNode.FirstChild.FirstChild.NextSibling.NextSibling;
+                                HtmlNode titleCell = cell.ParentNode.FirstChild.FirstChild.NextSibling.NextSibling;
                                 // The right-aligned cell's text becomes the result ID, and the
                                 // sibling cell's text becomes the title.
-                                ScraperResult result = new ScraperResult(re.InnerText);
-                                result.Title = date.InnerText;
+                                ScraperResult result = new ScraperResult(cell.InnerText);
+                                result.Title = titleCell.InnerText;
                                 results.Add(result);
                             }
                             catch (NullReferenceException)
@@ -68,32 +68,32 @@ namespace TVScrapers
         public override ScraperResult GetTitleInfo(string id)
         {
             UpdateProgress(new ScraperEventArgs("Connecting to TVRage.com", ScraperEventArgs.ScaperStatus.Connecting));
-            ScraperResult sr = new ScraperResult(id);
+            ScraperResult result = new ScraperResult(id);
             // Queued before fetching the show page so both downloads run at the same time; the
             // worker writes into the same ScraperResult instance.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(GetEpisodes), sr);
+            ThreadPool.QueueUserWorkItem(new WaitCallback(GetEpisodes), result);
             string html;
             if (TryGetPage("http://www.tvrage.com/shows/id-" + Uri.EscapeUriString(id), out html))
             {
                 UpdateProgress(new ScraperEventArgs("Scraping...", ScraperEventArgs.ScaperStatus.Downloading));
-                using (StringReader sr2 = new StringReader(html))
+                using (StringReader reader = new StringReader(html))
                 {
                     string line;
-                    while ((line = sr2.ReadLine()) != null)
+                    while ((line = reader.ReadLine()) != null)
                     {
                         // The title, image and summary follow this marker line in order, so the
                         // inner loops advance the same reader.
                         if (line.Contains("\" Summary"))
                         {
-                            sr.Title = Scrape(0, line, "\"", "\" Summary");
+                            result.Title = Scrape(0, line, "\"", "\" Summary");
 
                             // Skips forward to the first cell, which may hold the poster image on
                             // its own line.
-                            while (!line.Contains("<td>")) { line = sr2.ReadLine(); }
+                            while (!line.Contains("<td>")) { line = reader.ReadLine(); }
                             if (line.Contains("src=\""))
                             {
-                                sr.ImageUrl = Scrape(0, line, "src=\"", "\" border=");
-                                line = sr2.ReadLine();
+                                result.ImageUrl = Scrape(0, line, "src=\"", "\" border=");
+                                line = reader.ReadLine();
                             }
                             string summary = "";
                             // Collects summary lines until the row closes, then collapses
@@ -101,18 +101,18 @@ namespace TVScrapers
                             while (!line.Contains("</td></tr><tr>"))
                             {
                                 summary += line;
-                                line = sr2.ReadLine();
+                                line = reader.ReadLine();
                             }
-                            sr.Summary = ClearHTML(br2nl(Regex.Replace(summary, @"\s+", " ").Trim()));
+                            result.Summary = ClearHTML(br2nl(Regex.Replace(summary, @"\s+", " ").Trim()));
                         }
                         if (line.Contains("Genre: "))
                         {
-                            string gen = Scrape(0, line, "<td>", "</td>");
+                            string genres = Scrape(0, line, "<td>", "</td>");
                             // Genres are separated by '|'; empty pieces are dropped and the rest
                             // are trimmed.
-                            foreach (string tag in gen.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+                            foreach (string tag in genres.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
                             {
-                                sr.Genres.Add(tag.Trim());
+                                result.Genres.Add(tag.Trim());
                             }
                         }
                         if (line.Contains("Premiere: "))
@@ -122,7 +122,7 @@ namespace TVScrapers
                             // unchanged.
                             if (DateTime.TryParse(Scrape(0, line, "<td>", "</td>"), out when))
                             {
-                                sr.Year = when.Year;
+                                result.Year = when.Year;
                             }
 
                         }
@@ -131,39 +131,39 @@ namespace TVScrapers
                 UpdateProgress(new ScraperEventArgs("Scrape completed!", ScraperEventArgs.ScaperStatus.Done));
                 // Waits for GetEpisodes, queued before the show page was fetched, so the result
                 // handed to ScrapeComplete already holds the episode list.
-                are.WaitOne();
-                ScrapeComplete(sr);
-                return sr;
+                episodesDone.WaitOne();
+                ScrapeComplete(result);
+                return result;
 
             }
             // The episode worker signals even so; its signal is taken here, so it cannot release
             // the next call's wait early.
-            are.WaitOne();
+            episodesDone.WaitOne();
             UpdateProgress(new ScraperEventArgs("Unable to connect to TVRage.com", ScraperEventArgs.ScaperStatus.Error));
             return null;
         }
 
         public void GetEpisodes(object o)
         {
-            ScraperResult sr = (ScraperResult)o;
+            ScraperResult result = (ScraperResult)o;
             string html;
-            if (!TryGetPage("http://www.tvrage.com/shows/id-" + Uri.EscapeUriString(sr.ID) + "/episode_guide/all", out html))
+            if (!TryGetPage("http://www.tvrage.com/shows/id-" + Uri.EscapeUriString(result.ID) + "/episode_guide/all", out html))
             {
                 // Must signal even on failure, otherwise the WaitOne in GetTitleInfo would block
                 // forever.
-                are.Set();
+                episodesDone.Set();
                 return;
             }
-            using (StringReader sr2 = new StringReader(html))
+            using (StringReader reader = new StringReader(html))
             {
                 string line;
-                while ((line = sr2.ReadLine()) != null)
+                while ((line = reader.ReadLine()) != null)
                 {
                     int pos = line.IndexOf("='wlink' href='");
                     if (pos > -1)
                     {
-                        int pos2;
-                        string title = Scrape(pos, line, "'>", "</a>", out pos2);
+                        int titleEnd;
+                        string title = Scrape(pos, line, "'>", "</a>", out titleEnd);
 
 
                         Match match = episodeRX.Match(title);
@@ -171,38 +171,38 @@ namespace TVScrapers
                         {
                             // The air date is the parenthesised text after the link, starting the
                             // search at the end of the title scrape.
-                            string date = Scrape(pos2, line, "(", ")");
+                            string date = Scrape(titleEnd, line, "(", ")");
                             Episode ep = new Episode(match.Groups[3].Value);
                             DateTime when;
                             if (DateTime.TryParse(date, out when))
                             {
                                 ep.AirDate = when;
                             }
-                            int tmp;
-                            if (Int32.TryParse(match.Groups[1].Value, out tmp))
+                            int number;
+                            if (Int32.TryParse(match.Groups[1].Value, out number))
                             {
-                                ep.Season = tmp;
+                                ep.Season = number;
                             }
 
-                            if (Int32.TryParse(match.Groups[2].Value, out tmp))
+                            if (Int32.TryParse(match.Groups[2].Value, out number))
                             {
-                                ep.EpisodeNumber = tmp;
+                                ep.EpisodeNumber = number;
                             }
 
                             // The episode summary can span several lines, so they are joined until
                             // the closing font tag appears.
                             while (!line.Contains("</font>"))
                             {
-                                line += sr2.ReadLine();
+                                line += reader.ReadLine();
                             }
                             ep.Summary = ClearHTML(br2nl(Scrape(0, line, "'black'>", "</font>")));
-                            sr.Episodes.Add(ep);
+                            result.Episodes.Add(ep);
                         }
                     }
                 }
 
-                // Signals only after every episode has been added to sr.Episodes.
-                are.Set();
+                // Signals only after every episode has been added to result.Episodes.
+                episodesDone.Set();
             }
         }
     }
