@@ -8,19 +8,19 @@ namespace SharpMedia
 	/// </summary>
 	public class TripTrigger
 	{
-		event EventHandler tm;
-		event EventHandler ft;
-		event EventHandler re;
+		event EventHandler timeOut;
+		event EventHandler firstTrigger;
+		event EventHandler reTriggered;
 
 		public event EventHandler TimeOut
 		{
 			add
 			{
-				tm += value;
+				timeOut += value;
 			}
 			remove
 			{
-				tm -= value;
+				timeOut -= value;
 			}
 		}
 
@@ -28,11 +28,11 @@ namespace SharpMedia
 		{
 			add
 			{
-				ft += value;
+				firstTrigger += value;
 			}
 			remove
 			{
-				ft -= value;
+				firstTrigger -= value;
 			}
 		}
 
@@ -40,11 +40,11 @@ namespace SharpMedia
 		{
 			add
 			{
-				re += value;
+				reTriggered += value;
 			}
 			remove
 			{
-				re -= value;
+				reTriggered -= value;
 			}
 		}
 
@@ -65,11 +65,11 @@ namespace SharpMedia
 
 		public void Trigger()
 		{
-			if (timeLeft == TimeSpan.MaxValue && ft != null)
-				ft(this, EventArgs.Empty);
+			if (timeLeft == TimeSpan.MaxValue && firstTrigger != null)
+				firstTrigger(this, EventArgs.Empty);
 
-			if (timeLeft != TimeSpan.MaxValue && re != null)
-				re(this, EventArgs.Empty);
+			if (timeLeft != TimeSpan.MaxValue && reTriggered != null)
+				reTriggered(this, EventArgs.Empty);
 
 			// Each call restarts the full countdown, so triggers spaced closer than Time never
 			// time out.
@@ -80,17 +80,17 @@ namespace SharpMedia
 		{
 			// With no TimeOut handler the countdown is never decremented, so the trigger stays
 			// armed until one is added or Stop is called.
-			if (timeLeft == TimeSpan.MaxValue || tm == null)
+			if (timeLeft == TimeSpan.MaxValue || timeOut == null)
 				return;
 
 			timeLeft -= ts;
 
 			if (timeLeft <= TimeSpan.Zero)
 			{
-				// Disarm before raising TimeOut so a handler that calls Trigger re-arms cleanly
+				// Disarm before raising TimeOut so a handler that calls Trigger reTriggered-arms cleanly
 				// and gets FirstTrigger rather than ReTriggered.
 				timeLeft = TimeSpan.MaxValue;
-				tm(this, EventArgs.Empty);
+				timeOut(this, EventArgs.Empty);
 			}
 		}
 
@@ -98,26 +98,26 @@ namespace SharpMedia
 		{
 			timeLeft = TimeSpan.MaxValue;
 
-			if (triggerTimeOut && tm != null)
-				tm(this, EventArgs.Empty);
+			if (triggerTimeOut && timeOut != null)
+				timeOut(this, EventArgs.Empty);
 		}
 	}
 
 	public class TimedTrigger<T>
 	{
-		event EventHandler tm;
-		event EventHandler ft;
-		event EventHandler re;
+		event EventHandler timeOut;
+		event EventHandler firstTrigger;
+		event EventHandler reTriggered;
 
 		public event EventHandler TimeOut
 		{
 			add
 			{
-				tm += value;
+				timeOut += value;
 			}
 			remove
 			{
-				tm -= value;
+				timeOut -= value;
 			}
 		}
 
@@ -125,11 +125,11 @@ namespace SharpMedia
 		{
 			add
 			{
-				ft += value;
+				firstTrigger += value;
 			}
 			remove
 			{
-				ft -= value;
+				firstTrigger -= value;
 			}
 		}
 
@@ -137,11 +137,11 @@ namespace SharpMedia
 		{
 			add
 			{
-				re += value;
+				reTriggered += value;
 			}
 			remove
 			{
-				re -= value;
+				reTriggered -= value;
 			}
 		}
 
@@ -173,25 +173,25 @@ namespace SharpMedia
 
 		public void Trigger()
 		{
-			if (lastTrigger == DateTime.MinValue && ft != null)
-				ft(this, EventArgs.Empty);
+			if (lastTrigger == DateTime.MinValue && firstTrigger != null)
+				firstTrigger(this, EventArgs.Empty);
 
-			if (lastTrigger != DateTime.MinValue && re != null)
-				re(this, EventArgs.Empty);
+			if (lastTrigger != DateTime.MinValue && reTriggered != null)
+				reTriggered(this, EventArgs.Empty);
 
 			lastTrigger = DateTime.Now;
 		}
 
 		public void Update()
 		{
-			if (lastTrigger == DateTime.MinValue || tm == null)
+			if (lastTrigger == DateTime.MinValue || timeOut == null)
 				return;
 
 			// Strictly greater, so exactly Time elapsed does not yet time out.
 			if (DateTime.Now.Subtract(lastTrigger) > time)
 			{
 				lastTrigger = DateTime.MinValue;
-				tm(this, EventArgs.Empty);
+				timeOut(this, EventArgs.Empty);
 			}
 		}
 
@@ -199,8 +199,8 @@ namespace SharpMedia
 		{
 			lastTrigger = DateTime.MinValue;
 
-			if (triggerTimeOut && tm != null)
-				tm(this, EventArgs.Empty);
+			if (triggerTimeOut && timeOut != null)
+				timeOut(this, EventArgs.Empty);
 		}
 	}
 }

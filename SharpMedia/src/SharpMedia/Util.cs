@@ -40,8 +40,8 @@ namespace SharpMedia
         private static void RunAction(object obj)
         {
             // Every RunAsync overload queues an ActionJob, so the cast is expected to succeed.
-            ActionJob aj = obj as ActionJob;
-            aj.Execute();
+            ActionJob job = obj as ActionJob;
+            job.Execute();
         }
 
         public static void RunAsync<T>(Func<T> function, Action<T> callBack)
@@ -64,15 +64,15 @@ namespace SharpMedia
         /// </summary>
         public static int CountDigits(int i)
         {
-            int o = 0;
+            int digits = 0;
             while(i>0)
             {
                 i /= 10;
-                o++;
+                digits++;
             }
-            if (o == 0)
-                o = 1;
-            return o;
+            if (digits == 0)
+                digits = 1;
+            return digits;
         }
 
         public static Velravan.Media.TestData.EpisodesRow SelectEarliestUnwatchedEpisode(Velravan.Media.TestData.TitlesRow title)
@@ -118,8 +118,8 @@ namespace SharpMedia
         {
             // Files are stored by volume label and path relative to that volume's root, the two
             // keys used by Find.
-            DriveInfo d = new DriveInfo(fullPath);
-            string volume = d.VolumeLabel;
+            DriveInfo drive = new DriveInfo(fullPath);
+            string volume = drive.VolumeLabel;
             string path = fullPath.Replace(SharpMedia.Volumes.GetRoot(volume) + Path.DirectorySeparatorChar, "");
             TestData.FilesRow file = (TestData.FilesRow)SharpMedia.Database.Data.Files.Rows.Find(new object[] { volume, path });
             return file;
@@ -130,9 +130,9 @@ namespace SharpMedia
             var info = GetDBFileFromPath(fullPath);
             if (info != null)
             {
-                var yay = from e in info.GetEpisodeFilesRows()
+                var episodes = from e in info.GetEpisodeFilesRows()
                           select e.EpisodesRow;
-                return yay;
+                return episodes;
             }
             // Returns null, not an empty sequence, when the path is not in the database.
             return null;

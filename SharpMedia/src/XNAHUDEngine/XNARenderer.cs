@@ -600,35 +600,35 @@ namespace XNAHUDEngine
         /// <summary>
         /// Loads a font-file.
         /// </summary>
-        /// <param name="hUDFont"></param>
-        public void LoadFont(HUDFont hUDFont)
+        /// <param name="font"></param>
+        public void LoadFont(HUDFont font)
         {
             // Fonts are read from "<FontRootDir>/<name>.fnt", and their page images are looked up
             // beside that file.
-            string fontfile = Path.Combine(FontRootDir, hUDFont.Name + ".fnt");
+            string fontfile = Path.Combine(FontRootDir, font.Name + ".fnt");
             if (!File.Exists(fontfile))
                 return;
 
-            if (!hUDFont.IsLoaded)
+            if (!font.IsLoaded)
             {
                 // Some of the fonts are not loaded.
                 // Load them.
                 XmlDocument doc = new XmlDocument();
                 doc.Load(fontfile);
-                hUDFont.LoadFromFile(doc);
+                font.LoadFromFile(doc);
             }
 
             // The font is registered before its pages load, so Add throws if the name is already
             // present. A missing page stops loading and takes the font out again.
-            fonts.Add(hUDFont.Name, new List<ImageContainer>());
+            fonts.Add(font.Name, new List<ImageContainer>());
 
             // Load all the textures files.
-            foreach (string page in hUDFont.Pages.Values)
+            foreach (string page in font.Pages.Values)
             {
                 string pagePath = Path.Combine(Path.GetDirectoryName(fontfile), page);
                 if (!File.Exists(pagePath))
                 {
-                    fonts.Remove(hUDFont.Name);
+                    fonts.Remove(font.Name);
                     return;
                 }
 
@@ -637,7 +637,7 @@ namespace XNAHUDEngine
                     null,
                     System.Drawing.Size.Empty);
 
-                fonts[hUDFont.Name].Add(new ImageContainer(i));
+                fonts[font.Name].Add(new ImageContainer(i));
             }
         }
         public void UnloadFont(HUDFont hudFont)

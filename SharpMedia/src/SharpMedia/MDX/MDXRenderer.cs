@@ -39,7 +39,7 @@ namespace SharpMedia.MDX
         
 
         /// <summary>
-        /// Holds one ImageContainer per font page, in the order of hUDFont.Pages. DrawInfo.Page
+        /// Holds one ImageContainer per font page, in the order of font.Pages. DrawInfo.Page
         /// indexes this list.
         /// </summary>
         Dictionary
@@ -597,14 +597,14 @@ namespace SharpMedia.MDX
             }
         }
 
-        public void LoadFont(HUDFont hUDFont)
+        public void LoadFont(HUDFont font)
         {
-            string target = Path.Combine(FontRootDir, hUDFont.Name + ".fnt");
+            string target = Path.Combine(FontRootDir, font.Name + ".fnt");
 
             if (!File.Exists(target))
                 return;
 
-            if (!hUDFont.IsLoaded)
+            if (!font.IsLoaded)
             {
                 XmlDocument doc = new XmlDocument();
                 // With no XmlResolver, external DTDs or entities named in the .fnt file are not
@@ -613,15 +613,15 @@ namespace SharpMedia.MDX
 
                 doc.Load(target);
 
-                hUDFont.LoadFromFile(doc);
+                font.LoadFromFile(doc);
             }
 
             // The list is added before the pages load. If a page file is missing, the font is
             // taken out again, so HasFont never reports one with fewer pages. Add throws if the
             // name is already present.
-            fonts.Add(hUDFont.Name, new List<ImageContainer>());
+            fonts.Add(font.Name, new List<ImageContainer>());
 
-            foreach (string str in hUDFont.Pages.Values)
+            foreach (string str in font.Pages.Values)
             {
 
                 // Page file names are resolved relative to the .fnt file's directory.
@@ -629,20 +629,20 @@ namespace SharpMedia.MDX
 
                 if (!File.Exists(texturePath))
                 {
-                    fonts.Remove(hUDFont.Name);
+                    fonts.Remove(font.Name);
                     return;
                 }
 
 
                 MDXImage im = MDXImage.MDXImageLoader.FromFile(form.GraphicsDevice, Path.GetFullPath(texturePath), null, Size.Empty);
                 
-                fonts[hUDFont.Name].Add(new ImageContainer(im));
+                fonts[font.Name].Add(new ImageContainer(im));
             }
         }
 
-        public bool HasFont(HUDFont hUDFont)
+        public bool HasFont(HUDFont font)
         {
-            return fonts.ContainsKey(hUDFont.Name);
+            return fonts.ContainsKey(font.Name);
         }
 
         class TextureContainer

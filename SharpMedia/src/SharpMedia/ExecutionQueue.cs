@@ -154,8 +154,7 @@ namespace SharpMedia
         public void End(IAsyncResult result)
         {
             FuncJob<T> job = (FuncJob<T>)result.AsyncState;
-            T a = job.Func.EndInvoke(result);
-            job.Callback(a);
+            job.Callback(job.Func.EndInvoke(result));
         }
     }
 
@@ -182,8 +181,7 @@ namespace SharpMedia
         public void End(IAsyncResult result)
         {
             FuncJob<V,T> job = (FuncJob<V,T>)result.AsyncState;
-            T a = job.Func.EndInvoke(result);
-            job.Callback(a);
+            job.Callback(job.Func.EndInvoke(result));
         }
     }
 
