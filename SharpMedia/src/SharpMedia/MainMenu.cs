@@ -88,8 +88,7 @@ namespace SharpMedia
         {
             Item = item;
 
-            RectangleS mb = new RectangleS(PointS.Empty, itemSize); ;
-            Bounds = mb;
+            Bounds = new RectangleS(PointS.Empty, itemSize);
 
 
             HUDImage selectionImage = new HUDImage(item.SelectedImage);

@@ -86,7 +86,7 @@ namespace SharpMedia.Controls
             for(int i = 0; i < moveList.Count; i++)
             {
                 HUDLabel hl = (HUDLabel)moveList[i];
-                if (hl.Text.ToString() == c.ToString())
+                if (hl.Text == c.ToString())
                 {
                     SelectedIndex = i;
                     return;
@@ -145,8 +145,8 @@ namespace SharpMedia.Controls
         /// </summary>
         void AddAlphabet()
         {
-            char chstart = char.Parse("a");
-            char chend = char.Parse("z");
+            char chstart = 'a';
+            char chend = 'z';
 
             for (char c = chstart; c <= chend; c++)
             {
@@ -156,8 +156,8 @@ namespace SharpMedia.Controls
                 hl.Alignment = Velravan.SimpleHUD.Alignment.MiddleCenter;
                 moveList.Add(hl);
             }
-            chstart = char.Parse("0");
-            chend = char.Parse("9");
+            chstart = '0';
+            chend = '9';
 
             for (char c = chstart; c <= chend; c++)
             {

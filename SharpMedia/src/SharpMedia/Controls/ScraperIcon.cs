@@ -21,14 +21,14 @@ namespace SharpMedia.Controls
 
 		void UpdateInfo()
 		{
-			ScraperHandler.ScraperState temp = SharpMedia.ScraperHandler.Get(Title);
-			if (temp == null)
+			ScraperHandler.ScraperState state = SharpMedia.ScraperHandler.Get(Title);
+			if (state == null)
 			{
 				status = ScraperHandler.ScraperStatus.None;
 				return;
 			}
 
-			status = temp.Status;
+			status = state.Status;
 		}
 	   
 		void PulseWebIcon(bool toggle)

@@ -146,8 +146,7 @@ namespace SharpMedia.MDX
                 ccbinary[counter] = (byte)(fcc & 0xff);
                 fcc = fcc >> 8;
             }
-            System.Text.Encoding st = Encoding.ASCII;
-            return st.GetString(ccbinary);
+            return Encoding.ASCII.GetString(ccbinary);
         }
 
         public int InitializeDevice(IntPtr dwUserID, ref VMR9AllocationInfo lpAllocInfo, ref int lpNumBuffers)

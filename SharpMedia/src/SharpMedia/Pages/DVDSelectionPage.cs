@@ -64,13 +64,13 @@ namespace SharpMedia.Pages
         {
 
             // Full-page black image at alpha 170 that dims whatever page lies underneath.
-            HUDImage test = new HUDImage("white.png");
-            test.Size = Size;
-            test.Color = ColorS.Black;
-            test.ConstrainProportions = false;
-            test.Alpha = 170;
-            test.Anchor = Anchor.Edges;
-            this.Add(test);
+            HUDImage backdrop = new HUDImage("white.png");
+            backdrop.Size = Size;
+            backdrop.Color = ColorS.Black;
+            backdrop.ConstrainProportions = false;
+            backdrop.Alpha = 170;
+            backdrop.Anchor = Anchor.Edges;
+            this.Add(backdrop);
 
             this.boxContainer = new HUDContainerSimple();
             this.boxContainer.Size = new SizeS(500, 400);

@@ -300,11 +300,11 @@ namespace SharpMedia.Pages
             seasonList.Anchor = Anchor.Left | Anchor.Top | Anchor.Right;
             Add(seasonList);
 
-            HUDListScroller hz = new HUDListScroller(list);
-            hz.Anchor = Anchor.Left | Anchor.Right | Anchor.Bottom;
-            hz.Size = new SizeS(list.Size.Width - 25, 25);
-            hz.Location = new PointS(list.Bounds.Left, Size.Height - 25);
-            vScroller = hz;
+            HUDListScroller hScroller = new HUDListScroller(list);
+            hScroller.Anchor = Anchor.Left | Anchor.Right | Anchor.Bottom;
+            hScroller.Size = new SizeS(list.Size.Width - 25, 25);
+            hScroller.Location = new PointS(list.Bounds.Left, Size.Height - 25);
+            vScroller = hScroller;
             Add(vScroller);
 
             // After the horizontal scroller is added, this field is reused for the vertical

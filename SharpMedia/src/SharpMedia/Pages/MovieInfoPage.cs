@@ -154,7 +154,7 @@ namespace SharpMedia.Pages
 			// yOffset is reset on every rebuild and ends as the height of the fixed-height rows.
 			// Update reads it later, so it must not be changed elsewhere between the two.
 			yOffset = 0;
-			List<string> temp = new List<string>();
+			List<string> names = new List<string>();
 			HUDContainerSimple ret = new HUDContainerSimple();
 			ret.Anchor = Anchor.Left | Anchor.Top | Anchor.Right;
 			// Without scraped data, one label fills the whole pane with the stored description, or
@@ -179,32 +179,32 @@ namespace SharpMedia.Pages
 				        });yOffset += 25;
 			}
 			foreach(Person p in scrapedInfo.People.FindAll(GetDirectors))
-				temp.Add(p.Name);
-			if(temp.Count > 0)
+				names.Add(p.Name);
+			if(names.Count > 0)
 			{
-				ret.Add(new HUDLabel(temp.Count > 1 ? "Directors: " : "Director: ", "tahoma23b") {
+				ret.Add(new HUDLabel(names.Count > 1 ? "Directors: " : "Director: ", "tahoma23b") {
 				        Bounds = new RectangleS(0, yOffset, scrollablePane.Size.Width, 25),
 				        WordBreak = false
 				        });yOffset += 25;
-				ret.Add(new HUDLabel(string.Join(", ", temp.ToArray()), "tahoma20b") {
+				ret.Add(new HUDLabel(string.Join(", ", names.ToArray()), "tahoma20b") {
 				        Bounds = new RectangleS(30, yOffset, scrollablePane.Size.Width - 30, 25),
 				        WordBreak = false
 				        });yOffset += 25;
-				temp.Clear();
+				names.Clear();
 			}
 			foreach(Person p in scrapedInfo.People.FindAll(GetWriters))
-				temp.Add(p.Name);
-			if(temp.Count > 0)
+				names.Add(p.Name);
+			if(names.Count > 0)
 			{
-				ret.Add(new HUDLabel(temp.Count > 1 ? "Writers: " : "Writer: ", "tahoma23b") {
+				ret.Add(new HUDLabel(names.Count > 1 ? "Writers: " : "Writer: ", "tahoma23b") {
 				        Bounds = new RectangleS(0, yOffset, scrollablePane.Size.Width, 28),
 				        WordBreak = false
 				        });yOffset += 28;
-				ret.Add(new HUDLabel(string.Join(", ", temp.ToArray()), "tahoma20b") {
+				ret.Add(new HUDLabel(string.Join(", ", names.ToArray()), "tahoma20b") {
 				        Bounds = new RectangleS(30, yOffset, scrollablePane.Size.Width - 30, 25),
 				        WordBreak = false
 				        });yOffset += 25;
-				temp.Clear();
+				names.Clear();
 			}
 			if(scrapedInfo.Runtime != TimeSpan.Zero)
 			{
@@ -312,29 +312,29 @@ namespace SharpMedia.Pages
 		string TitleInfoString()
 		{
 			if(scrapedInfo == null)
-				return ((System.Data.DataRow)title)["description"].ToString();
-			List<string> temp = new List<string>();
-			List<string> temp2 = new List<string>();
+				return title["description"].ToString();
+			List<string> names = new List<string>();
+			List<string> sections = new List<string>();
 			if(scrapedInfo.Genres.Count > 0)
-				temp2.Add("Genres: " + string.Join(", ", scrapedInfo.Genres.ToArray()));
+				sections.Add("Genres: " + string.Join(", ", scrapedInfo.Genres.ToArray()));
 			foreach(Person p in scrapedInfo.People.FindAll(GetDirectors))
-				temp.Add(p.Name);
-			if(temp.Count > 0)
-				temp2.Add((temp.Count > 1 ? "Directors: " : "Director: ") + string.Join(", ", temp.ToArray()));
+				names.Add(p.Name);
+			if(names.Count > 0)
+				sections.Add((names.Count > 1 ? "Directors: " : "Director: ") + string.Join(", ", names.ToArray()));
 			// The name list is reused for writers, so it must be cleared after the directors.
-			temp.Clear();
+			names.Clear();
 			foreach(Person p in scrapedInfo.People.FindAll(GetWriters))
-				temp.Add(p.Name);
-			if(temp.Count > 0)
-				temp2.Add((temp.Count > 1 ? "Writers: " : "Writer: ") + string.Join(", ", temp.ToArray()));
+				names.Add(p.Name);
+			if(names.Count > 0)
+				sections.Add((names.Count > 1 ? "Writers: " : "Writer: ") + string.Join(", ", names.ToArray()));
 			if(scrapedInfo.Runtime != TimeSpan.Zero)
-				temp2.Add("Runtime: " + (int)scrapedInfo.Runtime.TotalMinutes + " minutes");
+				sections.Add("Runtime: " + (int)scrapedInfo.Runtime.TotalMinutes + " minutes");
 			if(!string.IsNullOrEmpty(scrapedInfo.TagLine))
-				temp2.Add("Tagline: \n" + scrapedInfo.TagLine);
+				sections.Add("Tagline: \n" + scrapedInfo.TagLine);
 			if(!string.IsNullOrEmpty(scrapedInfo.Summary))
-				temp2.Add("Plot Outline: \n" + scrapedInfo.Summary);
+				sections.Add("Plot Outline: \n" + scrapedInfo.Summary);
 			// Sections are separated by blank lines, and an empty list gives an empty string.
-			return string.Join("\n\n", temp2.ToArray());
+			return string.Join("\n\n", sections.ToArray());
 		}
 		
 		void AdjustOptions()
