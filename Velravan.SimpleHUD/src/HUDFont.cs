@@ -357,7 +357,7 @@ namespace Velravan.SimpleHUD
                     switch (attrib.Name)
                     {
                         case "face":
-                            fontFamily = (attrib.Value);
+                            fontFamily = attrib.Value;
                                 break;
                         case "charset":
                             charset = attrib.Value;
@@ -455,7 +455,7 @@ namespace Velravan.SimpleHUD
             {
                 int first = -1;
                 int second = -1;
-                int ammount = 0;
+                int amount = 0;
                 foreach (XmlAttribute attrib in kerningNode.Attributes)
                 {
                     switch (attrib.Name)
@@ -467,7 +467,7 @@ namespace Velravan.SimpleHUD
                             second = int.Parse(attrib.Value);
                                 break;
                         case "amount":
-                            ammount = int.Parse(attrib.Value);
+                            amount = int.Parse(attrib.Value);
                                 break;
                     }
                 }
@@ -475,7 +475,7 @@ namespace Velravan.SimpleHUD
                 // Kerning entries without a first attribute are ignored; a missing second is
                 // stored as -1 and never matches a char.
                 if(first > -1)
-                    this.kerning.Add(new KeyValuePair<int, int>(first, second), ammount);
+                    this.kerning.Add(new KeyValuePair<int, int>(first, second), amount);
             }
 
             loaded = true;
